@@ -3,7 +3,6 @@ using System.Linq;
 using Infrastructure;
 using TMPro;
 using UnityEngine;
-using UI.Extensions;
 
 namespace RalsaNo
 {

@@ -2,6 +2,7 @@ using System.Collections;
 using System.Linq;
 using Infrastructure;
 using UnityEngine;
+using RalsaNo;
 
 /// <summary>
 /// Recolors lights to match the displayed map's biome, optionally setting intensity too.

@@ -2,7 +2,6 @@ using Infrastructure;
 using RalsaNo;
 using UnityEngine;
 using System.Linq;
-using TypeComponents;
 
 namespace RalsaNo
 {
@@ -99,7 +98,7 @@ namespace RalsaNo
 
 		GameObject CreateMesh(Mesh mesh, Material mat)
 		{
-			return GameUtils.CreateObjectFromMesh(mesh, "Build Highlight", mat, Vector3.up * 0.05f);
+			return GameUtils.CreateObjectFromMesh(mesh, "Build Highlight", mat, Vector3.up * 0.05f, 0);
 		}
 
 		int[] GetTris()

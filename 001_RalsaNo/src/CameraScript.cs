@@ -303,7 +303,7 @@ namespace RalsaNo
     /// <summary>
     /// The camera is repositioned around the same ground point, so rotating orbits that point.
     /// </summary>
-    public void SetRotation(Vector3 newEuler, bool groundPosStays, bool ignoreLock = false)
+    public void SetRotation(Vector3 newEuler, bool groundPosStays = true, bool ignoreLock = false)
     {
       if (isCameraLocked && !ignoreLock)
         return;

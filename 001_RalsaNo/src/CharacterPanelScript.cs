@@ -52,7 +52,7 @@ namespace RalsaNo
                 this.weaponSlabs[i].Initialize(this.weaponData[i], GetWeaponActions(i), null);
             }
 
-            this.quickbarPanel.Initialize(playerCharacter, this.LaunchQuickbarSelect);
+            this.quickbarPanel.Initialize(playerCharacter, this.LaunchQuickbarSelect, false);
 
             this.slabDatas = new Dictionary<string, IconTextSlabData[]>();
             this.slabScripts = new Dictionary<string, IconTextSlabScript[]>();

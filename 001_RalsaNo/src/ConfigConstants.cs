@@ -143,6 +143,12 @@ namespace RalsaNo
         public static readonly string PropertyItems = "items";
         /// <summary> Experience value of object </summary>
         public static readonly string PropertyExperienceValue = "exp";
+        /// <summary> Perk required before this one </summary>
+        public static readonly string PropertyPrereq = "prereq";
+        /// <summary> Equipment slots added, by slot category key </summary>
+        public static readonly string PropertyEquipmentSlots = "equipment-slots";
+        /// <summary> Minimum player stat values, by stat key </summary>
+        public static readonly string PropertyStatReqs = "stat-reqs";
 
         /// <summary> Map generation option for terrain </summary>
         public static readonly string MapGenTerrain = "terrain";

@@ -3,7 +3,6 @@ using System.Linq;
 using Infrastructure;
 using RalsaNo.State;
 using UnityEngine;
-using RalsaNo.Missions;
 
 namespace RalsaNo
 {
@@ -65,11 +64,11 @@ namespace RalsaNo
                 }
                 rewardIds = new HashSet<int>();
             }
-            MapObjectState state = TypesManager.Instance.GetByKey<MapObjectType>(string.Format(ConfigConstants.ConstructionPlaceholderIdFormat, (int)MapObjectType.Category.Construction, (int)MapObjectType.ConstructionTypes.UnderConstruction)).CreateObjectState(center, rotation);
+            MapObjectState state = TypesManager.Instance.GetByKey<MapObjectType>(string.Format(ConfigConstants.ConstructionPlaceholderIdFormat, constructionType.ConstructedObject.Size.x, constructionType.ConstructedObject.Size.y)).CreateObjectState(center, rotation);
             MapObject mapObject = map.AddMapObject(state);
             if (!constructionType.NoAnaltics)
             {
-                AnalyticsManager.LogBuildingBuilt(constructionType);
+                AnalyticsManager.LogBuildingBuilt(constructionType, 1);
             }
 
             MapObjectComponentUnderConstructionState underConstructionState = new MapObjectComponentUnderConstructionState(subComponents, constructionType);

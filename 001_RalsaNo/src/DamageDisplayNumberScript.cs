@@ -2,6 +2,7 @@ using System.Collections;
 using Infrastructure;
 using TMPro;
 using UnityEngine;
+using Random = UnityEngine.Random;
 
 namespace RalsaNo
 {

@@ -1,6 +1,5 @@
 using Infrastructure;
 using TMPro;
-using UI.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -281,7 +281,7 @@ namespace RalsaNo {
 				if (!mapManager.CityMap.QuadManager.GetPossibleExpansionQuads().Contains(quad)) {
 					GameUtils.ShowErrorMessageWithSound("Not near an owned quad");
 				} else {
-					mapManager.CityMap.QuadManager.AddCityQuadrant(mapManager.CityMap, quad);
+					mapManager.CityMap.QuadManager.AddCityQuadrant(mapManager.CityMap, quad, true, false);
 				}
 			}
 			if (Input.GetKeyDown(KeyCode.P)) {

@@ -11,7 +11,7 @@ namespace RalsaNo
         [SerializeField] protected IconTextSlabScript resourceImage = null;
 
         public void Initialize(ItemType resource, int amount,Color color) {
-            resourceImage.Initialize(GameUtils.CreateIconTextSlabDataFromItem(resource), null);
+            resourceImage.Initialize(GameUtils.CreateIconTextSlabDataFromItem(resource, null), null);
             progressBar.SetColor(color);
             // The bar has a fixed 5 steps, matching the highest level GetColor knows.
             progressBar.Initialize(5, amount);

@@ -137,7 +137,7 @@ namespace RalsaNo {
             if (!this.state.gaveStartingItems) {
                 this.state.gaveStartingItems = true;
                 foreach (var entry in this.difficultySettings) {
-                    GameUtils.GivePlayerItems(entry.Value.startItems, inventionBonus: true);
+                    GameUtils.GivePlayerItems(entry.Value.startItems, showNotification: true);
                 }
             }
         }

@@ -1,6 +1,7 @@
 using System.Collections;
 using TMPro;
 using UnityEngine;
+using RalsaNo;
 
 /// <summary>
 /// Stops game keys reacting while the linked text field has focus.

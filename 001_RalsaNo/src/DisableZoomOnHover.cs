@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
+using RalsaNo;
 
 /// <summary>
 /// Blocks camera zoom while the pointer is over this element.

@@ -51,7 +51,7 @@ namespace RalsaNo
             SpawnSet(enemies, map, x => positionGetter(), spawnCallback);
         }
         
-        public static void SpawnSet(EnemySpawnSetInstance enemies, MapInstance map, System.Func<UnitType, GridPosition> positionGetter, System.Action<Unit, GridPosition> spawnCallback)
+        public static void SpawnSet(EnemySpawnSetInstance enemies, MapInstance map, System.Func<UnitType, GridPosition> positionGetter, System.Action<Unit, GridPosition> spawnCallback = null)
         {
             foreach (EnemySpawnEntryInstance enemyInstance in enemies.Entries.Values)
             {

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using RalsaNo;
 
 /// <summary>
 /// Drives a value between minStrength and 1 in loops: steady, dip, stay low, rise, then a new

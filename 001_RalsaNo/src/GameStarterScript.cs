@@ -67,7 +67,7 @@ namespace RalsaNo
 			systemsManager.startConfig = newGameConfig;
 
 			var starter = new NewGameStarter();
-			starter.StartNewGame(systemsManager, fullGlobalInit: false);
+			starter.StartNewGame(systemsManager, disableIronmanDefault: false);
 
 			systemsManager.TimeManager.Unpause();
 			Close(true);

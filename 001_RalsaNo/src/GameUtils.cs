@@ -140,7 +140,7 @@ namespace RalsaNo
         /// <summary>
         /// Removal goes through ConstructionStorage rather than SharedInventory directly.
         /// </summary>
-        public static bool RemoveSharedCosts(IReadOnlyInventory costs, bool allowPartial)
+        public static bool RemoveSharedCosts(IReadOnlyInventory costs, bool allowPartial = false)
         {
             if (!allowPartial && !HasSharedCosts(costs))
                 return false;
@@ -150,7 +150,7 @@ namespace RalsaNo
             return true;
         }
         
-        public static bool RemoveSharedCosts(ItemType item, int amount, bool allowPartial)
+        public static bool RemoveSharedCosts(ItemType item, int amount, bool allowPartial = false)
         {
             if (!allowPartial && !HasSharedCosts(item, amount))
                 return false;
@@ -611,6 +611,14 @@ namespace RalsaNo
             return Utils.GetSprite("Sprites/Small", orig + "_small", true) ?? Utils.GetSprite(dir, orig);
         }
         
+        /// <summary>
+        /// Skill icon at a full resource path; null when there is none.
+        /// </summary>
+        public static Sprite GetSkillSprite(string path)
+        {
+            return ResourceLoader<Sprite>.GetResource(path);
+        }
+
         public static WorldPosition CheckAndUnblockPosition(MapInstance map, WorldPosition worldPos, EntityFilterType blockedTilesFilter)
         {
             GridPosition gridPos = worldPos.ToGridPosition();

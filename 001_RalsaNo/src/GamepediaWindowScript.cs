@@ -200,7 +200,7 @@ namespace RalsaNo {
 
         protected void AddCategorySlab(string name) {
             var slab = Utils.InstantiateChild(categorySlabPrefab, optionsList);
-            IconTextSlabData data = new IconTextSlabData(null, name, name);
+            IconTextSlabData data = new IconTextSlabData(null, name, name, null);
             slab.Initialize(data, null, null);
         }
 

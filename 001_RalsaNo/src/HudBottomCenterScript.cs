@@ -1,7 +1,5 @@
 using Infrastructure;
-using MapTypes;
 using TMPro;
-using UI.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,5 +1,4 @@
 using Infrastructure;
-using Support;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

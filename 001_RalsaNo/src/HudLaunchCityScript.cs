@@ -106,7 +106,7 @@ namespace RalsaNo
                 return;
             }
             PanelManagerScript.OpenYesNoWindow(TextUtils.GetText("windows.yesno.cancel-takeoff.title"), 
-                TextUtils.GetText("windows.yesno.cancel-takeoff.text"), null, productAnswerCallback: (approved) =>
+                TextUtils.GetText("windows.yesno.cancel-takeoff.text"), null, action: (approved) =>
                 {
                     if (takeoffManager.IsInAir)
                     {

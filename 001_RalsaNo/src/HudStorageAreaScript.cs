@@ -29,7 +29,7 @@ namespace RalsaNo
             // embedded as plain content.
             if (windowBase != null)
             {
-                base.Initialize();
+                base.Initialize(TextUtils.GetText("windows.inventory.title"));
             }
             itemsList.Initialize(contents);
         }

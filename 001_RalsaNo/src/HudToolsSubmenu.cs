@@ -89,8 +89,8 @@ namespace RalsaNo
         {
             CloseAll();
             // Rebuilds the buttons on every open, always in this fixed order.
-            subMenuButtons.Initialize(buttonDatas[ButtonId.Demolish], buttonDatas[ButtonId.Move], 
-                buttonDatas[ButtonId.RemoveAccessPoint], buttonDatas[ButtonId.PickCart], buttonDatas[ButtonId.EnableDisable]);
+            subMenuButtons.Initialize(new[] { buttonDatas[ButtonId.Demolish], buttonDatas[ButtonId.Move], 
+                buttonDatas[ButtonId.RemoveAccessPoint], buttonDatas[ButtonId.PickCart], buttonDatas[ButtonId.EnableDisable] });
             IsActive = true;
             subMenuButtons.Open();
             onOpened?.Invoke();
@@ -163,7 +163,7 @@ namespace RalsaNo
             {
                 return;
             }
-            activeMode = new SelectTileInputMode(MoveBuilding, buildableOnly: false,
+            activeMode = new SelectTileInputMode(MoveBuilding, singleSelect: false,
                 TextUtils.GetText("contexthints.move"), null);
             ((SelectTileInputMode)activeMode).defaultCursor = "cursor-move";
             systemsManager.SetActiveInputMode(activeMode);
@@ -185,7 +185,7 @@ namespace RalsaNo
 
         protected void ActivateEnableDisable()
         {
-            activeMode = new SelectTileInputMode(EnableDisableBuilding, buildableOnly: false, 
+            activeMode = new SelectTileInputMode(EnableDisableBuilding, singleSelect: false, 
                 TextUtils.GetText("contexthints.enabledisable"), null);
             ((SelectTileInputMode)activeMode).defaultCursor = "cursor-operate";
             systemsManager.SetActiveInputMode(activeMode);
@@ -201,7 +201,7 @@ namespace RalsaNo
 
         protected void ActivatePickCart()
         {
-            activeMode = new SelectMultiTileGridInputMode(PickCart, buildableOnly: false,
+            activeMode = new SelectMultiTileGridInputMode(PickCart, singleSelect: false,
                 TextUtils.GetText("contexthints.pickcart"));
             ((SelectMultiTileGridInputMode)activeMode).defaultCursor = "cursor-pickup";
             systemsManager.SetActiveInputMode(activeMode);
@@ -217,7 +217,7 @@ namespace RalsaNo
 
         protected void ActivateRemoveAccessPoint()
         {
-            activeMode = new SelectTileInputMode(DelInputOutput, buildableOnly: false,
+            activeMode = new SelectTileInputMode(DelInputOutput, singleSelect: false,
                 TextUtils.GetText("contexthints.delinout"), "TileHighlightPrefab");
             systemsManager.SetActiveInputMode(activeMode);
             subMenuButtons.MarkSelected(buttonDatas[ButtonId.RemoveAccessPoint]);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Infrastructure;
 using UnityEngine;
+using RalsaNo.State;
 
 namespace RalsaNo
 {

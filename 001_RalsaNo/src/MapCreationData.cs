@@ -67,7 +67,7 @@ namespace RalsaNo {
                     terrains[x, y] = terrainIdMap[state.terrains[x, y]];
 				}
 			}
-            MapInstance map = systemsManager.MapManager.CreateCityMap(state.size, terrains);
+            MapInstance map = systemsManager.MapManager.CreateCityMap(state.size, terrains, null);
 
             foreach (var objPair in state.objects) {
                 var type = TypesManager.Instance.GetByKey<MapObjectType>(objPair.Key);

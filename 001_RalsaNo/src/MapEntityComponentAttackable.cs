@@ -75,7 +75,7 @@ namespace RalsaNo
 			// Small threshold instead of zero absorbs float error from storing health as a percent
 			// of max health.
 			if (MyHealth.Health <= 0.01f) {
-				TypedMapEntity? typedEntity = MapEntity;
+				TypedMapEntity? typedEntity = MapEntity as TypedMapEntity;
 				if (typedEntity != null && !string.IsNullOrEmpty(typedEntity.MapEntityType.DeathPrefab)) {
 					GameObject deathPrefab = ResourceLoader<GameObject>.GetResource("Prefabs/Other", typedEntity.MapEntityType.DeathPrefab);
 					GameObject.Instantiate(deathPrefab, typedEntity.CenterPosition.ToVector3(typedEntity.MapInstance.FloorHeightManager.GetHeight(typedEntity.CenterPosition.ToGridPosition())), Quaternion.identity);

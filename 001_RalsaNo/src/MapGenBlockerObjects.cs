@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Infrastructure;
 using UnityEngine;
+using Random = UnityEngine.Random;
 
 namespace RalsaNo
 {

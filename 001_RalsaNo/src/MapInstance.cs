@@ -339,7 +339,7 @@ namespace RalsaNo
             { //can be a reference to a scene object that is null
                 return null;
             }
-            if (reference.entityType == MapEntityClassEnum.Object)
+            if (reference.entityType == MapEntityClassEnum.MapObject)
             {
                 return this.ObjectsManager.GetComponentFromRef<T>(reference);
             }
@@ -357,7 +357,7 @@ namespace RalsaNo
                 return null;
             }
 
-            if (reference.entityType == MapEntityClassEnum.Object)
+            if (reference.entityType == MapEntityClassEnum.MapObject)
             {
                 return (T)(object)this.ObjectsManager.GetObjectById(reference.objectId);
             }

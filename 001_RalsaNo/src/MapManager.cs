@@ -1,6 +1,5 @@
 using System;
 using Infrastructure;
-using RalsaNo.Actions;
 using RalsaNo.State;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -4,7 +4,7 @@ using Infrastructure;
 using UnityEngine;
 using Random = Infrastructure.Random;
 using static Constants;
-using static GameUtils;
+using static RalsaNo.GameUtils;
 using static SystemUtils;
 
 namespace RalsaNo

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using Infrastructure;
 using UnityEngine;
-using static GameUtils;
+using static RalsaNo.GameUtils;
 
 namespace RalsaNo
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using Infrastructure;
 using UnityEngine;
 using UnityEngine.UI;
-using static GameUtils;
+using static RalsaNo.GameUtils;
 using Random = Infrastructure.Random;
 using static RalsaNo.Constants;
 using static SystemUtils;

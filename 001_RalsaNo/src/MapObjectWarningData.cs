@@ -1,6 +1,5 @@
 using System;
 using Infrastructure;
-using Infrastructure.Localization;
 using UnityEngine;
 
 namespace RalsaNo

@@ -6,7 +6,6 @@ using UnityEngine.Rendering;
 using UnityEngine.Rendering.PostProcessing;
 using Random = UnityEngine.Random;
 using Object = UnityEngine.Object;
-using GameAnalyticsSDK.Utilities;
 
 namespace RalsaNo
 {

@@ -99,9 +99,8 @@ namespace RalsaNo
             WorldPosition worldPos = GetClickedWorldPosition(eventData);
             if (eventData.button == PointerEventData.InputButton.Left)
             {
-                // The left button only pans the camera; doFocus is false so the camera moves
-                // without focusing.
-                mainCamera.PositionCamera(worldPos, doFocus: false);
+                // The left button only pans the camera.
+                mainCamera.PositionCamera(worldPos);
             }
             if (eventData.button == PointerEventData.InputButton.Right)
             {
@@ -127,7 +126,7 @@ namespace RalsaNo
                 // Only a left-button drag pans, which matches OnPointerDown, so a right drag does
                 // not repeat the input manager call.
                 WorldPosition worldPos = GetClickedWorldPosition(eventData);
-                mainCamera.PositionCamera(worldPos, doFocus: false);
+                mainCamera.PositionCamera(worldPos);
             }
         }
 
@@ -213,7 +212,7 @@ namespace RalsaNo
         /// <param name="objToAdd">The RectTransform of the object to add</param>
         /// <param name="worldPosition">The position in world space of the object</param>
         /// <param name="minDistanceFromCorner">The minimum distance from the corner of the minimap to show the object</param>
-        public void ThisDoesntWorkWhenRotating_AddObjectToMinimap(RectTransform objToAdd, WorldPosition worldPosition, float minDistanceFromCorner)
+        public void ThisDoesntWorkWhenRotating_AddObjectToMinimap(RectTransform objToAdd, WorldPosition worldPosition, float minDistanceFromCorner = 0.05f)
         {
             // The clamp keeps the marker at least minDistanceFromCorner from each edge, for
             // example 0.05 keeps it inside 0.05 to 0.95.

@@ -53,7 +53,7 @@ namespace RalsaNo {
                 Debug.LogFormat("Adding upgrade points from modifiers: " + this.UpgradePointsToAdd);
                 if (this.UpgradePointsToAdd > 0) {
                     for (int i = 0; i < this.UpgradePointsToAdd; i++) {
-                        skillsManager.GiveUpgradePoint(addCampLevel: false);
+                        skillsManager.GiveUpgradePoint(increaseLevel: false);
                     }
                 } else {
                     for (int i = 0; i > this.UpgradePointsToAdd; i--) {

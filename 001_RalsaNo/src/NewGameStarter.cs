@@ -4,6 +4,7 @@ using Infrastructure;
 using RalsaNo.State;
 using UnityEngine;
 using static RalsaNo.NewGameWindowScript;
+using Random = UnityEngine.Random;
 
 namespace RalsaNo
 {

@@ -31,7 +31,7 @@ namespace RalsaNo {
         InventoryState contents, 
         WorldPosition worldPosition, 
         MapObjectComponentGraphNodeBase nextGraphNode
-      ) : base(id, worldPosition) {
+      ) : base(id, worldPosition, new System.Collections.Generic.List<GameComponentState>()) {
         this.contents = contents;
         this.moveStartWorldPosition = worldPosition;
         this.nextGraphNode = nextGraphNode.GetObjectRef();

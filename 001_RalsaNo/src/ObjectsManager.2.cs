@@ -169,7 +169,7 @@ namespace RalsaNo
 
         public void ShowPopupText(string title, TutorialMessageInstance msg)
         {
-            SystemsManager.Instance.PanelManager.ShowTutorial(null, msg);
+            SystemsManager.Instance.PanelManager.ShowTutorial(null, msg, null);
         }
 
         public void EnqueueMission(string missionKey)

@@ -462,7 +462,7 @@ namespace RalsaNo
 			saveLoadWindow.Initialize(
 				TextUtils.GetText("windows.saveload.loadtitle"),
 				SaveGameSystem.GetAllMetadatas(),
-				onSelectItem: x =>
+				false, onClickAction: x =>
 				{
 					saveLoadWindow.Close();
 					SaveGameSystem.LoadGame(x.fileName);

@@ -57,7 +57,7 @@ namespace RalsaNo
             entityFilter = typesManager.GetByKey<EntityFilterType>("block-player");
 
             map.UnitsManager.RegisterComponentHandler<UnitComponentPlayerCharacterController>(
-                x => playerController = x);
+                x => playerController = x, null);
 
             slowdownMultiplier = GameConfig.Config.GetValue<float>("config.combat.slowdown-multiplier");
 
@@ -155,7 +155,7 @@ namespace RalsaNo
             if (showInteract && displayedInteractable == null)
             {
                 SystemsManager.Instance.PanelManager.ShowContextHintsWindow(
-                    interactable.interactableComponent.ActionText);
+                    interactable.interactableComponent.ActionText, 0);
                 displayedInteractable = interactable;
             }
 

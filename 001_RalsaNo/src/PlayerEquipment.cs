@@ -73,7 +73,7 @@ namespace RalsaNo
             var category = SlotCategories.GetOrDefault(slotType);
 
             // The item is taken from the inventory first; unequipping null needs no stock.
-            if(item != null && playerCharacter.Inventory.RemoveItem(item) == 0)
+            if(item != null && playerCharacter.Inventory.RemoveItem(item, 1) == 0)
             {
                 Infrastructure.Utils.LogException("Trying to equip {0} but none in inventory: " + item.Key);
                 return;
@@ -82,7 +82,7 @@ namespace RalsaNo
             {
                 Infrastructure.Utils.LogException("Can't find slot category: " + slotType);
                 if(item != null) {
-                    playerCharacter.Inventory.AddItem(item);
+                    playerCharacter.Inventory.AddItem(item, 1);
                 }
             }
 
@@ -90,7 +90,7 @@ namespace RalsaNo
             // set.
             var existingItem = category.GetItemInSlot(slotIndex);
             if(existingItem != null) {
-                playerCharacter.Inventory.AddItem(existingItem);
+                playerCharacter.Inventory.AddItem(existingItem, 1);
                 ItemUnequipped(existingItem, slotType, slotIndex);
             }
             SetEquipment(item, slotType, slotIndex);
@@ -171,7 +171,7 @@ namespace RalsaNo
             if(category == null)
             {
                 Infrastructure.Utils.LogException("Can't find slot category: " + slotType);
-                playerCharacter.Inventory.AddItem(item);
+                playerCharacter.Inventory.AddItem(item, 1);
             }
 
             category.SetItemInSlot(item, slotIndex);

@@ -30,7 +30,7 @@ namespace RalsaNo
                 PanelManagerScript.OpenYesNoWindow(
                 TextUtils.GetText("windows.yesno.delete-save.title"),
                     TextUtils.GetText("windows.yesno.delete-save.text"),
-                    onClose: (val) =>
+                    null, (val) =>
                     {
                         // Deletes the file first and then removes the card from the list, if that
                         // window exists.

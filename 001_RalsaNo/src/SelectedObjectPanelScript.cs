@@ -279,7 +279,7 @@ namespace RalsaNo
         protected void MoveObjectClicked()
         {
             SystemsManager.Instance.BuildManager.EnterMoveMode(selectedObj);
-            SystemsManager.Instance.PanelManager.ToggleInventoryTwoPanel(this, open: false);
+            SystemsManager.Instance.PanelManager.ToggleInventoryTwoPanel(this);
         }
 
         /// <summary>

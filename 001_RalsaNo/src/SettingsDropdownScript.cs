@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
+using RalsaNo;
 
 /// <summary>
 /// Settings row wrapping a text dropdown; the title text doubles as the dropdown's label.

@@ -3,6 +3,7 @@ using Infrastructure;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using RalsaNo;
 
 /// <summary>
 /// Settings row showing a key binding and letting the player pick a new key.

@@ -1,6 +1,7 @@
 using System;
 using TMPro;
 using UnityEngine;
+using RalsaNo;
 
 /// <summary>
 /// Settings row for a boolean stored in PlayerPrefs as 1 or 0.

@@ -3,6 +3,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.UI;
+using RalsaNo;
 
 /// <summary>
 /// Settings row for a mixer channel's volume with a mute toggle, both in PlayerPrefs.

@@ -58,7 +58,7 @@ namespace RalsaNo
 
             confineCursorToggle.Initialize(SetMouseConfinement, "mouse-confine", true);
             takeoffViewToggle.Initialize(null, "takeoff-view", true);
-            targetMarkerToggle.Initialize(null, "target-marker");
+            targetMarkerToggle.Initialize(null, "target-marker", false);
 
             keyBindButton.Initialize(null, new UnityActions()
             {
@@ -134,7 +134,7 @@ namespace RalsaNo
                 // and locks it in fullscreen.
                 Screen.SetResolution(reso.width, reso.height, val ? FullScreenMode.ExclusiveFullScreen : FullScreenMode.Windowed, reso.refreshRate);
                 // Update others with current res
-                resolutionControl.SetSelectedOption($"{reso.width} x {reso.height}");
+                resolutionControl.SetSelectedOption($"{reso.width} x {reso.height}", $"{reso.width} x {reso.height}");
                 resolutionControl.SetInteractive(!val);
             }, "fullscreen", Screen.fullScreenMode == FullScreenMode.ExclusiveFullScreen, true);
 

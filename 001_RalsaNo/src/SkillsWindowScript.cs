@@ -132,7 +132,7 @@ namespace RalsaNo
                 return;
             }
 
-            skillsManager.GiveUpgradePoint();
+            skillsManager.GiveUpgradePoint(true);
 
             // The level is logged after the point is granted.
             AnalyticsManager.LogGenericEvent("PlayerActions:Skills:UpgradePurchased:Level-" + skillsManager.Level);

@@ -1,5 +1,4 @@
 using Infrastructure;
-using RalsaNo.Factories;
 using System;
 using System.Collections.Generic;
 using System.Linq;

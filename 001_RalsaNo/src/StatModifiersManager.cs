@@ -92,7 +92,7 @@ namespace RalsaNo
 		/// </summary>
 		public float ApplyModifiers(float orig, MapEntity entity, StatModifierType stat, IEnumerable<string> specifiers = null)
 		{
-			if(stat.FormulaType == StatFormulaType.Multiplicative)
+			if(stat.FormulaType == StatFormulaType.Multiplier)
 				return orig * Mathf.Max(0, 1+GetModifiersMultiplierAdditive(entity, stat, specifiers));
 			if(stat.FormulaType == StatFormulaType.Additive)
 				return orig + GetModifiersMultiplierAdditive(entity, stat, specifiers);

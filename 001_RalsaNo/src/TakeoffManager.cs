@@ -298,7 +298,7 @@ namespace RalsaNo
             // Blockers fill every city tile while in the air; TakeoffComplete removes them.
             foreach (var pos in map.CityAreaManager.CityTiles)
             {
-                map.ObjectsManager.AddObject(blockerType.CreateObjectState(pos.ToWorldCenter()));
+                map.ObjectsManager.AddObject(blockerType.CreateObjectState(pos.ToWorldCenter(), 0));
             }
             
             SystemsManager.Instance.MapManager.DisplayedMapScript.FlightDisplay.AnimateTakeoff();

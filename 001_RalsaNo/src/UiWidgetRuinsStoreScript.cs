@@ -74,7 +74,7 @@ namespace RalsaNo
             // position; the loop ends when no charge is left.
             while (storeComponent.DecreaseCharge())
             {
-                var loot = storeComponent.LootSet.GenerateLoot();
+                var loot = storeComponent.LootSet.GenerateLoot(null);
                 PlayerCharacter.Instance.PlayerUnit.MapInstance.LootPickupSystem.AddLoot(loot, PlayerCharacter.Instance.PlayerUnit.CenterPosition);
 
                 SystemsManager.Instance.PanelManager.ClosePanel();

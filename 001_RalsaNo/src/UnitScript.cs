@@ -2,6 +2,7 @@ namespace RalsaNo;
 
 using Infrastructure;
 using UnityEngine;
+using Random = UnityEngine.Random;
 
 public class UnitScript : MapEntityScript, IClickableMapScript
 {

@@ -16,7 +16,7 @@ namespace RalsaNo
 		protected UnityEngine.Events.UnityAction<bool> onValueChanged;
 		protected HoverFromKey hoverComponent;
 
-		public void Initialize(string labelText, bool startValue, UnityEngine.Events.UnityAction<bool> onValueChanged)
+		public void Initialize(string labelText = null, bool startValue = false, UnityEngine.Events.UnityAction<bool> onValueChanged = null)
 		{
 			label.text = labelText;
 			toggle.SetIsOnWithoutNotify(startValue);

@@ -219,6 +219,8 @@ namespace RalsaNo
         /// </summary>
         Inventory MakeCopy();
 
+        bool IsEmpty { get; }
+
         event Action<ItemType, int> onItemCountChanged;
     }
 
