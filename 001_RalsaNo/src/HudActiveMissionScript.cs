@@ -111,7 +111,7 @@ namespace RalsaNo {
 
                 MissionObjectiveBase objective = mission.Objectives[0];
                 var slab = Utils.InstantiateChild(prefab, container);
-                slab.Initialize(objective, false, objectiveClickAction == null ? (Action)null : () => objectiveClickAction(mission, objective));
+                slab.Initialize(objective, false, objectiveClickAction == null ? (UnityEngine.Events.UnityAction)null : () => objectiveClickAction(mission, objective));
 
                 displayedObjectives[objective] = slab;
                 amountDisplayed++;
@@ -151,7 +151,7 @@ namespace RalsaNo {
                 bool complete = missionsSystem.IsObjectiveComplete(mission, i);
 
                 var slab = Utils.InstantiateChild(prefab, container);
-                slab.Initialize(objective, complete, objectiveClickAction == null ? (Action)null : () => objectiveClickAction(mission, objective));
+                slab.Initialize(objective, complete, objectiveClickAction == null ? (UnityEngine.Events.UnityAction)null : () => objectiveClickAction(mission, objective));
 
                 displayedObjectives[objective] = slab;
 

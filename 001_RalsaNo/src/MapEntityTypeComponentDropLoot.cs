@@ -17,7 +17,7 @@ namespace RalsaNo
 		public object DropChanceEntity => this;
 
 		public MapEntityTypeComponentDropLoot(Infrastructure.GameComponentState state, TypeEntity entity, ConfigEntity componentConfig) : base(state, entity, componentConfig) {
-			if (entity.Type is not MapEntityType)
+			if (entity.Type is not RalsaNo.MapEntityType)
 				Debug.LogException(new LoggedException("MapEntityTypeComponentDropLoot did not receive a MapEntityType but " + entity.Type.GetType().Name));
 			// Defaults to a loot set keyed by the entity type's own key.
 			string lootSet = componentConfig.GetValueOrDefault("loot-set", entity.Type.Key);

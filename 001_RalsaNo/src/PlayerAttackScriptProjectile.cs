@@ -1,5 +1,6 @@
 using UnityEngine;
 using Infrastructure;
+using Random = UnityEngine.Random;
 
 namespace RalsaNo
 {

@@ -47,7 +47,7 @@ namespace RalsaNo
         {
             Mesh rangeMesh = this.GetRangeDisplayMesh(metadata);
             Material rangeMat = this.GetRangeDisplayMaterial(metadata);
-            GameObject rangeObj = GameUtils.CreateObjectFromMesh(rangeMesh, "RangeDisplay " + (string)metadata.center, rangeMat, metadata.center.ToVector3(metadata.height), 
+            GameObject rangeObj = GameUtils.CreateObjectFromMesh(rangeMesh, "RangeDisplay " + (string)metadata.center, rangeMat, metadata.center.ToVector3(metadata.height), 0,
                 parent: this.rangeDisplayParentTransform);
             rangeObj.layer = LayerMask.NameToLayer("Overlay");
             return rangeObj;

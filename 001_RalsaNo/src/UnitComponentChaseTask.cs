@@ -45,7 +45,7 @@ namespace RalsaNo
                 // A path is planned only when none is cached. When the target moves, the cached
                 // path is dropped and planned again on the next call.
                 astarResult = Map.JumpPointSearchManager.GetOrCreateCalculator(BlockedTilesFilter)
-                    .GetPath(MapEntity.GridPosition, Target.GetPositions());
+                    .GetPath(MapEntity.GridPosition, Target.GetPositions(), 1);
             }
 
             while (true)

@@ -27,7 +27,7 @@ namespace RalsaNo
             if (astarResult == null)
             {
                 astarResult = Map.JumpPointSearchManager.GetOrCreateCalculator(BlockedTilesFilter)
-                    .GetPath(MapEntity.GridPosition, Destination.ToGridPosition());
+                    .GetPath(MapEntity.GridPosition, Destination.ToGridPosition(), 0);
             }
 
             if (astarResult == null)

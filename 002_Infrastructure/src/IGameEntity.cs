@@ -1,0 +1,7 @@
+namespace Infrastructure
+{
+    public interface IGameEntity
+    {
+        uint EntityId { get; }
+    }
+}

@@ -1,0 +1,294 @@
+// Stand-in of the Unity engine (not the engine): Input and KeyCode. Nothing is pressed unless a caller sets it.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    /// <summary>Keyboard keys and mouse buttons, with Unity's values.</summary>
+    public enum KeyCode
+    {
+        None = 0,
+        Backspace = 8,
+        Tab = 9,
+        Clear = 12,
+        Return = 13,
+        Pause = 19,
+        Escape = 27,
+        Space = 32,
+        Exclaim = 33,
+        DoubleQuote = 34,
+        Hash = 35,
+        Dollar = 36,
+        Percent = 37,
+        Ampersand = 38,
+        Quote = 39,
+        LeftParen = 40,
+        RightParen = 41,
+        Asterisk = 42,
+        Plus = 43,
+        Comma = 44,
+        Minus = 45,
+        Period = 46,
+        Slash = 47,
+        Alpha0 = 48,
+        Alpha1 = 49,
+        Alpha2 = 50,
+        Alpha3 = 51,
+        Alpha4 = 52,
+        Alpha5 = 53,
+        Alpha6 = 54,
+        Alpha7 = 55,
+        Alpha8 = 56,
+        Alpha9 = 57,
+        Colon = 58,
+        Semicolon = 59,
+        Less = 60,
+        Equals = 61,
+        Greater = 62,
+        Question = 63,
+        At = 64,
+        LeftBracket = 91,
+        Backslash = 92,
+        RightBracket = 93,
+        Caret = 94,
+        Underscore = 95,
+        BackQuote = 96,
+        A = 97,
+        B = 98,
+        C = 99,
+        D = 100,
+        E = 101,
+        F = 102,
+        G = 103,
+        H = 104,
+        I = 105,
+        J = 106,
+        K = 107,
+        L = 108,
+        M = 109,
+        N = 110,
+        O = 111,
+        P = 112,
+        Q = 113,
+        R = 114,
+        S = 115,
+        T = 116,
+        U = 117,
+        V = 118,
+        W = 119,
+        X = 120,
+        Y = 121,
+        Z = 122,
+        LeftCurlyBracket = 123,
+        Pipe = 124,
+        RightCurlyBracket = 125,
+        Tilde = 126,
+        Delete = 127,
+        Keypad0 = 256,
+        Keypad1 = 257,
+        Keypad2 = 258,
+        Keypad3 = 259,
+        Keypad4 = 260,
+        Keypad5 = 261,
+        Keypad6 = 262,
+        Keypad7 = 263,
+        Keypad8 = 264,
+        Keypad9 = 265,
+        KeypadPeriod = 266,
+        KeypadDivide = 267,
+        KeypadMultiply = 268,
+        KeypadMinus = 269,
+        KeypadPlus = 270,
+        KeypadEnter = 271,
+        KeypadEquals = 272,
+        UpArrow = 273,
+        DownArrow = 274,
+        RightArrow = 275,
+        LeftArrow = 276,
+        Insert = 277,
+        Home = 278,
+        End = 279,
+        PageUp = 280,
+        PageDown = 281,
+        F1 = 282,
+        F2 = 283,
+        F3 = 284,
+        F4 = 285,
+        F5 = 286,
+        F6 = 287,
+        F7 = 288,
+        F8 = 289,
+        F9 = 290,
+        F10 = 291,
+        F11 = 292,
+        F12 = 293,
+        F13 = 294,
+        F14 = 295,
+        F15 = 296,
+        Numlock = 300,
+        CapsLock = 301,
+        ScrollLock = 302,
+        RightShift = 303,
+        LeftShift = 304,
+        RightControl = 305,
+        LeftControl = 306,
+        RightAlt = 307,
+        LeftAlt = 308,
+        RightCommand = 309,
+        RightApple = 309,
+        LeftCommand = 310,
+        LeftApple = 310,
+        LeftWindows = 311,
+        RightWindows = 312,
+        AltGr = 313,
+        Help = 315,
+        Print = 316,
+        SysReq = 317,
+        Break = 318,
+        Menu = 319,
+        Mouse0 = 323,
+        Mouse1 = 324,
+        Mouse2 = 325,
+        Mouse3 = 326,
+        Mouse4 = 327,
+        Mouse5 = 328,
+        Mouse6 = 329,
+        JoystickButton0 = 330,
+        JoystickButton1 = 331,
+        JoystickButton2 = 332,
+        JoystickButton3 = 333,
+        JoystickButton4 = 334,
+        JoystickButton5 = 335,
+        JoystickButton6 = 336,
+        JoystickButton7 = 337,
+        JoystickButton8 = 338,
+        JoystickButton9 = 339,
+        JoystickButton10 = 340,
+        JoystickButton11 = 341,
+        JoystickButton12 = 342,
+        JoystickButton13 = 343,
+        JoystickButton14 = 344,
+        JoystickButton15 = 345,
+        JoystickButton16 = 346,
+        JoystickButton17 = 347,
+        JoystickButton18 = 348,
+        JoystickButton19 = 349,
+    }
+
+    /// <summary>
+    /// Keyboard and mouse state. There is no device: keys, mouse buttons, the mouse position and the scroll delta are
+    /// whatever a caller of the stand-in set with SetKey, SetMouseButton, SetMousePosition and SetMouseScrollDelta.
+    /// A key is "down" in the frame where it is held and was not held at the end of the previous frame.
+    /// </summary>
+    public static class Input
+    {
+        private static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
+        private static readonly HashSet<KeyCode> heldLastFrame = new HashSet<KeyCode>();
+        private static Vector3 m_MousePosition;
+        private static Vector3 mousePositionLastFrame;
+        private static Vector2 m_MouseScrollDelta;
+
+        public static Vector3 mousePosition => m_MousePosition;
+
+        /// <summary>Scroll of this frame; reset after each frame.</summary>
+        public static Vector2 mouseScrollDelta => m_MouseScrollDelta;
+
+        public static bool anyKey => held.Count > 0;
+
+        public static bool anyKeyDown
+        {
+            get
+            {
+                foreach (KeyCode key in held)
+                {
+                    if (!heldLastFrame.Contains(key))
+                    {
+                        return true;
+                    }
+                }
+                return false;
+            }
+        }
+
+        public static bool GetKey(KeyCode key) => held.Contains(key);
+
+        public static bool GetKeyDown(KeyCode key) => held.Contains(key) && !heldLastFrame.Contains(key);
+
+        public static bool GetKeyUp(KeyCode key) => !held.Contains(key) && heldLastFrame.Contains(key);
+
+        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
+
+        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
+
+        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
+
+        /// <summary>
+        /// The default Unity axes: "Mouse X"/"Mouse Y" (mouse movement since the last frame, times 0.1),
+        /// "Mouse ScrollWheel" (scroll times 0.1), "Horizontal"/"Vertical" (arrow keys and WASD); other names are 0.
+        /// </summary>
+        public static float GetAxis(string axisName)
+        {
+            switch (axisName)
+            {
+                case "Mouse X":
+                    return (m_MousePosition.x - mousePositionLastFrame.x) * 0.1f;
+                case "Mouse Y":
+                    return (m_MousePosition.y - mousePositionLastFrame.y) * 0.1f;
+                case "Mouse ScrollWheel":
+                    return m_MouseScrollDelta.y * 0.1f;
+                case "Horizontal":
+                    return KeyAxis(KeyCode.RightArrow, KeyCode.D) - KeyAxis(KeyCode.LeftArrow, KeyCode.A);
+                case "Vertical":
+                    return KeyAxis(KeyCode.UpArrow, KeyCode.W) - KeyAxis(KeyCode.DownArrow, KeyCode.S);
+                default:
+                    return 0f;
+            }
+        }
+
+        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
+
+        private static float KeyAxis(KeyCode a, KeyCode b) => held.Contains(a) || held.Contains(b) ? 1f : 0f;
+
+        /// <summary>Presses or releases a key (stand-in control).</summary>
+        public static void SetKey(KeyCode key, bool pressed)
+        {
+            if (pressed)
+            {
+                held.Add(key);
+            }
+            else
+            {
+                held.Remove(key);
+            }
+        }
+
+        /// <summary>Presses or releases a mouse button: 0 left, 1 right, 2 middle (stand-in control).</summary>
+        public static void SetMouseButton(int button, bool pressed) => SetKey(KeyCode.Mouse0 + button, pressed);
+
+        /// <summary>Moves the mouse, in screen pixels (stand-in control).</summary>
+        public static void SetMousePosition(Vector3 position)
+        {
+            m_MousePosition = position;
+        }
+
+        /// <summary>Scrolls for the coming frame (stand-in control).</summary>
+        public static void SetMouseScrollDelta(Vector2 delta)
+        {
+            m_MouseScrollDelta = delta;
+        }
+
+        /// <summary>Releases every key and button.</summary>
+        public static void ReleaseAll()
+        {
+            held.Clear();
+        }
+
+        /// <summary>Called by the stand-in after every frame: what is held now is what was held "last frame".</summary>
+        internal static void EndFrame()
+        {
+            heldLastFrame.Clear();
+            heldLastFrame.UnionWith(held);
+            mousePositionLastFrame = m_MousePosition;
+            m_MouseScrollDelta = Vector2.zero;
+        }
+    }
+}

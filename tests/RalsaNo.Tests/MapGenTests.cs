@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Infrastructure;
+using RalsaNo;
+using Xunit;
+
+namespace RalsaNo.Tests
+{
+    /// <summary>
+    /// Map generation from configs made here, and the Dijkstra path calculator.
+    /// </summary>
+    public class MapGenTests
+    {
+        /// <summary>
+        /// A config entity with the given children, as the config loader builds them (JSON numbers
+        /// come as long or double).
+        /// </summary>
+        private static ConfigEntity Entity(string path, params (string key, object value)[] children)
+        {
+            var entity = new ConfigEntity(path.Substring(path.LastIndexOf('.') + 1), path);
+            foreach (var child in children)
+            {
+                entity.SetChild(child.key, child.value);
+            }
+            return entity;
+        }
+
+        private static ConfigEntity IslandsStep(string path)
+        {
+            return Entity(path,
+                ("class", "TileMapGenVoronoiIslandsMap"), ("result", "terrain-ids"), ("islandsmap", "islands"),
+                ("terrain", "ground"), ("edgeterrain", "ground"),
+                ("island-size", 8L), ("city-radius", 4L), ("extra-passage-chance", 0.5));
+        }
+
+        /// <summary>
+        /// Runs the steps, reseeding first, and returns the generator with its data.
+        /// </summary>
+        private static TileBasedMapGenerator Generate(ConfigEntity steps, int seed, List<Type> layers, TypesManager typesManager, Action<TileBasedMapGenerator> setData = null)
+        {
+            UnityEngine.Random.InitState(seed);
+            var generator = new TileBasedMapGenerator(Entity("mapgen.test", ("steps", steps)), 40, layers, typesManager);
+            setData?.Invoke(generator);
+            return generator.GenerateMap();
+        }
+
+        /// <summary>
+        /// Only the infrastructure step: no game data needed. Every tile gets a terrain id the
+        /// mapper knows, the map centre is on the city island, every walkable tile can be reached
+        /// from it, and the same seed gives the same map.
+        /// </summary>
+        [Fact]
+        public void IslandsStepCoversEveryTileAndRepeatsForTheSameSeed()
+        {
+            var steps = Entity("mapgen.test.steps", ("islands", IslandsStep("mapgen.test.steps.islands")));
+            var layers = new List<Type> { typeof(MapGenTerrainsFromIds) };
+            var first = Generate(steps, 11, layers, null);
+            var second = Generate(steps, 11, layers, null);
+
+            var terrainIds = first.GetData<int[,]>("terrain-ids");
+            var known = first.Terrains.GetAllMappings().Select(x => x.Value).ToHashSet();
+            Assert.Equal(40, terrainIds.GetLength(0));
+            Assert.Equal(40, terrainIds.GetLength(1));
+            Assert.All(terrainIds.Cast<int>(), id => Assert.Contains(id, known));
+            Assert.Equal(terrainIds, second.GetData<int[,]>("terrain-ids"));
+
+            var state = first.GetData<IslandsMap.State>("islands");
+            Assert.Equal(state.tileIslands, second.GetData<IslandsMap.State>("islands").tileIslands);
+            var islands = new IslandsMap(state);
+            Assert.Equal(IslandsMap.CityIslandId, islands.GetTileIsland(20, 20));
+            Assert.True(islands.HighestIslandId > 2);
+
+            var blocked = new bool[40, 40];
+            for (int x = 0; x < 40; x++)
+                for (int y = 0; y < 40; y++)
+                    blocked[x, y] = islands.GetTileIsland(x, y) == 0;
+            var paths = new DijkstraPathCalculator(new GridPosition(40, 40), new[] { new GridPosition(20, 20) }, blocked);
+            for (int x = 0; x < 40; x++)
+                for (int y = 0; y < 40; y++)
+                    Assert.True(blocked[x, y] || paths.GetDistanceMultiplied(x, y) != int.MaxValue, $"({x}, {y}) cut off");
+            Assert.All(islands.GetDistances(IslandsMap.CityIslandId).Skip(1), d => Assert.True(d >= 0));
+        }
+
+        /// <summary>
+        /// The whole chain on a started game: islands, the city map built from them, and the
+        /// starting city. Needs the game's data set (terrain "ground", map objects
+        /// "commandcenter" and "citytile") and the stand-in runtime that lets SystemsManager start
+        /// outside Unity.
+        /// </summary>
+        [Fact]
+        public void GeneratedMapHasTerrainEverywhereAndTheCityAtTheCentre()
+        {
+            var systems = new UnityEngine.GameObject("Systems").AddComponent<SystemsManager>();
+            new NewGameStarter().StartNewGame(systems);
+            var genParams = systems.MapManager.CityMap.GenParams;
+
+            var steps = Entity("mapgen.test.steps",
+                ("islands", IslandsStep("mapgen.test.steps.islands")),
+                ("map", Entity("mapgen.test.steps.map",
+                    ("class", "MapGenTerrainsFromIds"), ("terrain-ids", "terrain-ids"), ("result", TileBasedMapGenerator.MapResultName),
+                    ("islandsmap", "islands"), ("paramsname", "dist-config"))),
+                ("city", Entity("mapgen.test.steps.city",
+                    ("class", "MapGenAddStartingCity"), ("mapname", TileBasedMapGenerator.MapResultName), ("distance", 0L), ("steps", 0L),
+                    ("objects", Entity("mapgen.test.steps.city.objects",
+                        ("cc", Entity("mapgen.test.steps.city.objects.cc", ("object", "commandcenter"), ("position", new List<object> { 0L, 0L }))))))));
+            var layers = new List<Type> { typeof(MapGenTerrainsFromIds) };
+            Func<int, MapInstance> generate = seed => (MapInstance)Generate(steps, seed, layers, TypesManager.Instance, g => g.SetData("dist-config", genParams))
+                .mapData[TileBasedMapGenerator.MapResultName];
+
+            var map = generate(5);
+            var terrains = new string[map.Size.x, map.Size.y];
+            for (int x = 0; x < map.Size.x; x++)
+                for (int y = 0; y < map.Size.y; y++)
+                    terrains[x, y] = map.GetTerrainIntile(x, y)?.Key;
+            Assert.All(terrains.Cast<string>(), key => Assert.Equal("ground", key));
+
+            var commandCenterType = TypesManager.Instance.GetByKey<MapObjectType>("commandcenter");
+            var commandCenter = Assert.Single(map.ObjectsManager.GetObjectsOfType(commandCenterType));
+            var quadCenter = map.QuadManager.GetQuadCenter(NumericConstants.CityCenterQuad.x, NumericConstants.CityCenterQuad.y);
+            Assert.Equal(new MapObjectPositionCalc(quadCenter, commandCenterType.Size, commandCenter.Rotation, true).center, commandCenter.CenterPosition);
+            Assert.Equal(IslandsMap.CityIslandId, map.IslandsMap.GetTileIsland(commandCenter.BotLeft.x, commandCenter.BotLeft.y));
+
+            var islandsFirst = map.IslandsMap.islandConnectionPoints;
+            var again = generate(5);
+            Assert.Equal(islandsFirst, again.IslandsMap.islandConnectionPoints);
+        }
+
+        [Fact]
+        public void PathGoesAroundABlockedTile()
+        {
+            var blocked = new bool[5, 5];
+            blocked[2, 2] = true;
+            var paths = new DijkstraPathCalculator(new GridPosition(5, 5), new[] { new GridPosition(4, 2) }, blocked);
+
+            // Straight would be 400; round the block without cutting its corners: a diagonal, two
+            // straight steps and a diagonal.
+            Assert.Equal(141 + 100 + 100 + 141, paths.GetDistanceMultiplied(0, 2));
+            var route = new List<GridPosition>();
+            for (var pos = new GridPosition(0, 2); pos != null; pos = paths.GetParent(pos.x, pos.y))
+                route.Add(pos);
+            Assert.Equal(new GridPosition(4, 2), route.Last());
+            Assert.Equal(5, route.Count);
+            Assert.DoesNotContain(new GridPosition(2, 2), route);
+        }
+
+        [Fact]
+        public void NoPathWhenWalledIn()
+        {
+            var blocked = new bool[5, 5];
+            foreach (var pos in new GridPosition(1, 1).GetNeighbors(1.5f, false))
+                blocked[pos.x, pos.y] = true;
+            var paths = new DijkstraPathCalculator(new GridPosition(5, 5), new[] { new GridPosition(4, 4) }, blocked);
+
+            Assert.Equal(int.MaxValue, paths.GetDistanceMultiplied(1, 1));
+            Assert.Null(paths.GetParent(1, 1));
+            Assert.NotEqual(int.MaxValue, paths.GetDistanceMultiplied(3, 3));
+        }
+    }
+}

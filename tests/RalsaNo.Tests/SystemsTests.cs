@@ -1,0 +1,93 @@
+using System.Linq;
+using Infrastructure;
+using RalsaNo;
+using Xunit;
+
+namespace RalsaNo.Tests
+{
+    /// <summary>
+    /// Global storage, carts and healing, run through the game's own systems on a new game
+    /// started by NewGameStarter. They need the game's data set ("commandcenter", "citytile",
+    /// "roadtile" and a production building with an output and an input) and the stand-in
+    /// runtime that lets SystemsManager start outside Unity.
+    /// </summary>
+    public class SystemsTests
+    {
+        private static SystemsManager StartGame()
+        {
+            var systems = new UnityEngine.GameObject("Systems").AddComponent<SystemsManager>();
+            new NewGameStarter().StartNewGame(systems);
+            return systems;
+        }
+
+        private static void Tick(SystemsManager systems, float seconds)
+        {
+            var map = systems.MapManager.CityMap;
+            for (float t = 0; t < seconds; t += 0.1f)
+            {
+                map.Simulate(0.1f, 0.1f);
+            }
+        }
+
+        [Fact]
+        public void FreeBuildingIsBuiltWithoutItsCost()
+        {
+            var systems = StartGame();
+            var map = systems.MapManager.CityMap;
+            var construction = TypesManager.GetByKey<ConstructionType>(ConfigConstants.ObjectRails);
+            var before = GameUtils.SharedInventory.MakeCopy();
+
+            systems.GlobalStorageSystem.AddFreeBuilding(construction, 1);
+            var built = systems.BuildManager.BuildObject(construction, map, map.CityAreaManager.CityTiles.First().ToWorldCenter(), 0, false);
+
+            Assert.NotNull(built);
+            Assert.Equal(0, systems.GlobalStorageSystem.GetFreeBuildingsAmount(construction));
+            Assert.True(GameUtils.SharedInventory.HasInventory(before));
+        }
+
+        [Fact]
+        public void CartCarriesItemsAlongRailToOtherBuilding()
+        {
+            var systems = StartGame();
+            var map = systems.MapManager.CityMap;
+            var producer = map.ObjectsManager.GetAllComponentsOfType<IOutputInventory>().First(x => !x.IsStorage).MapObject;
+            var receiver = map.ObjectsManager.GetAllComponentsOfType<IInputInventory>().First(x => x.MapObject != producer);
+            var item = producer.GetComponentOfType<IOutputInventory>().OutputInventory.Items.First().ItemType;
+            var before = receiver.InputInventory.GetItemCount(item);
+
+            // Rails from the tile next to the producer to the tile next to the receiver.
+            var start = producer.GetClosestPosition(receiver.MapObject.CenterPosition.ToGridPosition()) + new GridPosition(0, -1);
+            var end = receiver.MapObject.GetClosestPosition(start) + new GridPosition(0, -1);
+            var rails = new System.Collections.Generic.List<GridPosition>();
+            for (int x = start.x; x != end.x; x += end.x > start.x ? 1 : -1)
+            {
+                rails.Add(new GridPosition(x, start.y));
+            }
+            rails.Add(new GridPosition(end.x, start.y));
+            new RoadBuilder(map, systems.BuildManager).BuildRails(rails, TypesManager.GetByKey<ConstructionType>(ConfigConstants.ObjectRails));
+            map.TransportSystem.InputOutputManager.AddSlot(producer, rails.First(), item, true, 0);
+            map.TransportSystem.InputOutputManager.AddSlot(receiver.MapObject, rails.Last());
+
+            Tick(systems, 30f);
+
+            Assert.True(receiver.InputInventory.GetItemCount(item) > before);
+        }
+
+        [Fact]
+        public void HealthRestoresInsideCityNotOutside()
+        {
+            var systems = StartGame();
+            var map = systems.MapManager.CityMap;
+            var healths = map.ObjectsManager.GetAllComponentsOfType<MapEntityComponentHealth>().Where(x => x.HealPerSecond > 0).ToArray();
+            var inside = healths.First(x => map.CityAreaManager.IsCityTile(x.MapEntity.CenterPosition.ToGridPosition()));
+            var outside = healths.First(x => !map.CityAreaManager.IsCityTile(x.MapEntity.CenterPosition.ToGridPosition()));
+            inside.SetHealthPercent(0.5f);
+            outside.SetHealthPercent(0.5f);
+
+            map.HealthRestoreSystem.Simulate(1f, 1f);
+
+            Assert.True(inside.HealthPercent > 0.5f);
+            Assert.Equal(0.5f, outside.HealthPercent);
+        }
+    }
+}
