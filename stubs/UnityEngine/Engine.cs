@@ -29,7 +29,7 @@ namespace UnityEngine.StandIn
     public static class Engine
     {
         /// <summary>How deep the stand-in fills null serialized references with blank child objects.</summary>
-        public const int FillDepth = 3;
+        public const int FillDepth = 5;
 
         private static readonly List<GameObject> sceneObjects = new List<GameObject>();
         private static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
@@ -84,7 +84,8 @@ namespace UnityEngine.StandIn
         /// <summary>
         /// Makes a scene root object holding the given components (it has a RectTransform). Its serialized reference
         /// fields (public or [SerializeField], of type GameObject, Transform or a component) that are null get blank
-        /// child objects holding that type, to <see cref="FillDepth"/> levels; arrays and lists stay empty.
+        /// child objects holding that type, to <see cref="FillDepth"/> levels; null arrays and lists become empty and null
+        /// asset fields (material, sprite...) get blank placeholder assets.
         /// Inside a scene builder, filling, Awake and OnEnable wait until the builder returns, so the builder can set
         /// references between its roots first; outside one they happen at once.
         /// </summary>
@@ -800,13 +801,11 @@ namespace UnityEngine.StandIn
         /// Gives each null serialized reference field of the component (GameObject, Transform or a concrete component type,
         /// declared in the game's classes) a blank child object holding that type; a field whose name says "prefab" gets a
         /// blank prefab instead. The new components are filled the same way, down to <see cref="FillDepth"/> levels.
+        /// A null serialized array or list becomes an empty one, as Unity's deserialization leaves it, and a null
+        /// serialized asset field (material, sprite, audio mixer...) a blank placeholder asset.
         /// </summary>
         private static void FillReferences(Component component, int depth)
         {
-            if (depth >= FillDepth)
-            {
-                return;
-            }
             GameObject holder = component.gameObject;
             for (Type t = component.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
             {
@@ -817,6 +816,24 @@ namespace UnityEngine.StandIn
                         continue;
                     }
                     Type fieldType = field.FieldType;
+                    if ((fieldType.IsArray || (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>)))
+                        && field.GetValue(component) == null)
+                    {
+                        field.SetValue(component, fieldType.IsArray ? Array.CreateInstance(fieldType.GetElementType(), 0) : Activator.CreateInstance(fieldType));
+                        continue;
+                    }
+                    if (typeof(Object).IsAssignableFrom(fieldType) && fieldType != typeof(GameObject) && !typeof(Component).IsAssignableFrom(fieldType))
+                    {
+                        if (!(field.GetValue(component) is Object asset && asset) && !fieldType.IsAbstract)
+                        {
+                            field.SetValue(component, CreatePlaceholderAsset(fieldType, field.Name));
+                        }
+                        continue;
+                    }
+                    if (depth >= FillDepth)
+                    {
+                        continue;
+                    }
                     bool isGameObject = fieldType == typeof(GameObject);
                     bool isComponent = typeof(Component).IsAssignableFrom(fieldType);
                     if (!isGameObject && !isComponent)

@@ -93,6 +93,22 @@ namespace UnityEngine
         {
         }
 
+        private static Texture2D white;
+
+        /// <summary>Unity's built-in 4x4 white texture, which UI graphics draw with when they are given none.</summary>
+        public static Texture2D whiteTexture
+        {
+            get
+            {
+                if (white == null)
+                {
+                    white = new Texture2D(4, 4) { name = "UnityWhite" };
+                    white.Fill(Color.white);
+                }
+                return white;
+            }
+        }
+
         /// <summary>Uploads the pixels to the graphics card; there is none, the pixels are already in use.</summary>
         public void Apply()
         {

@@ -22,10 +22,10 @@ namespace UnityEngine.UI
         /// <summary>Whether the element can be hit by pointer raycasts (and so block clicks).</summary>
         public virtual bool raycastTarget { get; set; } = true;
 
-        /// <summary>The texture the element draws with; none for the plain graphic.</summary>
+        /// <summary>The texture the element draws with; the white texture for the plain graphic.</summary>
         public virtual Texture mainTexture
         {
-            get { return null; }
+            get { return Texture2D.whiteTexture; }
         }
     }
 
@@ -51,7 +51,7 @@ namespace UnityEngine.UI
 
         public override Texture mainTexture
         {
-            get { return texture; }
+            get { return texture ?? Texture2D.whiteTexture; }
         }
     }
 

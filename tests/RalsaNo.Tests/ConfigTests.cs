@@ -91,6 +91,8 @@ namespace RalsaNo.Tests
         public void TypesAreCreatedFromTheirSectionAndFoundByKey()
         {
             LoadConfig();
+            // As NewGameStarter does, the start config is read before the types are built.
+            Assert.Equal("test-biome", GameConfig.Config.GetChild("config.gamestart").GetValue<string>("biome"));
             var typesManager = new TypesManager(new TypeIdsManager(new TypeIdsManagerState()));
             TypesManager.SetInstance(typesManager);
 

@@ -53,7 +53,7 @@ namespace RalsaNo.Tests
         public void PositionArithmetic()
         {
             Assert.Equal(new GridPosition(3, -1), new GridPosition(1, 1) + new GridPosition(2, -2));
-            Assert.Equal(new GridPosition(2, 4), (new GridPosition(3, 3) - GridPosition.One) * 2);
+            Assert.Equal(new GridPosition(4, 2), (new GridPosition(3, 2) - GridPosition.One) * 2);
             Assert.Equal(new WorldPosition(1f, 1.5f), (new WorldPosition(3f, 4f) - new WorldPosition(1f, 1f)) / 2f);
             Assert.Equal(25f, new WorldPosition(3f, 4f).GetDistanceSquared(WorldPosition.Zero));
         }

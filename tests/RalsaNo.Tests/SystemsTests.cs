@@ -34,7 +34,7 @@ namespace RalsaNo.Tests
         {
             var systems = StartGame();
             var map = systems.MapManager.CityMap;
-            var construction = TypesManager.GetByKey<ConstructionType>(ConfigConstants.ObjectRails);
+            var construction = TypesManager.Instance.GetByKey<ConstructionType>(ConfigConstants.ObjectRails);
             var before = GameUtils.SharedInventory.MakeCopy();
 
             systems.GlobalStorageSystem.AddFreeBuilding(construction, 1);
@@ -64,7 +64,7 @@ namespace RalsaNo.Tests
                 rails.Add(new GridPosition(x, start.y));
             }
             rails.Add(new GridPosition(end.x, start.y));
-            new RoadBuilder(map, systems.BuildManager).BuildRails(rails, TypesManager.GetByKey<ConstructionType>(ConfigConstants.ObjectRails));
+            new RoadBuilder(map, systems.BuildManager).BuildRails(rails, TypesManager.Instance.GetByKey<ConstructionType>(ConfigConstants.ObjectRails));
             map.TransportSystem.InputOutputManager.AddSlot(producer, rails.First(), item, true, 0);
             map.TransportSystem.InputOutputManager.AddSlot(receiver.MapObject, rails.Last());
 
