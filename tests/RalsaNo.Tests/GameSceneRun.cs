@@ -1,0 +1,38 @@
+using RalsaNo.Host;
+using UnityEngine.StandIn;
+using Xunit;
+
+// The game keeps its systems in singletons, so tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace RalsaNo.Tests
+{
+    /// <summary>
+    /// Starts a scene through the host's own scene builders, as `dotnet run --project host` does.
+    /// </summary>
+    public static class GameSceneRun
+    {
+        /// <summary>
+        /// Loads GameScene on a fresh stand-in runtime and runs frames until the new game's systems
+        /// are initialized; returns the game's SystemsManager.
+        /// </summary>
+        public static SystemsManager StartGameScene()
+        {
+            Load("GameScene");
+            for (int i = 0; i < 30 && SystemsManager.Instance?.MapManager?.CityMap == null; i++)
+            {
+                Engine.Frame();
+            }
+            Assert.NotNull(SystemsManager.Instance.MapManager.CityMap);
+            return SystemsManager.Instance;
+        }
+
+        public static void Load(string scene)
+        {
+            Engine.Reset();
+            Scenes.Register();
+            Engine.RunInitializeOnLoadMethods(typeof(SystemsManager).Assembly);
+            Engine.LoadScene(scene);
+        }
+    }
+}
