@@ -28,6 +28,8 @@ namespace RalsaNo.Host
         private static void BuildTitleScene()
         {
             Engine.CreateRoot<TitleScreenMenuScript>("TitleMenu");
+            // The scene's camera; the audio manager moves its listener off it.
+            Engine.CreateRoot("Main Camera", typeof(Camera), typeof(AudioListener)).tag = "MainCamera";
             CreateRefSetter("windows-parent");
             CreateRefSetter("hover-parent");
             Engine.CreateRoot<EventSystem>("EventSystem");
@@ -36,12 +38,26 @@ namespace RalsaNo.Host
         private static void BuildGameScene()
         {
             var systemsManager = Engine.CreateRoot<SystemsManager>("SystemsManager");
-            Engine.CreateRoot<GameSceneStartScript>("GameSceneStart").systemsManager = systemsManager;
+            var gameSceneStart = Engine.CreateRoot<GameSceneStartScript>("GameSceneStart");
+            gameSceneStart.systemsManager = systemsManager;
 
-            var mainCamera = Engine.CreateRoot("Main Camera", typeof(Camera), typeof(CameraScript));
+            // The loading screen that both the start script and SystemsManager switch.
+            var loadingPanel = Engine.CreateRoot<Infrastructure.LoadingScreenScript>("LoadingPanel").gameObject;
+            SetField(systemsManager, "loadingPanel", loadingPanel);
+            SetField(gameSceneStart, "loadingPanel", loadingPanel);
+
+            // The player mech prefab that the player-character unit's display names carries the
+            // player's script, as the editor's prefab did.
+            Resources.Load<PlayerCharacterScript>("Prefabs/Units/PlayerMech");
+
+            var mainCamera = Engine.CreateRoot("Main Camera", typeof(Camera), typeof(AudioListener), typeof(CameraScript));
             mainCamera.tag = "MainCamera";
+            // The scene's camera looks down on the map at an angle.
+            mainCamera.transform.eulerAngles = new Vector3(50f, 0f, 0f);
             SetField(systemsManager, "cameraScript", mainCamera.GetComponent<CameraScript>());
-            Engine.CreateRoot("Minimap Camera", typeof(Camera)).tag = "MinimapCam";
+            var minimapCamera = Engine.CreateRoot("Minimap Camera", typeof(Camera), typeof(MinimapCameraScript));
+            minimapCamera.tag = "MinimapCam";
+            SetField(systemsManager, "minimapCameraScript", minimapCamera.GetComponent<MinimapCameraScript>());
 
             // The windows parent's first child is the container of the two-window panels.
             var windowsParent = CreateRefSetter("windows-parent");

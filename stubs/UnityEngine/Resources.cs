@@ -20,7 +20,8 @@ namespace UnityEngine
     /// Loads assets by path from the game's Resources folder (StandIn.Engine.ResourcesPath, by default the
     /// "Resources" folder beside the running program).
     /// A TextAsset is read from the file path + ".json", ".txt", ".bytes" (or other text extensions), or the exact name;
-    /// null when there is no such file. Every other asset is missing art here: a blank placeholder of the asked type,
+    /// null when there is no such file. Every other asset is missing art here: a blank placeholder of the asked type
+    /// (numbered variants aside, see IsNumberedVariant),
     /// the same object for the same path; for a component type, a prefab game object holding that component.
     /// </summary>
     public static class Resources
@@ -37,6 +38,10 @@ namespace UnityEngine
 
         public static Object Load(string path, Type systemTypeInstance)
         {
+            if (systemTypeInstance != typeof(TextAsset) && IsNumberedVariant(path))
+            {
+                return null;
+            }
             if (systemTypeInstance == typeof(TextAsset) || systemTypeInstance == typeof(Object))
             {
                 TextAsset text = LoadText(path);
@@ -60,6 +65,23 @@ namespace UnityEngine
                 return component;
             }
             return LoadOtherAsset(path, systemTypeInstance);
+        }
+
+        /// <summary>
+        /// The stand-in holds one asset per name: a name that ends in a number of 2 or more right after a letter
+        /// ("edge2") is a further variant of an asset, which the missing art does not have, so such a load finds
+        /// nothing, as code probing for variants expects.
+        /// </summary>
+        private static bool IsNumberedVariant(string path)
+        {
+            string name = Path.GetFileName(path);
+            int digits = name.Length;
+            while (digits > 0 && char.IsDigit(name[digits - 1]))
+            {
+                digits--;
+            }
+            return digits > 0 && digits < name.Length && char.IsLetter(name[digits - 1])
+                && int.TryParse(name.Substring(digits), out int number) && number >= 2;
         }
 
         private static TextAsset LoadText(string path)

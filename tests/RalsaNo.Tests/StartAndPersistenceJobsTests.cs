@@ -1,0 +1,361 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using Infrastructure;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+namespace RalsaNo.Tests
+{
+    /// <summary>
+    /// Saves and PlayerPrefs of the test run go to a fresh temporary folder (read by
+    /// Application.persistentDataPath on first use), never to the player's own folder.
+    /// </summary>
+    internal static class TestDataFolder
+    {
+        [ModuleInitializer]
+        internal static void Use()
+        {
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("RALSANO_DATA_PATH")))
+            {
+                Environment.SetEnvironmentVariable("RALSANO_DATA_PATH", Path.Combine(Path.GetTempPath(), "RalsaNo.Tests-" + Guid.NewGuid().ToString("N")));
+            }
+        }
+    }
+
+    /// <summary>
+    /// Start-up, persistence and meta jobs (JOBS.md 1-8, 36-38): boot, title menu, new game from
+    /// the menu or from GameScene, the simulation clock, quick/window/auto/ironman saves,
+    /// key rebinding, the game menu and quitting, analytics.
+    /// </summary>
+    public class StartAndPersistenceJobsTests
+    {
+        public StartAndPersistenceJobsTests()
+        {
+            // Every test starts with no saves and no stored settings.
+            foreach (var file in Directory.GetFiles(Application.persistentDataPath, "*.game"))
+            {
+                File.Delete(file);
+            }
+            PlayerPrefs.DeleteAll();
+            KeyBindingUtils.ResetKeys();
+        }
+
+        private static string SavePath(string fileName) => Path.Combine(Application.persistentDataPath, fileName);
+
+        private static T Find<T>() where T : Component =>
+            Engine.SceneGameObjects.Select(go => go.GetComponent<T>()).FirstOrDefault(c => c != null);
+
+        /// <summary>The serialized child the scene data gave a script, found by its field name.</summary>
+        private static T Child<T>(Component owner, string fieldName) where T : Component =>
+            owner.transform.Find(fieldName).GetComponent<T>();
+
+        private static void Click(Component target)
+        {
+            var click = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+            ((IPointerClickHandler)target).OnPointerClick(click);
+        }
+
+        private static void PressKey(KeyCode key)
+        {
+            Input.SetKey(key, true);
+            Engine.Frame();
+            Input.SetKey(key, false);
+            Engine.Frame();
+        }
+
+        /// <summary>Runs frames until a new SystemsManager (not <paramref name="previous"/>) has a city map.</summary>
+        private static SystemsManager RunUntilGameStarted(SystemsManager previous = null)
+        {
+            for (int i = 0; i < 30 && (SystemsManager.Instance == null || SystemsManager.Instance == previous || SystemsManager.Instance.MapManager?.CityMap == null); i++)
+            {
+                Engine.Frame();
+            }
+            Assert.NotSame(previous, SystemsManager.Instance);
+            Assert.NotNull(SystemsManager.Instance.MapManager.CityMap);
+            return SystemsManager.Instance;
+        }
+
+        private static MapObject CommandCenter(SystemsManager systems)
+        {
+            var type = TypesManager.Instance.GetByKey<MapObjectType>(ConfigConstants.ObjectCommandCenter);
+            return systems.MapManager.CityMap.ObjectsManager.GetObjectsOfType(type).FirstOrDefault();
+        }
+
+        /// <summary>Starts a game from the title scene with the given new-game settings, as the new-game window does.</summary>
+        private static SystemsManager StartFromMenu(NewGameWindowScript.NewGameSettingsData settings)
+        {
+            GameSceneRun.Load("TitleScene");
+            Engine.Frame();
+            NewGameWindowScript.CurrentNewGameData = settings;
+            GameStarterScript.StartNewGame();
+            return RunUntilGameStarted();
+        }
+
+        // ------------------------------------------------------------------ A. start-up
+
+        [Fact]
+        public void BootInitializesAnalyticsAndGoesToTitle()
+        {
+            GameSceneRun.Load("LaunchScene");
+            Engine.Frame();
+
+            Assert.Equal("TitleScene", Engine.ActiveSceneName);
+            Assert.NotNull(GoogleAnalyticsV4.getInstance());
+            Assert.NotNull(AnalyticsManager.buildAmounts);
+            Assert.NotNull(Find<TitleScreenMenuScript>());
+        }
+
+        [Fact]
+        public void TitleMenuBuildsItsWindowsStoresTheBuildAndQuits()
+        {
+            GameSceneRun.Load("TitleScene");
+            Engine.Frame();
+            var menu = Find<TitleScreenMenuScript>();
+
+            Assert.Equal(GameConfig.VersionBuildNumber, PlayerPrefs.GetInt("_LAST_BUILD_"));
+            Assert.False(Find<NewGameWindowScript>().IsOpen);
+            Assert.False(Find<SaveLoadWindowScript>().IsOpen);
+            Assert.False(Find<SettingsWindowScript>().IsOpen);
+
+            Click(Child<TextButtonSlabScript>(menu, "loadButton"));
+            Assert.True(Find<SaveLoadWindowScript>().IsOpen);
+
+            Click(Child<TextButtonSlabScript>(menu, "quitButton"));
+            Assert.True(Engine.QuitRequested);
+        }
+
+        [Fact]
+        public void NewGameFromMenuStartsGameWithChosenNameAndRelaxedMode()
+        {
+            GameSceneRun.Load("TitleScene");
+            Engine.Frame();
+            var menu = Find<TitleScreenMenuScript>();
+
+            Click(Child<TextButtonSlabScript>(menu, "newGameButton"));
+            var newGameWindow = Find<NewGameWindowScript>();
+            Assert.True(newGameWindow.IsOpen);
+            Child<WidgetToggleScript>(newGameWindow, "relaxedModeToggle").toggle.isOn = true;
+            Click(Child<TextButtonSlabScript>(newGameWindow, "startButton"));
+
+            var nameInput = Find<StringInputWindowScript>();
+            Child<TMP_InputField>(nameInput, "input").text = "Testburg";
+            Child<Button>(nameInput, "doneButton").onClick.Invoke();
+
+            var systems = RunUntilGameStarted();
+            Assert.Equal("GameScene", Engine.ActiveSceneName);
+            Assert.Equal("Testburg", systems.GameState.cityName);
+            Assert.False(systems.GameState.increasingDifficulty);
+            Assert.NotNull(CommandCenter(systems));
+        }
+
+        [Fact]
+        public void GameSceneStartsWithCommandCenterHoldingStartingItems()
+        {
+            var systems = GameSceneRun.StartGameScene();
+
+            var commandCenter = CommandCenter(systems);
+            Assert.NotNull(commandCenter);
+            var storage = commandCenter.GetComponentsOfType<MapObjectComponentStorage>().First();
+            var startConfig = new NewGameStarter.GameStartConfig(GameConfig.Config.GetChild("config.gamestart"));
+            var startingItems = GameUtils.ParseInventory(startConfig.startingItems);
+            Assert.True(startingItems.TypesCount > 0);
+            Assert.True(storage.OutputInventory.HasInventory(startingItems));
+        }
+
+        [Fact]
+        public void SimulationAdvancesTimeAndThreatStopsWhenPausedAndRaisesWorldDifficulty()
+        {
+            var systems = GameSceneRun.StartGameScene();
+            var time = systems.TimeManager;
+            float gameTime = time.GameTime;
+            float threatTime = time.ThreatTime;
+
+            Engine.Run(60);
+            Assert.True(time.GameTime > gameTime);
+            Assert.True(time.ThreatTime > threatTime);
+
+            time.Pause();
+            gameTime = time.GameTime;
+            Engine.Run(10);
+            Assert.True(time.IsPaused);
+            Assert.Equal(gameTime, time.GameTime);
+
+            time.Unpause();
+            Engine.Run(10);
+            Assert.True(time.GameTime > gameTime);
+
+            // Let the world-difficulty timer run out: 10 s of game time a frame.
+            int difficulty = systems.MapManager.WorldDifficulty;
+            float cycles = new RangeDefintions<float>(GameConfig.Config.GetChild("difficulty.cycles-per-world-difficulty")).GetValue(difficulty);
+            float step = Engine.FrameStep;
+            try
+            {
+                Time.timeScale = 100f;
+                Engine.FrameStep = 0.1f;
+                Engine.Run(Mathf.CeilToInt(cycles * GameConfig.CycleTimeInSeconds / 10f) + 2);
+            }
+            finally
+            {
+                Engine.FrameStep = step;
+                Time.timeScale = 1f;
+            }
+            Assert.Equal(difficulty + 1, systems.MapManager.WorldDifficulty);
+        }
+
+        // ------------------------------------------------------------------ B. persistence
+
+        [Fact]
+        public void QuickSaveAndQuickLoadRestoreTheSavedGame()
+        {
+            var systems = GameSceneRun.StartGameScene();
+            Engine.Run(30);
+
+            PressKey(KeyCode.F5);
+            float savedTime = systems.TimeManager.GameTime;
+            Assert.True(File.Exists(SavePath("Savegame_Quick1.game")));
+
+            Engine.Run(60);
+            PressKey(KeyCode.F9);
+            var loaded = RunUntilGameStarted(systems);
+
+            Assert.Equal(systems.GameState.cityName, loaded.GameState.cityName);
+            Assert.InRange(loaded.TimeManager.GameTime, savedTime - 0.1f, savedTime + 0.1f);
+            Assert.NotNull(CommandCenter(loaded));
+        }
+
+        [Fact]
+        public void SaveListLoadAndDeleteThroughTheSaveWindowCalls()
+        {
+            var systems = GameSceneRun.StartGameScene();
+
+            // What the save window does for "New Save" with the name typed in.
+            var metadata = SaveGameSystem.GetCurrentMetadata("", "New Save");
+            metadata.name = "My City day 0";
+            metadata.fileName = SaveGameSystem.GetFileNameFromSaveName(metadata.name);
+            systems.SaveSystem.SaveGame(metadata);
+
+            var listed = SaveGameSystem.GetAllMetadatas().Single();
+            Assert.Equal("My City day 0", listed.name);
+            Assert.Equal(metadata.fileName, listed.fileName);
+            Assert.True(listed.buildNum >= GameConfig.MinSavegameVersion);
+
+            SaveGameSystem.LoadGame(listed.fileName);
+            var loaded = RunUntilGameStarted(systems);
+            Assert.Equal(systems.GameState.cityName, loaded.GameState.cityName);
+
+            SaveGameSystem.DeleteGame(listed.fileName);
+            Assert.Empty(SaveGameSystem.GetAllMetadatas());
+        }
+
+        [Fact]
+        public void AutoSaveWritesAFileAndThenContinues()
+        {
+            var systems = GameSceneRun.StartGameScene();
+            bool continued = false;
+
+            systems.SaveSystem.AutoSave(true, () => continued = true);
+            Engine.Run(3);
+
+            Assert.True(continued);
+            Assert.True(File.Exists(SavePath("Savegame_Auto1.game")));
+        }
+
+        [Fact]
+        public void IronmanRefusesQuickSaveSavesOnQuitAndDeletesOnGameOver()
+        {
+            var difficulty = DifficultyManager.CreateDefaultState();
+            difficulty.difficultySettings["ironman"] = "hard";
+            var systems = StartFromMenu(new NewGameWindowScript.NewGameSettingsData
+            {
+                cityName = "Iron City",
+                difficulty = difficulty,
+                difficultyOverTime = true,
+            });
+            Assert.True(GameUtils.IsIronmanMode);
+
+            PressKey(KeyCode.F5);
+            Assert.Empty(Directory.GetFiles(Application.persistentDataPath, "*.game"));
+
+            // Quitting waits for the ironman save, then quits.
+            Application.Quit();
+            Assert.False(Engine.QuitRequested);
+            Engine.Run(3);
+            Assert.True(SaveGameSystem.CheckIronmanSaveExists("Iron City"));
+            Assert.True(Engine.QuitRequested);
+
+            systems.SetGameOver();
+            Assert.False(SaveGameSystem.CheckIronmanSaveExists("Iron City"));
+        }
+
+        // ------------------------------------------------------------------ I. meta
+
+        [Fact]
+        public void RebindingAKeyIsStoredAndResetRestoresTheDefault()
+        {
+            GameSceneRun.Load("TitleScene");
+            Engine.Frame();
+
+            var bindWindow = PanelManagerScript.OpenKeyBindWindow();
+            var control = bindWindow.GetComponentsInChildren<SettingsKeyBindControl>()
+                .Single(x => x.transform.Find("titleText").GetComponent<TextMeshProUGUI>().text == TextUtils.GetTextOrDefault("keymapping.action.QuickSave", "QuickSave"));
+            Child<Button>(control, "button").onClick.Invoke();
+            PressKey(KeyCode.F6);
+
+            Assert.Equal(KeyCode.F6, KeyBindingUtils.GetKeycode(KeyId.QuickSave));
+            Assert.Equal("F6", PlayerPrefs.GetString("_KEY_QuickSave"));
+
+            Click(Child<TextButtonSlabScript>(bindWindow, "resetButton"));
+            Assert.Equal(KeyCode.F5, KeyBindingUtils.GetKeycode(KeyId.QuickSave));
+            Assert.False(PlayerPrefs.HasKey("_KEY_QuickSave"));
+        }
+
+        [Fact]
+        public void EscapeOpensGameMenuWhichGoesBackToTitle()
+        {
+            var systems = GameSceneRun.StartGameScene();
+
+            PressKey(KeyCode.Escape);
+            Assert.True(systems.PanelManager.IsGameMenuOpen);
+
+            GameMenuWindowScript.BackToTitleScreen();
+            Engine.Frame();
+            Assert.Equal("TitleScene", Engine.ActiveSceneName);
+        }
+
+        [Fact]
+        public void BuildsAreSummedAndSentToTheAnalyticsSdksOncePerUpdate()
+        {
+            // Boot sets up both SDKs; the game then reports through them.
+            GameSceneRun.Load("LaunchScene");
+            Engine.Frame();
+            GameSceneRun.StartGameScene();
+            var construction = TypesManager.Instance.GetAllEntities<ConstructionType>().First();
+            var sent = new List<string>();
+            Application.LogCallback onLog = (text, stack, type) => sent.Add(text);
+            Application.logMessageReceived += onLog;
+            try
+            {
+                AnalyticsManager.LogBuildingBuilt(construction, 2);
+                AnalyticsManager.LogBuildingBuilt(construction, 3);
+                Assert.Equal(5, AnalyticsManager.buildAmounts[construction]);
+
+                Engine.Frame();
+            }
+            finally
+            {
+                Application.logMessageReceived -= onLog;
+            }
+
+            Assert.Empty(AnalyticsManager.buildAmounts);
+            Assert.Contains("[GameAnalytics stand-in] NewDesignEvent PlayerActions:Build:" + construction.Key + " = 5", sent);
+            Assert.Contains("[GoogleAnalyticsV4 stand-in] LogEvent Construction / Complete / " + construction.Key + " = 5", sent);
+        }
+    }
+}
