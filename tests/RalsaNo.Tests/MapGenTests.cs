@@ -85,14 +85,12 @@ namespace RalsaNo.Tests
         /// <summary>
         /// The whole chain on a started game: islands, the city map built from them, and the
         /// starting city. Needs the game's data set (terrain "ground", map objects
-        /// "commandcenter" and "citytile") and the stand-in runtime that lets SystemsManager start
-        /// outside Unity.
+        /// "commandcenter" and "citytile"), started through the host's GameScene.
         /// </summary>
         [Fact]
         public void GeneratedMapHasTerrainEverywhereAndTheCityAtTheCentre()
         {
-            var systems = new UnityEngine.GameObject("Systems").AddComponent<SystemsManager>();
-            new NewGameStarter().StartNewGame(systems);
+            var systems = GameSceneRun.StartGameScene();
             var genParams = systems.MapManager.CityMap.GenParams;
 
             var steps = Entity("mapgen.test.steps",
