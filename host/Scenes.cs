@@ -50,6 +50,13 @@ namespace RalsaNo.Host
             // player's script, as the editor's prefab did.
             Resources.Load<PlayerCharacterScript>("Prefabs/Units/PlayerMech");
 
+            // The game menu prefab's quit label carries a text-from-key, which ironman relabels.
+            var quitText = Resources.Load<GameMenuWindowScript>("Prefabs/UI/Panels/GameMenuWindowPrefab").transform.Find("quitText").gameObject;
+            if (quitText.GetComponent<Infrastructure.TextFromKey>() == null)
+            {
+                quitText.AddComponent<Infrastructure.TextFromKey>();
+            }
+
             var mainCamera = Engine.CreateRoot("Main Camera", typeof(Camera), typeof(AudioListener), typeof(CameraScript));
             mainCamera.tag = "MainCamera";
             // The scene's camera looks down on the map at an angle.

@@ -6,7 +6,8 @@ namespace Infrastructure
 {
     /// <summary>
     /// Shows the city lifting off: once AnimateTakeoff runs, every displayed city object rises
-    /// with growing speed until the map is left.
+    /// with growing speed until the map is left, FlightTime seconds later, when the map's
+    /// TakeoffManager is told the takeoff is complete.
     /// </summary>
     public class CityFlightDisplayManager : MonoBehaviour
     {
@@ -14,10 +15,16 @@ namespace Infrastructure
         /// Upward acceleration in units per second squared.
         /// </summary>
         protected const float RiseAcceleration = 2f;
+        /// <summary>
+        /// Seconds of rising before the map is left.
+        /// </summary>
+        protected const float FlightTime = 3f;
 
+        protected MapInstance map;
         protected MapScript mapScript;
         protected List<Transform> flyingObjects = new List<Transform>();
         protected float riseSpeed;
+        protected float flightTimeLeft;
 
         protected bool isFlying;
 
@@ -25,6 +32,7 @@ namespace Infrastructure
         {
             var manager = new GameObject("CityFlightDisplayManager").AddComponent<CityFlightDisplayManager>();
             manager.transform.SetParent(parent);
+            manager.map = map;
             manager.mapScript = mapScript;
             return manager;
         }
@@ -43,6 +51,7 @@ namespace Infrastructure
                 }
             }
             riseSpeed = 0;
+            flightTimeLeft = FlightTime;
             isFlying = true;
         }
 
@@ -59,6 +68,12 @@ namespace Infrastructure
                 {
                     obj.position += Vector3.up * (riseSpeed * Time.deltaTime);
                 }
+            }
+            flightTimeLeft -= Time.deltaTime;
+            if (flightTimeLeft <= 0)
+            {
+                isFlying = false;
+                map.TakeoffManager.TakeoffComplete();
             }
         }
     }

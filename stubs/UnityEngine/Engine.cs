@@ -29,7 +29,7 @@ namespace UnityEngine.StandIn
     public static class Engine
     {
         /// <summary>How deep the stand-in fills null serialized references with blank child objects.</summary>
-        public const int FillDepth = 5;
+        public const int FillDepth = 6;
 
         private static readonly List<GameObject> sceneObjects = new List<GameObject>();
         private static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
@@ -238,7 +238,7 @@ namespace UnityEngine.StandIn
 
         /// <summary>
         /// Destroys every scene object (DontDestroyOnLoad ones too), stops all coroutines and forgets scenes,
-        /// pending loads and the quit request, so that another run can start in the same process.
+        /// pending loads, the quit request and the time scale, so that another run can start in the same process.
         /// </summary>
         public static void Reset()
         {
@@ -262,6 +262,7 @@ namespace UnityEngine.StandIn
             firstSceneLoaded = false;
             QuitRequested = false;
             ActiveSceneName = null;
+            Time.timeScale = 1f;
         }
 
         // ---------------------------------------------------------------- frame phases
@@ -349,6 +350,9 @@ namespace UnityEngine.StandIn
                 }
             }
             ProcessDestroys();
+            // The old scene's objects are gone before the new scene's scripts look for objects.
+            sceneObjects.RemoveAll(go => go.isDestroyed);
+            behaviours.RemoveAll(mb => mb.isDestroyed);
 
             Debug.Log($"Loading scene {name}");
             ActiveSceneName = name;
@@ -798,7 +802,7 @@ namespace UnityEngine.StandIn
         }
 
         /// <summary>
-        /// Gives each null serialized reference field of the component (GameObject, Transform or a concrete component type,
+        /// Gives each null serialized reference field of the component (GameObject, Transform or a concrete component type, or the only concrete kind of an abstract one,
         /// declared in the game's classes) a blank child object holding that type; a field whose name says "prefab" gets a
         /// blank prefab instead. The new components are filled the same way, down to <see cref="FillDepth"/> levels.
         /// A null serialized array or list becomes an empty one, as Unity's deserialization leaves it, and a null
@@ -842,7 +846,12 @@ namespace UnityEngine.StandIn
                     }
                     if (isComponent && !typeof(Transform).IsAssignableFrom(fieldType) && (fieldType.IsAbstract || fieldType.ContainsGenericParameters))
                     {
-                        continue;
+                        // The editor's prefab held some concrete kind; when the game has only one, that is the one.
+                        fieldType = SoleConcreteKind(fieldType);
+                        if (fieldType == null)
+                        {
+                            continue;
+                        }
                     }
                     if (field.GetValue(component) is Object existing && existing)
                     {
@@ -866,6 +875,33 @@ namespace UnityEngine.StandIn
                     field.SetValue(component, value);
                 }
             }
+        }
+
+        private static readonly Dictionary<Type, Type> soleConcreteKinds = new Dictionary<Type, Type>();
+
+        /// <summary>The only concrete, non-generic class of the abstract type in its assembly; null when there are none or several.</summary>
+        private static Type SoleConcreteKind(Type type)
+        {
+            if (!soleConcreteKinds.TryGetValue(type, out Type kind))
+            {
+                if (!type.ContainsGenericParameters)
+                {
+                    foreach (Type candidate in type.Assembly.GetTypes())
+                    {
+                        if (type.IsAssignableFrom(candidate) && !candidate.IsAbstract && !candidate.ContainsGenericParameters)
+                        {
+                            if (kind != null)
+                            {
+                                kind = null;
+                                break;
+                            }
+                            kind = candidate;
+                        }
+                    }
+                }
+                soleConcreteKinds[type] = kind;
+            }
+            return kind;
         }
 
         private static GameObject NewChild(GameObject parent, string name)

@@ -34,11 +34,26 @@ namespace TMPro
 
         private string textValue = "";
 
-        /// <summary>The component that displays the text.</summary>
-        public TMP_Text textComponent { get; set; }
+        private TMP_Text m_TextComponent;
 
-        /// <summary>The graphic shown while the field is empty.</summary>
-        public Graphic placeholder { get; set; }
+        private Graphic m_Placeholder;
+
+        /// <summary>
+        /// The component that displays the text. A field set up without one gets a "Text" child, as the
+        /// editor's default input field has.
+        /// </summary>
+        public TMP_Text textComponent
+        {
+            get { return m_TextComponent ??= NewTextChild("Text"); }
+            set { m_TextComponent = value; }
+        }
+
+        /// <summary>The graphic shown while the field is empty (a "Placeholder" text child if none was set).</summary>
+        public Graphic placeholder
+        {
+            get { return m_Placeholder ??= NewTextChild("Placeholder"); }
+            set { m_Placeholder = value; }
+        }
 
         /// <summary>Whether all the text is selected when the field gets the focus.</summary>
         public bool onFocusSelectAll { get; set; } = true;
@@ -74,6 +89,13 @@ namespace TMPro
             {
                 EventSystem.current.SetSelectedGameObject(gameObject);
             }
+        }
+
+        private TextMeshProUGUI NewTextChild(string name)
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(transform, false);
+            return child.AddComponent<TextMeshProUGUI>();
         }
 
         private void SetText(string input, bool sendCallback)

@@ -30,6 +30,11 @@ namespace RalsaNo.Tests
         public static void Load(string scene)
         {
             Engine.Reset();
+            // Static state as a new player process has it (a menu start sets the first two; the title
+            // screen leaves an input manager behind).
+            GameSceneStartScript.launchedFromMenu = false;
+            NewGameWindowScript.CurrentNewGameData = null;
+            InputManager.ClearInstance();
             Scenes.Register();
             Engine.RunInitializeOnLoadMethods(typeof(SystemsManager).Assembly);
             Engine.LoadScene(scene);

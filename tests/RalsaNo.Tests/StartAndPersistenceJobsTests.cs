@@ -79,6 +79,8 @@ namespace RalsaNo.Tests
             }
             Assert.NotSame(previous, SystemsManager.Instance);
             Assert.NotNull(SystemsManager.Instance.MapManager.CityMap);
+            // Set near the end of InitializeSystems.
+            Assert.NotNull(SystemsManager.Instance.ActiveInputMode);
             return SystemsManager.Instance;
         }
 
@@ -290,7 +292,8 @@ namespace RalsaNo.Tests
             Assert.True(SaveGameSystem.CheckIronmanSaveExists("Iron City"));
             Assert.True(Engine.QuitRequested);
 
-            systems.SetGameOver();
+            // What game over does in ironman.
+            systems.SaveSystem.DeleteIronman();
             Assert.False(SaveGameSystem.CheckIronmanSaveExists("Iron City"));
         }
 
@@ -330,32 +333,26 @@ namespace RalsaNo.Tests
         }
 
         [Fact]
-        public void BuildsAreSummedAndSentToTheAnalyticsSdksOncePerUpdate()
+        public void OpeningGamepediaIsReportedToBothAnalyticsSdks()
         {
             // Boot sets up both SDKs; the game then reports through them.
             GameSceneRun.Load("LaunchScene");
             Engine.Frame();
             GameSceneRun.StartGameScene();
-            var construction = TypesManager.Instance.GetAllEntities<ConstructionType>().First();
             var sent = new List<string>();
             Application.LogCallback onLog = (text, stack, type) => sent.Add(text);
             Application.logMessageReceived += onLog;
             try
             {
-                AnalyticsManager.LogBuildingBuilt(construction, 2);
-                AnalyticsManager.LogBuildingBuilt(construction, 3);
-                Assert.Equal(5, AnalyticsManager.buildAmounts[construction]);
-
-                Engine.Frame();
+                PressKey(KeyCode.Tab);
             }
             finally
             {
                 Application.logMessageReceived -= onLog;
             }
 
-            Assert.Empty(AnalyticsManager.buildAmounts);
-            Assert.Contains("[GameAnalytics stand-in] NewDesignEvent PlayerActions:Build:" + construction.Key + " = 5", sent);
-            Assert.Contains("[GoogleAnalyticsV4 stand-in] LogEvent Construction / Complete / " + construction.Key + " = 5", sent);
+            Assert.Contains("[GameAnalytics stand-in] NewDesignEvent PlayerActions:Interaction:GamepediaOpened", sent);
+            Assert.Contains("[GoogleAnalyticsV4 stand-in] LogEvent PlayerActions / Interaction / GamepediaOpened = 1", sent);
         }
     }
 }

@@ -1,0 +1,320 @@
+using System.Collections.Generic;
+using System.Linq;
+using Infrastructure;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+namespace RalsaNo.Tests
+{
+    /// <summary>
+    /// City-building jobs (JOBS.md 9-15): placing a building, rails with access points and carts,
+    /// buying city land, demolishing, moving, switching a building off and upgrading it. Each job
+    /// runs on a new game, through the keys and mouse clicks the player would use where the game
+    /// takes them from the map, and through the method a window button calls otherwise.
+    /// </summary>
+    public class CityBuildingJobsTests
+    {
+        private static ConstructionType Construction(string key) => TypesManager.Instance.GetByKey<ConstructionType>(key);
+
+        private static ItemType Funds => TypesManager.Instance.GetByKey<ItemType>("funds");
+
+        private static MapObject CommandCenter(MapInstance map) =>
+            map.ObjectsManager.GetObjectsOfType(TypesManager.Instance.GetByKey<MapObjectType>(ConfigConstants.ObjectCommandCenter)).First();
+
+        private static MapObject WorkshopAt(MapInstance map, GridPosition tile) =>
+            map.ObjectsManager.GetObjectsInTile(tile).FirstOrDefault(x => x.Type.Key == "workshop");
+
+        /// <summary>
+        /// Starts a new game and lets the camera come to rest over the city, so that a screen
+        /// point found for a map position still shows it when the click is handled.
+        /// </summary>
+        private static SystemsManager StartGame()
+        {
+            var systems = GameSceneRun.StartGameScene();
+            var camera = Camera.main.transform;
+            var last = camera.position + Vector3.one;
+            for (int i = 0; i < 600 && (camera.position - last).sqrMagnitude > 1e-8f; i++)
+            {
+                last = camera.position;
+                Engine.Frame();
+            }
+            return systems;
+        }
+
+        /// <summary>
+        /// The nearest place to the command center, at least one tile away from it, where a 2x2
+        /// workshop may be built: the centre of the 2x2 block whose bottom-left tile is a city tile.
+        /// </summary>
+        private static WorldPosition FreeWorkshopSpot(SystemsManager systems)
+        {
+            var map = systems.MapManager.CityMap;
+            var cc = CommandCenter(map).PositionCalculator;
+            var workshop = Construction("workshop");
+            return map.CityAreaManager.CityTiles
+                .Select(tile => new { tile, gap = Mathf.Max(Mathf.Max(tile.x - cc.topRight.x, cc.botLeft.x - tile.x - 1), Mathf.Max(tile.y - cc.topRight.y, cc.botLeft.y - tile.y - 1)) - 1 })
+                .Where(x => x.gap >= 1)
+                .OrderBy(x => x.gap).ThenBy(x => x.tile.x).ThenBy(x => x.tile.y)
+                .Select(x => new WorldPosition(x.tile.x + 1, x.tile.y + 1))
+                .First(pos => systems.BuildManager.IsMatchBuildLimits(workshop, map, pos, 0, out _));
+        }
+
+        private static MapObject BuildWorkshop(SystemsManager systems)
+        {
+            var map = systems.MapManager.CityMap;
+            var workshop = systems.BuildManager.BuildObject(Construction("workshop"), map, FreeWorkshopSpot(systems), 0, false);
+            Assert.NotNull(workshop);
+            return workshop;
+        }
+
+        private static void PointAt(WorldPosition pos)
+        {
+            Input.SetMousePosition(Camera.main.WorldToScreenPoint(pos.ToVector3()));
+        }
+
+        /// <summary>Moves the mouse over a map position and clicks there.</summary>
+        private static void ClickMap(WorldPosition pos, int button = 0)
+        {
+            PointAt(pos);
+            Engine.Frame();
+            PointAt(pos);
+            Input.SetMouseButton(button, true);
+            Engine.Frame();
+            Input.SetMouseButton(button, false);
+            Engine.Frame();
+        }
+
+        /// <summary>Presses the mouse at one map position, moves it to another and lets go.</summary>
+        private static void DragMap(WorldPosition from, WorldPosition to)
+        {
+            PointAt(from);
+            Engine.Frame();
+            PointAt(from);
+            Input.SetMouseButton(0, true);
+            Engine.Frame();
+            PointAt(to);
+            Engine.Frame();
+            PointAt(to);
+            Input.SetMouseButton(0, false);
+            Engine.Frame();
+        }
+
+        private static void PressKey(KeyCode key)
+        {
+            Input.SetKey(key, true);
+            Engine.Frame();
+            Input.SetKey(key, false);
+            Engine.Frame();
+        }
+
+        [Fact]
+        public void PlaceBuildingPaysItsCostsFromTheCityStores()
+        {
+            var systems = StartGame();
+            var map = systems.MapManager.CityMap;
+            var workshop = Construction("workshop");
+            var spot = FreeWorkshopSpot(systems);
+            int funds = GameUtils.GetSharedItemCount(Funds);
+
+            systems.BuildManager.ActivateBuildMode(workshop);
+            Assert.IsType<BuildInputMode>(systems.ActiveInputMode);
+            ClickMap(spot);
+
+            var built = WorkshopAt(map, spot.ToGridPosition());
+            Assert.NotNull(built);
+            Assert.Equal(funds - workshop.Costs.GetItemCount(Funds), GameUtils.GetSharedItemCount(Funds));
+            // Build mode stays on for the next building.
+            Assert.IsType<BuildInputMode>(systems.ActiveInputMode);
+
+            // The same spot is taken now, and nothing is built or paid for a second time.
+            ClickMap(spot);
+            Assert.Single(map.ObjectsManager.GetObjectsOfType(workshop.ConstructedObject));
+            Assert.Equal(funds - workshop.Costs.GetItemCount(Funds), GameUtils.GetSharedItemCount(Funds));
+        }
+
+        [Fact]
+        public void BuildingIsRefusedWithoutCostsOrOutsideTheCity()
+        {
+            var systems = StartGame();
+            var map = systems.MapManager.CityMap;
+            var workshop = Construction("workshop");
+
+            // Outside the city.
+            var outside = Enumerable.Range(0, map.Size.x).Select(x => new WorldPosition(x + 1, 1))
+                .First(pos => !map.CityAreaManager.IsCityTile(pos.ToGridPosition()));
+            Assert.Null(systems.BuildManager.BuildObject(workshop, map, outside, 0, false));
+
+            // Without the funds.
+            var spot = FreeWorkshopSpot(systems);
+            GameUtils.RemoveSharedCosts(Funds, GameUtils.GetSharedItemCount(Funds));
+            Assert.Null(systems.BuildManager.BuildObject(workshop, map, spot, 0, false));
+            Assert.Null(WorkshopAt(map, spot.ToGridPosition()));
+        }
+
+        [Fact]
+        public void RailsJoinBuildingsAndCartsCanBePicked()
+        {
+            var systems = StartGame();
+            var map = systems.MapManager.CityMap;
+            var io = map.TransportSystem.InputOutputManager;
+            var workshop = BuildWorkshop(systems);
+            var cc = CommandCenter(map);
+            var start = cc.PositionCalculator.GetClosestPosition(workshop.PositionCalculator.botLeft);
+            var end = workshop.PositionCalculator.GetClosestPosition(start);
+
+            // Y opens the rails; a drag from the command center to the workshop lays them.
+            PressKey(KeyCode.Y);
+            Assert.IsType<RoadBuildInputMode>(systems.ActiveInputMode);
+            DragMap(start.ToWorldCenter(), end.ToWorldCenter());
+
+            bool firstX = true;
+            var rails = RoadBuilder.GetRailPositionsToBuild(start, end, ref firstX)
+                .Where(x => !cc.Positions.Contains(x) && !workshop.Positions.Contains(x)).ToList();
+            Assert.NotEmpty(rails);
+            Assert.All(rails, tile => Assert.Contains(map.ObjectsManager.GetObjectsInTile(tile), x => x.Type.Key == ConfigConstants.ObjectRails));
+            // The rail ends at the workshop, which takes what arrives there.
+            var input = Assert.Single(io.GetObjSlots(workshop));
+            Assert.False(input.IsOutput);
+            Assert.Equal(rails.Last(), input.position);
+
+            // The command center's access point sends funds, as picked in the output window.
+            io.AddSlot(cc, rails.First(), Funds, true, 0);
+            for (int i = 0; i < 600 && !map.TransportSystem.Carts.Any(); i++)
+            {
+                Engine.Frame();
+            }
+            var cart = map.TransportSystem.Carts.First();
+            int load = cart.Contents.GetItemCount(Funds);
+            int playerFunds = PlayerCharacter.Instance.Inventory.GetItemCount(Funds);
+
+            // P and a drag over the rails pick the carts up; their load goes to the player.
+            PressKey(KeyCode.P);
+            DragMap(rails.First().ToWorldCenter() - new WorldPosition(1, 1), rails.Last().ToWorldCenter() + new WorldPosition(1, 1));
+            Assert.True(load > 0);
+            Assert.DoesNotContain(cart, map.TransportSystem.Carts);
+            Assert.True(PlayerCharacter.Instance.Inventory.GetItemCount(Funds) >= playerFunds + load);
+
+            // Removing the access points at the rail's end leaves the workshop unjoined.
+            io.RemoveSlotsAtGrid(rails.Last());
+            Assert.Empty(io.GetObjSlots(workshop));
+        }
+
+        [Fact]
+        public void ExpandCityBuysTheClickedLand()
+        {
+            var systems = StartGame();
+            var map = systems.MapManager.CityMap;
+            int cityTiles = map.CityAreaManager.CityTiles.Count();
+            int funds = GameUtils.GetSharedItemCount(Funds);
+            var quads = map.QuadManager.GetPossibleExpansionQuads();
+            var costs = map.QuadManager.GetExpansionCosts(quads.First());
+
+            systems.BuildManager.ActivateBuildMode(Construction("expandcity"));
+            Assert.IsType<ExpandCityInputMode>(systems.ActiveInputMode);
+            var buttons = Engine.SceneGameObjects.Where(go => go.GetComponent<CostsContainer>() != null).Select(go => go.GetComponent<HudButtonScript>()).ToList();
+            Assert.Equal(quads.Count, buttons.Count);
+
+            var click = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+            ((IPointerClickHandler)buttons.First().GetComponentInChildren<Button>()).OnPointerClick(click);
+
+            Assert.Equal(quads.Count - 1, quads.Count(q => !map.QuadManager.IsOwnedQuad(q.x, q.y)));
+            Assert.True(map.CityAreaManager.CityTiles.Count() > cityTiles);
+            Assert.Equal(funds - costs.GetItemCount(Funds), GameUtils.GetSharedItemCount(Funds));
+            // The next quad costs more.
+            var bought = quads.First(q => map.QuadManager.IsOwnedQuad(q.x, q.y));
+            Assert.True(map.QuadManager.GetExpansionCosts(quads.First(q => q != bought)).GetItemCount(Funds) > costs.GetItemCount(Funds));
+        }
+
+        [Fact]
+        public void DemolishRemovesTheBuildingAndRefundsHalfItsCosts()
+        {
+            var systems = StartGame();
+            var map = systems.MapManager.CityMap;
+            var workshop = BuildWorkshop(systems);
+            int playerFunds = PlayerCharacter.Instance.Inventory.GetItemCount(Funds);
+
+            PressKey(KeyCode.Delete);
+            Assert.IsType<BulldozeInputMode>(systems.ActiveInputMode);
+            ClickMap(workshop.CenterPosition);
+
+            Assert.Empty(map.ObjectsManager.GetObjectsOfType(workshop.Type));
+            Assert.Equal(playerFunds + Construction("workshop").Costs.GetItemCount(Funds) / 2, PlayerCharacter.Instance.Inventory.GetItemCount(Funds));
+        }
+
+        [Fact]
+        public void MoveBuildingToAnotherPlace()
+        {
+            var systems = StartGame();
+            var map = systems.MapManager.CityMap;
+            var workshop = BuildWorkshop(systems);
+            var oldTiles = workshop.Positions.ToList();
+            var target = FreeWorkshopSpot(systems);
+            int funds = GameUtils.GetSharedItemCount(Funds);
+
+            // M, then a click on the building and one on its new place.
+            PressKey(KeyCode.M);
+            ClickMap(workshop.CenterPosition);
+            Assert.IsType<MoveInputMode>(systems.ActiveInputMode);
+            ClickMap(target);
+
+            var moved = WorkshopAt(map, target.ToGridPosition());
+            Assert.NotNull(moved);
+            Assert.Single(map.ObjectsManager.GetObjectsOfType(workshop.Type));
+            Assert.All(oldTiles.Except(moved.Positions), tile => Assert.Null(WorkshopAt(map, tile)));
+            Assert.Equal(funds, GameUtils.GetSharedItemCount(Funds));
+        }
+
+        [Fact]
+        public void SwitchBuildingOffAndOn()
+        {
+            var systems = StartGame();
+            var map = systems.MapManager.CityMap;
+            var workshop = BuildWorkshop(systems);
+            Engine.Frame();
+            Assert.True(map.DisableSystem.IsObjectEnabled(workshop));
+
+            // O, then a click on the building switches it off; a second click on again.
+            PressKey(KeyCode.O);
+            ClickMap(workshop.CenterPosition);
+            Assert.False(map.DisableSystem.IsObjectEnabled(workshop));
+
+            ClickMap(workshop.CenterPosition);
+            Assert.True(map.DisableSystem.IsObjectEnabled(workshop));
+        }
+
+        [Fact]
+        public void UpgradeBuildingPaysAndAppliesItsModifiers()
+        {
+            var systems = StartGame();
+            var map = systems.MapManager.CityMap;
+            var workshop = BuildWorkshop(systems);
+            var upgrade = map.UpgradesManager.GetAvailableUpgrades(workshop).Single();
+            int funds = GameUtils.GetSharedItemCount(Funds);
+            float health = StatModifiersManager.Instance.ApplyModifiers(0f, workshop, StatTextConstants.StatMaxHealth);
+
+            // What the upgrade button of the building panel calls.
+            Assert.True(map.UpgradesManager.PurchaseUpgrade(upgrade, workshop));
+
+            Assert.True(map.UpgradesManager.IsUpgradeOwned(upgrade, workshop));
+            Assert.Empty(map.UpgradesManager.GetAvailableUpgrades(workshop));
+            Assert.Equal(funds - upgrade.Costs.GetItemCount(Funds), GameUtils.GetSharedItemCount(Funds));
+            Assert.Equal(health + 50f, StatModifiersManager.Instance.ApplyModifiers(0f, workshop, StatTextConstants.StatMaxHealth));
+            Assert.Equal(1, systems.GameState.gameStats.buildingsUpgraded);
+        }
+
+        [Fact]
+        public void UpgradeIsRefusedWithoutCosts()
+        {
+            var systems = StartGame();
+            var map = systems.MapManager.CityMap;
+            var workshop = BuildWorkshop(systems);
+            var upgrade = map.UpgradesManager.GetAvailableUpgrades(workshop).Single();
+            GameUtils.RemoveSharedCosts(Funds, GameUtils.GetSharedItemCount(Funds));
+
+            Assert.False(map.UpgradesManager.PurchaseUpgrade(upgrade, workshop));
+            Assert.False(map.UpgradesManager.IsUpgradeOwned(upgrade, workshop));
+        }
+    }
+}
