@@ -48,7 +48,19 @@ namespace RalsaNo.Host
 
             // The player mech prefab that the player-character unit's display names carries the
             // player's script, as the editor's prefab did.
-            Resources.Load<PlayerCharacterScript>("Prefabs/Units/PlayerMech");
+            var playerMech = Resources.Load<PlayerCharacterScript>("Prefabs/Units/PlayerMech");
+            // Its two weapon arms, melee (hand 0) and ranged (hand 1).
+            if (playerMech.weaponScripts.Length == 0)
+            {
+                playerMech.weaponScripts = new[] { NewWeaponArm(playerMech, "MeleeArm"), NewWeaponArm(playerMech, "RangedArm") };
+            }
+            // The enemy raider's prefab carries its unit and attack scripts, and the turret's its attack
+            // script, as the editor's prefabs did.
+            Resources.Load<UnitScript>("Prefabs/Units/Raider");
+            Resources.Load<AttackerScript>("Prefabs/Units/Raider");
+            Resources.Load<AttackerScript>("Prefabs/MapObjects/Turret");
+            // The harvest transporter's prefab carries its unit script.
+            Resources.Load<UnitScript>("Prefabs/Units/Transporter");
 
             // The game menu prefab's quit label carries a text-from-key, which ironman relabels.
             var quitText = Resources.Load<GameMenuWindowScript>("Prefabs/UI/Panels/GameMenuWindowPrefab").transform.Find("quitText").gameObject;
@@ -56,6 +68,39 @@ namespace RalsaNo.Host
             {
                 quitText.AddComponent<Infrastructure.TextFromKey>();
             }
+
+            // The tutorial window prefab's image is sized through its layout element.
+            var tutorialImage = Resources.Load<TutorialWindowScript>("Prefabs/UI/Panels/TutorialWindowPrefab").transform.Find("image").gameObject;
+            if (tutorialImage.GetComponent<UnityEngine.UI.LayoutElement>() == null)
+            {
+                tutorialImage.AddComponent<UnityEngine.UI.LayoutElement>();
+            }
+
+            // The HUD's warnings list shows each warning on the warning slab prefab.
+            Engine.CreateRoot<AfterFillSceneData>("HudWarningsListData").apply = () =>
+                SetField(systemsManager.transform.Find("hudScript/warningPanel/warningsList").GetComponent<IconTextAutoListScript>(), "slabPrefab",
+                    Resources.Load<Infrastructure.WarningSlabScript>("Prefabs/UI/Slabs/WarningSlabPrefab"));
+
+            // The HUD's status effects list shows each of the mech's effects on the icon-text slab prefab.
+            Engine.CreateRoot<AfterFillSceneData>("HudStatusEffectsListData").apply = () =>
+                SetField(systemsManager.transform.Find("hudScript/bottomCenterScript/statusEffects").GetComponent<IconTextAutoListScript>(), "slabPrefab",
+                    Resources.Load<IconTextSlabScript>("Prefabs/UI/Slabs/IconTextSlabPrefab"));
+
+            // The build menu's info lists (upkeep, benefits, costs) show each entry on the icon-text slab prefab.
+            Engine.CreateRoot<AfterFillSceneData>("HudBuildInfoListsData").apply = () =>
+            {
+                var buildInfo = systemsManager.transform.Find("hudScript/bottomLeftScript/constructionHud/buildInfo");
+                foreach (var list in new[] { "upkeepList", "benefitsList", "costsList" })
+                {
+                    SetField(buildInfo.Find(list).GetComponent<IconTextAutoListScript>(), "slabPrefab",
+                        Resources.Load<IconTextSlabScript>("Prefabs/UI/Slabs/IconTextSlabPrefab"));
+                }
+            };
+
+            // The item list window (a rail's output choice) shows its items on the icon-text slab prefab.
+            var itemListWindow = Resources.Load<ItemListWindowScript>("Prefabs/UI/Panels/ItemListMiniWindowPrefab");
+            SetField(typeof(ItemListWindowScript).GetField("itemsElementPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(itemListWindow), "slabPrefab",
+                Resources.Load<IconTextSlabScript>("Prefabs/UI/Slabs/IconTextSlabPrefab"));
 
             var mainCamera = Engine.CreateRoot("Main Camera", typeof(Camera), typeof(AudioListener), typeof(CameraScript));
             mainCamera.tag = "MainCamera";
@@ -73,6 +118,34 @@ namespace RalsaNo.Host
             CreateRefSetter("hover-parent");
             CreateRefSetter("music-player", typeof(AudioSource));
             Engine.CreateRoot<EventSystem>("EventSystem");
+        }
+
+        /// <summary>
+        /// Scene data for objects the scene's placeholder references create: applied in Awake,
+        /// once every root's references are filled.
+        /// </summary>
+        private class AfterFillSceneData : MonoBehaviour
+        {
+            public Action apply;
+
+            private void Awake()
+            {
+                apply();
+            }
+        }
+
+        /// <summary>
+        /// Adds a weapon arm to the mech prefab: its weapon script, the animator it drives and the
+        /// point its attacks start from.
+        /// </summary>
+        private static MechWeaponScript NewWeaponArm(Component mech, string name)
+        {
+            var arm = new GameObject(name);
+            arm.transform.SetParent(mech.transform);
+            var weapon = arm.AddComponent<MechWeaponScript>();
+            weapon.projectileSpawnPos = arm.transform;
+            SetField(weapon, "unitAnimator", arm.AddComponent<Animator>());
+            return weapon;
         }
 
         private static GameObject CreateRefSetter(string key, params Type[] components)

@@ -298,9 +298,7 @@ namespace RalsaNo
             {
                 foreach (IInputInventory inputInventory in receiver.MapObject.GetComponentsOfType<IInputInventory>())
                 {
-                    int given = inputInventory.InputDemand.GetItemCount(item);
-                    // given is the receiver's demand, not the arrived amount, so a receiver can be
-                    // credited with more than arrived.
+                    int given = Mathf.Min(amount, inputInventory.InputDemand.GetItemCount(item));
                     inputInventory.InputItemsArrived(item, given);
                     amount -= given;
                 }

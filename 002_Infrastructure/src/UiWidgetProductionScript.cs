@@ -51,7 +51,7 @@ namespace Infrastructure
         /// </summary>
         protected void SelectProduction(ProductionType type)
         {
-            production.SetSelectedProduction(type);
+            production.Map.ProductionSystem.SetNewProduction(production, type);
             recipesList.ResetDisplay();
             RefreshLines();
         }

@@ -802,7 +802,7 @@ namespace UnityEngine.StandIn
         }
 
         /// <summary>
-        /// Gives each null serialized reference field of the component (GameObject, Transform or a concrete component type, or the only concrete kind of an abstract one,
+        /// Gives each null serialized reference field of the component (GameObject, Transform or a concrete component type,
         /// declared in the game's classes) a blank child object holding that type; a field whose name says "prefab" gets a
         /// blank prefab instead. The new components are filled the same way, down to <see cref="FillDepth"/> levels.
         /// A null serialized array or list becomes an empty one, as Unity's deserialization leaves it, and a null
@@ -846,12 +846,7 @@ namespace UnityEngine.StandIn
                     }
                     if (isComponent && !typeof(Transform).IsAssignableFrom(fieldType) && (fieldType.IsAbstract || fieldType.ContainsGenericParameters))
                     {
-                        // The editor's prefab held some concrete kind; when the game has only one, that is the one.
-                        fieldType = SoleConcreteKind(fieldType);
-                        if (fieldType == null)
-                        {
-                            continue;
-                        }
+                        continue;
                     }
                     if (field.GetValue(component) is Object existing && existing)
                     {
@@ -875,33 +870,6 @@ namespace UnityEngine.StandIn
                     field.SetValue(component, value);
                 }
             }
-        }
-
-        private static readonly Dictionary<Type, Type> soleConcreteKinds = new Dictionary<Type, Type>();
-
-        /// <summary>The only concrete, non-generic class of the abstract type in its assembly; null when there are none or several.</summary>
-        private static Type SoleConcreteKind(Type type)
-        {
-            if (!soleConcreteKinds.TryGetValue(type, out Type kind))
-            {
-                if (!type.ContainsGenericParameters)
-                {
-                    foreach (Type candidate in type.Assembly.GetTypes())
-                    {
-                        if (type.IsAssignableFrom(candidate) && !candidate.IsAbstract && !candidate.ContainsGenericParameters)
-                        {
-                            if (kind != null)
-                            {
-                                kind = null;
-                                break;
-                            }
-                            kind = candidate;
-                        }
-                    }
-                }
-                soleConcreteKinds[type] = kind;
-            }
-            return kind;
         }
 
         private static GameObject NewChild(GameObject parent, string name)

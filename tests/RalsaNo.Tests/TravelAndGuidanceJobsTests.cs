@@ -135,5 +135,188 @@ namespace RalsaNo.Tests
             Assert.Single(landed.MapManager.CityMap.ObjectsManager.GetObjectsOfType(commandCenter));
             Assert.False(landed.MapManager.CityMap.TakeoffManager.IsInAir);
         }
+        [Fact]
+        public void StartingMissionCompletesOnceLaunchStarts()
+        {
+            var systems = GameSceneRun.StartGameScene();
+            var missions = systems.PlayerMissionsSystem;
+            var firstLaunch = TypesManager.Instance.GetByKey<PlayerMissionType>("first-launch");
+            RunFrames(5);
+            Assert.Contains(firstLaunch, missions.ActiveMissions);
+            Assert.False(systems.GameState.tutorialFinished);
+
+            systems.MapManager.CityMap.TakeoffManager.StartLaunch();
+            RunFrames(10);
+
+            Assert.True(missions.IsMissionComplete(firstLaunch));
+            Assert.DoesNotContain(firstLaunch, missions.ActiveMissions);
+            Assert.True(systems.GameState.tutorialFinished);
+        }
+
+        [Fact]
+        public void MilestoneRewardIsGivenWithoutPopup()
+        {
+            var systems = GameSceneRun.StartGameScene();
+            var milestone = TypesManager.Instance.GetByKey<PlayerMissionType>("first-landing");
+            RunFrames(5);
+            Assert.Contains(milestone, systems.PlayerMissionsSystem.ActiveMissions);
+            var fuelBefore = TakeoffManager.GetFuelHave();
+
+            // The objective counts landings by map number.
+            systems.MapManager.IncreaseMapNumber();
+            RunFrames(5);
+
+            Assert.True(systems.PlayerMissionsSystem.IsMissionComplete(milestone));
+            Assert.Equal(fuelBefore + milestone.Rewards.GetItemCount(TypesManager.Instance.GetByKey<ItemType>("fuel")), TakeoffManager.GetFuelHave());
+            Assert.False(systems.PanelManager.TutorialWindow.IsOpen);
+        }
+
+        [Fact]
+        public void TutorialPopupPausesUntilClosedAndIsSkippedWhenTutorialsAreOff()
+        {
+            var systems = GameSceneRun.StartGameScene();
+            var missions = systems.PlayerMissionsSystem;
+            var popupMission = TypesManager.Instance.GetByKey<PlayerMissionType>("destination-select");
+
+            missions.EnqueueMission(popupMission);
+            RunFrames(5);
+            Assert.True(systems.PanelManager.TutorialWindow.IsOpen);
+            Assert.True(systems.TimeManager.IsPaused);
+            Assert.False(missions.IsMissionComplete(popupMission));
+
+            systems.PanelManager.TutorialWindow.transform.Find("continueButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            RunFrames(5);
+            Assert.False(systems.PanelManager.TutorialWindow.IsOpen);
+            Assert.False(systems.TimeManager.IsPaused);
+            Assert.True(missions.IsMissionComplete(popupMission));
+
+            systems.GameState.tutorialsDisabled = true;
+            var skipped = TypesManager.Instance.GetByKey<PlayerMissionType>("reorganizing");
+            missions.EnqueueMission(skipped);
+            RunFrames(5);
+            Assert.DoesNotContain(skipped, missions.ActiveMissions);
+            Assert.False(missions.IsMissionComplete(skipped));
+        }
+
+        [Fact]
+        public void JournalShowsMissionsAndGamepediaRemembersSeenEntries()
+        {
+            var systems = GameSceneRun.StartGameScene();
+            RunFrames(5);
+            var firstLaunch = TypesManager.Instance.GetByKey<PlayerMissionType>("first-launch");
+
+            // The HUD mission tracker's click.
+            systems.PlayerMissionsSystem.OpenMissionWindow(firstLaunch);
+            var journal = Assert.IsType<JournalWindowScript>(systems.PanelManager.CurrentOpenPanel);
+            Assert.Same(firstLaunch, journal.SelectedMission);
+            PressKeys(KeyCode.J);
+            Assert.Null(systems.PanelManager.CurrentOpenPanel);
+
+            PressKeys(KeyCode.Tab);
+            var gamepedia = Assert.IsType<GamepediaWindowScript>(systems.PanelManager.CurrentOpenPanel);
+            // The construction tab, then its first entry.
+            Click(gamepedia.GetComponentsInChildren<TabButtonSlabScript>()[1]);
+            var entry = gamepedia.GetComponentsInChildren<GamepediaSlabScript>().First();
+            Click(entry);
+
+            var seen = systems.GameState.gamepediaSeenState.seenPerType[typeof(ConstructionType).FullName];
+            Assert.Contains(TypesManager.Instance.GetAllEntities<ConstructionType>(), x => seen.Contains(x.Id));
+        }
+
+        [Fact]
+        public void TakeoffWaitsForMechWithGoToCitySplash()
+        {
+            var systems = GameSceneRun.StartGameScene();
+            var map = systems.MapManager.CityMap;
+            var takeoff = map.TakeoffManager;
+            Engine.Frame();
+            var outside = map.CityAreaManager.CityTiles.Select(x => x + new GridPosition(0, 12)).First(x => !map.CityAreaManager.IsCityTile(x));
+            PlayerCharacter.Instance.SetPosition(outside.ToWorldCenter());
+
+            takeoff.StartLaunch();
+            for (int i = 0; i < 1200 && takeoff.TakeoffProgress < 1; i++)
+            {
+                Engine.Frame();
+            }
+            RunFrames(60);
+
+            Assert.False(takeoff.IsInAir);
+            Assert.NotEmpty(SplashMessageSystem.Instance.GetComponentsInChildren<SplashMessageScript>());
+
+            PlayerCharacter.Instance.MoveBackToStartPoint();
+            RunFrames(10);
+            Assert.True(takeoff.IsInAir);
+        }
+
+        [Fact]
+        public void ErrorMessagesAreCappedAndExpire()
+        {
+            var systems = GameSceneRun.StartGameScene();
+            var max = GameConfig.Config.GetValue<int>("display.error-messages.max-messages");
+
+            for (int i = 0; i <= max; i++)
+            {
+                GameUtils.ShowErrorMessageWithSound("error " + i);
+            }
+            Engine.Frame();
+            Assert.Equal(max, systems.GetComponentsInChildren<MessageSlabScript>().Length);
+
+            RunFrames(Mathf.CeilToInt(GameConfig.Config.GetValue<float>("display.error-messages.display-time") / Engine.FrameStep) + 5);
+            Assert.Empty(systems.GetComponentsInChildren<MessageSlabScript>());
+        }
+
+        [Fact]
+        public void StrategicViewTogglesWithSpace()
+        {
+            var systems = GameSceneRun.StartGameScene();
+            var camera = systems.CameraScript;
+            RunFrames(60);
+            var zoom = camera.Zoom;
+            var maxZoom = GameConfig.Config.GetValue<float>("display.camera.max-zoom");
+
+            PressKeys(KeyCode.Space);
+            RunFrames(60);
+            Assert.True(camera.isStrategicView);
+            Assert.Equal(maxZoom, camera.Zoom, 2);
+            // Locked: zooming is ignored while in strategic view.
+            camera.SetZoom(zoom);
+            RunFrames(30);
+            Assert.Equal(maxZoom, camera.Zoom, 2);
+
+            PressKeys(KeyCode.Space);
+            RunFrames(60);
+            Assert.False(camera.isStrategicView);
+            Assert.Equal(zoom, camera.Zoom, 2);
+        }
+
+        [Fact]
+        public void DebugHotkeysGiveItemsAndPlayScript()
+        {
+            var systems = GameSceneRun.StartGameScene();
+            var fuelBefore = TakeoffManager.GetFuelHave();
+            try
+            {
+                PressKeys(KeyCode.LeftControl, KeyCode.BackQuote);
+                Assert.True(DebugSettings.Instance.enableDebugTools);
+
+                PressKeys(KeyCode.LeftShift, KeyCode.G);
+                Assert.Equal(fuelBefore + 1000, TakeoffManager.GetFuelHave());
+
+                // F4 plays script-player.default: its camera step sets the zoom.
+                PressKeys(KeyCode.F4);
+                RunFrames(60);
+                Assert.Equal(GameConfig.Config.GetValue<float>("script-player.default.overview.zoom"), systems.CameraScript.Zoom, 2);
+            }
+            finally
+            {
+                DebugSettings.Instance.enableDebugTools = false;
+            }
+        }
+
+        private static void Click(Component target)
+        {
+            var click = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left };
+            ((UnityEngine.EventSystems.IPointerClickHandler)target).OnPointerClick(click);
+        }
     }
 }
