@@ -102,6 +102,14 @@ namespace RalsaNo.Host
             SetField(typeof(ItemListWindowScript).GetField("itemsElementPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(itemListWindow), "slabPrefab",
                 Resources.Load<IconTextSlabScript>("Prefabs/UI/Slabs/IconTextSlabPrefab"));
 
+            // The crafting window lists its recipes on selectable slabs and a recipe's costs on
+            // icon-text slabs.
+            var craftingWindow = Resources.Load<CraftingWindowScript>("Prefabs/UI/Panels/CraftingWindowPrefab");
+            SetField(typeof(CraftingWindowScript).GetField("recipesList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(craftingWindow), "slabPrefab",
+                Resources.Load<SelectableIconTextSlabScript>("Prefabs/UI/Slabs/SelectableIconTextSlabPrefab"));
+            SetField(typeof(CraftingWindowScript).GetField("costsList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(craftingWindow), "slabPrefab",
+                Resources.Load<IconTextSlabScript>("Prefabs/UI/Slabs/IconTextSlabPrefab"));
+
             var mainCamera = Engine.CreateRoot("Main Camera", typeof(Camera), typeof(AudioListener), typeof(CameraScript));
             mainCamera.tag = "MainCamera";
             // The scene's camera looks down on the map at an angle.

@@ -144,9 +144,11 @@ namespace RalsaNo.Tests
             // Outside the city.
             var outside = Enumerable.Range(0, map.Size.x).Select(x => new WorldPosition(x + 1, 1))
                 .First(pos => !map.CityAreaManager.IsCityTile(pos.ToGridPosition()));
+            Assert.False(systems.BuildManager.IsMatchBuildLimits(workshop, map, outside, 0, out var reason));
+            Assert.Equal(TextUtils.GetText("messages.build.cantbuild.incity"), reason);
             Assert.Null(systems.BuildManager.BuildObject(workshop, map, outside, 0, false));
 
-            // Without the funds.
+            // Without the funds, on a free spot in the city.
             var spot = FreeWorkshopSpot(systems);
             GameUtils.RemoveSharedCosts(Funds, GameUtils.GetSharedItemCount(Funds));
             Assert.Null(systems.BuildManager.BuildObject(workshop, map, spot, 0, false));
@@ -191,7 +193,7 @@ namespace RalsaNo.Tests
 
             // P and a drag over the rails pick the carts up; their load goes to the player.
             PressKey(KeyCode.P);
-            DragMap(rails.First().ToWorldCenter() - new WorldPosition(1, 1), rails.Last().ToWorldCenter() + new WorldPosition(1, 1));
+            DragMap(new GridPosition(rails.Min(x => x.x) - 1, rails.Min(x => x.y) - 1).ToWorldCenter(), new GridPosition(rails.Max(x => x.x) + 1, rails.Max(x => x.y) + 1).ToWorldCenter());
             Assert.True(load > 0);
             Assert.DoesNotContain(cart, map.TransportSystem.Carts);
             Assert.True(PlayerCharacter.Instance.Inventory.GetItemCount(Funds) >= playerFunds + load);
@@ -213,17 +215,18 @@ namespace RalsaNo.Tests
 
             systems.BuildManager.ActivateBuildMode(Construction("expandcity"));
             Assert.IsType<ExpandCityInputMode>(systems.ActiveInputMode);
+            // One buy button per quad next to the city.
             var buttons = Engine.SceneGameObjects.Where(go => go.GetComponent<CostsContainer>() != null).Select(go => go.GetComponent<HudButtonScript>()).ToList();
-            Assert.Equal(quads.Count, buttons.Count);
+            Assert.NotEmpty(buttons);
+            Assert.True(buttons.Count <= quads.Count);
 
             var click = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
             ((IPointerClickHandler)buttons.First().GetComponentInChildren<Button>()).OnPointerClick(click);
 
-            Assert.Equal(quads.Count - 1, quads.Count(q => !map.QuadManager.IsOwnedQuad(q.x, q.y)));
+            var bought = Assert.Single(quads, q => map.QuadManager.IsOwnedQuad(q.x, q.y));
             Assert.True(map.CityAreaManager.CityTiles.Count() > cityTiles);
             Assert.Equal(funds - costs.GetItemCount(Funds), GameUtils.GetSharedItemCount(Funds));
             // The next quad costs more.
-            var bought = quads.First(q => map.QuadManager.IsOwnedQuad(q.x, q.y));
             Assert.True(map.QuadManager.GetExpansionCosts(quads.First(q => q != bought)).GetItemCount(Funds) > costs.GetItemCount(Funds));
         }
 

@@ -15,9 +15,7 @@ namespace RalsaNo.Tests
     {
         private static SystemsManager StartGame()
         {
-            var systems = new UnityEngine.GameObject("Systems").AddComponent<SystemsManager>();
-            new NewGameStarter().StartNewGame(systems);
-            return systems;
+            return GameSceneRun.StartGameScene();
         }
 
         private static void Tick(SystemsManager systems, float seconds)
@@ -50,14 +48,18 @@ namespace RalsaNo.Tests
         {
             var systems = StartGame();
             var map = systems.MapManager.CityMap;
-            var producer = map.ObjectsManager.GetAllComponentsOfType<IOutputInventory>().First(x => !x.IsStorage).MapObject;
-            var receiver = map.ObjectsManager.GetAllComponentsOfType<IInputInventory>().First(x => x.MapObject != producer);
-            var item = producer.GetComponentOfType<IOutputInventory>().OutputInventory.Items.First().ItemType;
+            // A smelter that has made plates and a research lab wanting plates, on either side of
+            // the command center's top row, with two tiles between them.
+            var commandCenter = map.ObjectsManager.GetAllComponentsOfType<MapObjectComponentStorage>().First().MapObject;
+            var producer = Place(map, "smelter", commandCenter.BotLeft + new GridPosition(-2, 2));
+            var receiver = Place(map, "lab", commandCenter.BotLeft + new GridPosition(2, 2)).GetComponentOfType<IInputInventory>();
+            var item = TypesManager.Instance.GetByKey<ItemType>("plate");
+            producer.GetComponentOfType<MapObjectComponentProduction>().AddProducedItems(item, 3);
             var before = receiver.InputInventory.GetItemCount(item);
 
             // Rails from the tile next to the producer to the tile next to the receiver.
-            var start = producer.GetClosestPosition(receiver.MapObject.CenterPosition.ToGridPosition()) + new GridPosition(0, -1);
-            var end = receiver.MapObject.GetClosestPosition(start) + new GridPosition(0, -1);
+            var start = new GridPosition(producer.TopRight.x + 1, producer.BotLeft.y);
+            var end = new GridPosition(receiver.MapObject.BotLeft.x - 1, receiver.MapObject.BotLeft.y);
             var rails = new System.Collections.Generic.List<GridPosition>();
             for (int x = start.x; x != end.x; x += end.x > start.x ? 1 : -1)
             {
@@ -71,6 +73,12 @@ namespace RalsaNo.Tests
             Tick(systems, 30f);
 
             Assert.True(receiver.InputInventory.GetItemCount(item) > before);
+        }
+
+        private static MapObject Place(MapInstance map, string key, GridPosition botLeft)
+        {
+            var type = TypesManager.Instance.GetByKey<MapObjectType>(key);
+            return map.AddMapObject(type.CreateObjectState(new WorldPosition(botLeft.x + type.Size.x / 2f, botLeft.y + type.Size.y / 2f), 0));
         }
 
         [Fact]

@@ -56,7 +56,9 @@ namespace RalsaNo.Tests
             var fuelBefore = TakeoffManager.GetFuelHave();
             Assert.True(takeoff.TakeoffCosts > 0 && takeoff.TotalWeight <= takeoff.CarryWeight);
 
-            takeoff.StartLaunch();
+            // The HUD launch panel's "Launch" button.
+            Click(systems.Hud.transform.Find("launchUi/launchButton").GetComponent<TextButtonSlabScript>());
+            Assert.True(takeoff.IsTakeoffCountdownStarted);
             var blocker = TypesManager.Instance.GetByKey<MapObjectType>(ConfigConstants.ObjectEnemyBlocker);
             for (int i = 0; i < 1200 && map.ObjectsManager.GetObjectsOfType(blocker).IsEmpty(); i++)
             {

@@ -1,0 +1,255 @@
+using System.Linq;
+using Infrastructure;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace RalsaNo.Tests
+{
+    /// <summary>
+    /// The economy jobs (JOBS.md section D) on a new game started as the program starts it:
+    /// buildings are put on the city map the way the map adds objects, then the game runs frames
+    /// and its own systems do the work.
+    /// </summary>
+    public class EconomyJobsTests
+    {
+        private static ItemType Item(string key) => TypesManager.Instance.GetByKey<ItemType>(key);
+
+        /// <summary>
+        /// Adds a map object of the type with its bottom-left tile at the given offset from the
+        /// command center's bottom-left tile.
+        /// </summary>
+        private static MapObject Place(SystemsManager systems, string key, int dx, int dy)
+        {
+            var map = systems.MapManager.CityMap;
+            var type = TypesManager.Instance.GetByKey<MapObjectType>(key);
+            var commandCenter = map.ObjectsManager.GetAllComponentsOfType<MapObjectComponentStorage>().First().MapObject;
+            var botLeft = commandCenter.BotLeft + new GridPosition(dx, dy);
+            var center = new WorldPosition(botLeft.x + type.Size.x / 2f, botLeft.y + type.Size.y / 2f);
+            return map.AddMapObject(type.CreateObjectState(center, 0));
+        }
+
+        /// <summary>
+        /// Runs the game for the given game seconds, a tenth of a second per frame.
+        /// </summary>
+        private static void RunSeconds(float seconds)
+        {
+            float step = Engine.FrameStep;
+            Engine.FrameStep = 0.1f;
+            try
+            {
+                for (float t = 0; t < seconds; t += 0.1f)
+                {
+                    Engine.Frame();
+                }
+            }
+            finally
+            {
+                Engine.FrameStep = step;
+            }
+        }
+
+        /// <summary>
+        /// A powered, staffed smelter: the generator beside it is the power start point.
+        /// </summary>
+        private static MapObjectComponentProduction PlaceSmelter(SystemsManager systems, int dx, int dy)
+        {
+            Place(systems, "generator", dx + 2, dy);
+            return Place(systems, "smelter", dx, dy).GetComponentOfType<MapObjectComponentProduction>();
+        }
+
+        [Fact]
+        public void ProductionTurnsInputsIntoOutputsAndRecipeChangeRefunds()
+        {
+            var systems = GameSceneRun.StartGameScene();
+            var smelter = PlaceSmelter(systems, 4, 0);
+            var plate = Item("plate");
+            var ore = Item("ore");
+            Assert.Equal("plate", smelter.CurrentProduction.Key);
+            smelter.TryRecieveItem(ore, 10);
+
+            RunSeconds(4f);
+
+            int plates = smelter.OutputInventory.GetItemCount(plate);
+            Assert.True(plates >= 2, $"plates: {plates}");
+            Assert.True(smelter.InputInventory.GetItemCount(ore) < 10);
+
+            // Choosing another recipe hands both inventories to the player.
+            int playerPlates = GameUtils.GetPlayerItemAmount(plate);
+            var wire = TypesManager.Instance.GetByKey<ProductionType>("wire");
+            systems.MapManager.CityMap.ProductionSystem.SetNewProduction(smelter, wire);
+
+            Assert.Equal(wire, smelter.CurrentProduction);
+            Assert.True(smelter.OutputInventory.IsEmpty);
+            Assert.Equal(playerPlates + plates, GameUtils.GetPlayerItemAmount(plate));
+        }
+
+        [Fact]
+        public void ProductionWithoutInputsMakesNothing()
+        {
+            var systems = GameSceneRun.StartGameScene();
+            var smelter = PlaceSmelter(systems, 4, 0);
+
+            RunSeconds(4f);
+
+            Assert.True(smelter.OutputInventory.IsEmpty);
+            Assert.False(smelter.IsProducing);
+        }
+
+        [Fact]
+        public void HarvesterMinesDepositAndTransportersHaulToImporter()
+        {
+            var systems = GameSceneRun.StartGameScene();
+            var map = systems.MapManager.CityMap;
+            var ore = Item("ore");
+            var deposit = Place(systems, "ore-deposit", 6, 0).GetComponentOfType<MapObjectComponentResource>();
+            Place(systems, "mine", 6, 1);
+            Place(systems, "importer", 0, -3);
+            int remaining = deposit.Remaining;
+            int before = map.SharedStorageManager.SharedStorage.GetItemCount(ore);
+
+            RunSeconds(20f);
+
+            Assert.True(deposit.Remaining < remaining, $"deposit: {deposit.Remaining} of {remaining}");
+            Assert.True(map.SharedStorageManager.SharedStorage.GetItemCount(ore) > before);
+        }
+
+        [Fact]
+        public void DistributorHandsArrivingItemsToReceiversInRange()
+        {
+            var systems = GameSceneRun.StartGameScene();
+            var ore = Item("ore");
+            var smelter = PlaceSmelter(systems, 4, 0);
+            var distributor = Place(systems, "distributor", 4, 3).GetComponentOfType<MapObjectComponentItemDistributor>();
+            RunSeconds(0.2f);
+            int wanted = distributor.InputDemand.GetItemCount(ore);
+            Assert.True(wanted > 0);
+
+            // What a cart does on reaching the distributor's access point.
+            distributor.InputItemsArrived(ore, 3);
+
+            Assert.Equal(3, smelter.InputInventory.GetItemCount(ore));
+        }
+
+        [Fact]
+        public void ItemsMoveBetweenPlayerAndStorageBuilding()
+        {
+            var systems = GameSceneRun.StartGameScene();
+            var plate = Item("plate");
+            var storage = Place(systems, "warehouse", 4, 0).GetComponentOfType<MapObjectComponentStorage>();
+            var player = PlayerCharacter.Instance.Inventory;
+            player.AddItem(plate, 5);
+            int usable = GameUtils.SharedInventory.GetItemCount(plate);
+
+            // Clicking an item in the player's inventory with the building open.
+            int received = storage.TryRecieveItem(plate, 3);
+            player.RemoveItem(plate, received);
+            Assert.Equal(3, storage.TotalInventory.GetItemCount(plate));
+            Assert.Equal(2, player.GetItemCount(plate));
+            // Everything stays usable for building and crafting.
+            Assert.Equal(usable, GameUtils.SharedInventory.GetItemCount(plate));
+
+            // Clicking the item in the building's storage widget.
+            GameUtils.GivePlayerItems(plate, storage.TrySendItem(plate, 10), false);
+            Assert.Equal(0, storage.TotalInventory.GetItemCount(plate));
+            Assert.Equal(5, player.GetItemCount(plate));
+        }
+
+        [Fact]
+        public void UpkeepWorkersAndPowerEnableBuildingsAndFeedTheBalance()
+        {
+            var systems = GameSceneRun.StartGameScene();
+            var map = systems.MapManager.CityMap;
+            var worker = Item("worker");
+            var powered = PlaceSmelter(systems, 4, 0);
+            var unpowered = Place(systems, "smelter", -12, 0);
+            powered.TryRecieveItem(Item("ore"), 10);
+
+            RunSeconds(2f);
+
+            Assert.True(map.DisableSystem.IsObjectEnabled(powered.MapObject));
+            Assert.False(map.DisableSystem.IsObjectEnabled(unpowered));
+            Assert.True(map.PowerSystem.IsConnected(powered.MapObject));
+            Assert.Equal(4, systems.EconomyBalanceSystem.GetAssigned(worker));
+            Assert.True(systems.EconomyBalanceSystem.GetBalance(Item("plate")) > 0);
+        }
+
+        [Fact]
+        public void BuildingWithoutEnoughWorkersIsDisabled()
+        {
+            var systems = GameSceneRun.StartGameScene();
+            var map = systems.MapManager.CityMap;
+            var worker = Item("worker");
+            systems.GlobalStorageSystem.RemoveItem(worker, systems.GlobalStorageSystem.GlobalInventory.GetItemCount(worker) - 1);
+            var smelter = PlaceSmelter(systems, 4, 0);
+
+            RunSeconds(1f);
+
+            Assert.False(map.DisableSystem.IsObjectEnabled(smelter.MapObject));
+        }
+
+        [Fact]
+        public void ResearchSpendsPointsFromTheLabAndUnlocksRecipe()
+        {
+            var systems = GameSceneRun.StartGameScene();
+            var alloys = TypesManager.Instance.GetByKey<ResearchType>("alloys");
+            var steel = TypesManager.Instance.GetByKey<ProductionType>("steel");
+            var lab = Place(systems, "lab", 4, 0).GetComponentOfType<MapObjectComponentProduction>();
+            lab.TryRecieveItem(Item("plate"), 10);
+            Assert.False(steel.IsUnlocked);
+
+            systems.ResearchManager.SetQueue(alloys);
+            RunSeconds(10f);
+
+            Assert.True(systems.ResearchManager.IsResearchComplete(alloys));
+            Assert.Null(systems.ResearchManager.CurrentResearch);
+            Assert.True(steel.IsUnlocked);
+        }
+
+        [Fact]
+        public void CraftingPaysFromStorageAndCostsRiseEachTime()
+        {
+            var systems = GameSceneRun.StartGameScene();
+            var plate = Item("plate");
+            var toolkit = TypesManager.Instance.GetByKey<CraftingType>("toolkit");
+            var storage = Place(systems, "warehouse", 4, 0).GetComponentOfType<MapObjectComponentStorage>();
+            storage.TryRecieveItem(plate, 7);
+
+            Assert.True(systems.CraftingManager.PerformCraft(toolkit));
+            Assert.Equal(1, GameUtils.GetPlayerItemAmount(Item("toolkit")));
+            Assert.Equal(5, GameUtils.GetSharedItemCount(plate));
+
+            // The second one costs twice as much; the third can't be paid.
+            Assert.True(systems.CraftingManager.PerformCraft(toolkit));
+            Assert.Equal(1, GameUtils.GetSharedItemCount(plate));
+            Assert.False(systems.CraftingManager.PerformCraft(toolkit));
+            Assert.Equal(2, GameUtils.GetPlayerItemAmount(Item("toolkit")));
+        }
+
+        [Fact]
+        public void RuinsStoreOffersItsRecipesForChargesThenScrapsTheRest()
+        {
+            var systems = GameSceneRun.StartGameScene();
+            var map = systems.MapManager.CityMap;
+            var store = Place(systems, "ruins", 4, 0).GetComponentOfType<MapObjectComponentRuinStore>();
+            var offered = store.GetSets().SelectMany(store.GetSetEntries).ToList();
+            Assert.Contains(TypesManager.Instance.GetByKey<CraftingType>("salvaged-toolkit"), offered);
+            Assert.Equal(2, store.GetCharges());
+            Place(systems, "warehouse", 4, 3).GetComponentOfType<MapObjectComponentStorage>().TryRecieveItem(Item("plate"), 1);
+
+            // Crafting from the store window takes a charge first.
+            Assert.True(store.DecreaseCharge());
+            Assert.True(systems.CraftingManager.PerformCraft(offered.First()));
+            Assert.Equal(1, GameUtils.GetPlayerItemAmount(Item("toolkit")));
+
+            // Scrapping turns every remaining charge into loot dropped at the mech, which picks it up.
+            var player = PlayerCharacter.Instance;
+            while (store.DecreaseCharge())
+            {
+                map.LootPickupSystem.AddLoot(store.LootSet.GenerateLoot(null), player.PlayerUnit.CenterPosition);
+            }
+            RunSeconds(3f);
+            Assert.Equal(0, store.GetCharges());
+            Assert.True(player.Inventory.GetItemCount(Item("plate")) > 0);
+        }
+    }
+}
