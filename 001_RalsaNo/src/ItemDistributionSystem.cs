@@ -288,9 +288,9 @@ namespace RalsaNo
         }
 
         /// <summary>
-        /// Gives each receiver's input inventories their full current demand for the item, and
-        /// stops once the arrived amount is used up. Whatever is left after all receivers is
-        /// logged, not returned.
+        /// Gives each receiver's input inventories their current demand for the item, as far as the
+        /// arrived amount goes, and stops once it is used up. Whatever is left after all receivers
+        /// is logged, not returned.
         /// </summary>
         protected void ItemArrived(MapObjectComponentItemDistributor distributor, ItemType item, int amount)
         {

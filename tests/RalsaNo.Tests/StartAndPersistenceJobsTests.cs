@@ -168,7 +168,8 @@ namespace RalsaNo.Tests
             var startConfig = new NewGameStarter.GameStartConfig(GameConfig.Config.GetChild("config.gamestart"));
             var startingItems = GameUtils.ParseInventory(startConfig.startingItems);
             Assert.True(startingItems.TypesCount > 0);
-            Assert.True(storage.OutputInventory.HasInventory(startingItems));
+            // Global items (workers) go to global storage, which HasCosts counts too.
+            Assert.True(GameUtils.HasCosts(storage.OutputInventory, startingItems));
         }
 
         [Fact]
