@@ -86,9 +86,12 @@ namespace RalsaNo.Tests
         {
             var systems = StartGame();
             var map = systems.MapManager.CityMap;
-            var healths = map.ObjectsManager.GetAllComponentsOfType<MapEntityComponentHealth>().Where(x => x.HealPerSecond > 0).ToArray();
-            var inside = healths.First(x => map.CityAreaManager.IsCityTile(x.MapEntity.CenterPosition.ToGridPosition()));
-            var outside = healths.First(x => !map.CityAreaManager.IsCityTile(x.MapEntity.CenterPosition.ToGridPosition()));
+            // Turrets repair themselves over "cycles-to-heal"; one stands in the city, one outside.
+            var turret = TypesManager.Instance.GetByKey<MapObjectType>("turret");
+            var cityTile = map.CityAreaManager.CityTiles.First(x => map.ObjectsManager.GetObjectsInTile(x).All(o => o.Type.Key == "citytile"));
+            var inside = map.AddMapObject(turret.CreateObjectState(cityTile.ToWorldCenter(), 0)).GetComponentOfType<MapEntityComponentHealth>();
+            var outside = map.AddMapObject(turret.CreateObjectState(new GridPosition(2, 2).ToWorldCenter(), 0)).GetComponentOfType<MapEntityComponentHealth>();
+            Assert.False(map.CityAreaManager.IsCityTile(new GridPosition(2, 2)));
             inside.SetHealthPercent(0.5f);
             outside.SetHealthPercent(0.5f);
 
