@@ -133,10 +133,15 @@ namespace RalsaNo.Tests
             Assert.NotSame(systems, landed);
             Assert.Equal(mapNumber + 1, landed.MapManager.MapNumber);
             Assert.Equal(destination.biome.Key, landed.MapManager.CityMap.GenParams.biome.Key);
+            Assert.Equal(destination.mapDifficulty, landed.MapManager.CityMap.GenParams.mapDifficulty);
             var commandCenter = TypesManager.Instance.GetByKey<MapObjectType>(ConfigConstants.ObjectCommandCenter);
             Assert.Single(landed.MapManager.CityMap.ObjectsManager.GetObjectsOfType(commandCenter));
             Assert.False(landed.MapManager.CityMap.TakeoffManager.IsInAir);
+            // The landing counts for the first-landing milestone.
+            RunFrames(5);
+            Assert.True(landed.PlayerMissionsSystem.IsMissionComplete("first-landing"));
         }
+
         [Fact]
         public void StartingMissionCompletesOnceLaunchStarts()
         {
