@@ -76,6 +76,8 @@ namespace RalsaNo.Host
                 tutorialImage.AddComponent<UnityEngine.UI.LayoutElement>();
             }
 
+            var iconTextSlab = Resources.Load<IconTextSlabScript>("Prefabs/UI/Slabs/IconTextSlabPrefab");
+
             // The HUD's warnings list shows each warning on the warning slab prefab.
             Engine.CreateRoot<AfterFillSceneData>("HudWarningsListData").apply = () =>
                 SetField(systemsManager.transform.Find("hudScript/warningPanel/warningsList").GetComponent<IconTextAutoListScript>(), "slabPrefab",
@@ -83,8 +85,7 @@ namespace RalsaNo.Host
 
             // The HUD's status effects list shows each of the mech's effects on the icon-text slab prefab.
             Engine.CreateRoot<AfterFillSceneData>("HudStatusEffectsListData").apply = () =>
-                SetField(systemsManager.transform.Find("hudScript/bottomCenterScript/statusEffects").GetComponent<IconTextAutoListScript>(), "slabPrefab",
-                    Resources.Load<IconTextSlabScript>("Prefabs/UI/Slabs/IconTextSlabPrefab"));
+                SetField(systemsManager.transform.Find("hudScript/bottomCenterScript/statusEffects").GetComponent<IconTextAutoListScript>(), "slabPrefab", iconTextSlab);
 
             // The build menu's info lists (upkeep, benefits, costs) show each entry on the icon-text slab prefab.
             Engine.CreateRoot<AfterFillSceneData>("HudBuildInfoListsData").apply = () =>
@@ -92,23 +93,20 @@ namespace RalsaNo.Host
                 var buildInfo = systemsManager.transform.Find("hudScript/bottomLeftScript/constructionHud/buildInfo");
                 foreach (var list in new[] { "upkeepList", "benefitsList", "costsList" })
                 {
-                    SetField(buildInfo.Find(list).GetComponent<IconTextAutoListScript>(), "slabPrefab",
-                        Resources.Load<IconTextSlabScript>("Prefabs/UI/Slabs/IconTextSlabPrefab"));
+                    SetField(buildInfo.Find(list).GetComponent<IconTextAutoListScript>(), "slabPrefab", iconTextSlab);
                 }
             };
 
             // The item list window (a rail's output choice) shows its items on the icon-text slab prefab.
             var itemListWindow = Resources.Load<ItemListWindowScript>("Prefabs/UI/Panels/ItemListMiniWindowPrefab");
-            SetField(typeof(ItemListWindowScript).GetField("itemsElementPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(itemListWindow), "slabPrefab",
-                Resources.Load<IconTextSlabScript>("Prefabs/UI/Slabs/IconTextSlabPrefab"));
+            SetField(GetField(itemListWindow, "itemsElementPrefab"), "slabPrefab", iconTextSlab);
 
             // The crafting window lists its recipes on selectable slabs and a recipe's costs on
             // icon-text slabs.
             var craftingWindow = Resources.Load<CraftingWindowScript>("Prefabs/UI/Panels/CraftingWindowPrefab");
-            SetField(typeof(CraftingWindowScript).GetField("recipesList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(craftingWindow), "slabPrefab",
+            SetField(GetField(craftingWindow, "recipesList"), "slabPrefab",
                 Resources.Load<SelectableIconTextSlabScript>("Prefabs/UI/Slabs/SelectableIconTextSlabPrefab"));
-            SetField(typeof(CraftingWindowScript).GetField("costsList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(craftingWindow), "slabPrefab",
-                Resources.Load<IconTextSlabScript>("Prefabs/UI/Slabs/IconTextSlabPrefab"));
+            SetField(GetField(craftingWindow, "costsList"), "slabPrefab", iconTextSlab);
 
             var mainCamera = Engine.CreateRoot("Main Camera", typeof(Camera), typeof(AudioListener), typeof(CameraScript));
             mainCamera.tag = "MainCamera";
@@ -169,6 +167,11 @@ namespace RalsaNo.Host
         private static void SetField(object target, string name, object value)
         {
             target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+        }
+
+        private static object GetField(object target, string name)
+        {
+            return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
         }
     }
 }
