@@ -6,7 +6,7 @@ namespace Infrastructure
 {
     /// <summary>
     /// Adds the common text widgets to a display builder list. Text widgets with empty text are
-    /// left out unless addIfEmpty is set.
+    /// left out unless addIfEmpty is set (titles always leave them out).
     /// </summary>
     public static class DisplayBuilderWidgetExtensions
     {
@@ -24,9 +24,9 @@ namespace Infrastructure
             AddTextWidget(data, TextPrefab, text, addIfEmpty);
         }
 
-        public static void AddTitle(this List<DisplayBuilderWidgetData> data, string text, bool addIfEmpty = false)
+        public static void AddTitle(this List<DisplayBuilderWidgetData> data, string text)
         {
-            AddTextWidget(data, TitlePrefab, text, addIfEmpty);
+            AddTextWidget(data, TitlePrefab, text, false);
         }
 
         public static void AddTitleCentered(this List<DisplayBuilderWidgetData> data, string text, bool addIfEmpty = false)

@@ -1,10 +1,10 @@
 namespace Infrastructure
 {
     /// <summary>
-    /// Saved component state that can rebuild its live component.
+    /// Marks saved component state: GameComponentState, and the game's IMapEntityComponentState
+    /// builds on it.
     /// </summary>
     public interface IGameComponentState
     {
-        GameComponent CreateComponent(GameEntity obj);
     }
 }

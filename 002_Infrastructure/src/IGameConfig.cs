@@ -8,6 +8,5 @@ namespace Infrastructure
     {
         ConfigManager ConfigManager { get; }
         TextsManager TextsManager { get; }
-        int VersionBuildNumberInstance { get; }
     }
 }

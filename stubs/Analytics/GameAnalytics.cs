@@ -8,10 +8,8 @@ namespace GameAnalyticsSDK
     /// <summary>The state of a progression (a level, a mission) that an event reports.</summary>
     public enum GAProgressionStatus
     {
-        Undefined = 0,
         Start = 1,
         Complete = 2,
-        Fail = 3
     }
 
     public static class GameAnalytics

@@ -27,8 +27,6 @@ namespace UnityEngine
         /// <summary>Kept for the game's settings; the stand-in's frames run at its fixed step regardless.</summary>
         public static int targetFrameRate { get; set; } = -1;
 
-        public static bool isPlaying => true;
-
         public static string productName => "RalsaNo";
 
         public static string persistentDataPath

@@ -1,21 +1,11 @@
 // Stand-in of the Unity engine (not the engine): ScriptableObject and TextAsset.
-using System;
 using System.Text;
-using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
     /// <summary>A data asset that is not attached to a game object.</summary>
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-
-        public static ScriptableObject CreateInstance(Type type)
-        {
-            var instance = (ScriptableObject)Activator.CreateInstance(type, true);
-            instance.name = "";
-            return instance;
-        }
     }
 
     /// <summary>A text file from the Resources folder; ToString() gives its text, as in Unity.</summary>
@@ -24,16 +14,6 @@ namespace UnityEngine
         private readonly byte[] m_Bytes;
         private string m_Text;
 
-        public TextAsset() : this("")
-        {
-        }
-
-        public TextAsset(string text)
-        {
-            m_Text = text;
-            m_Bytes = Encoding.UTF8.GetBytes(text);
-        }
-
         internal TextAsset(byte[] bytes)
         {
             m_Bytes = bytes;
@@ -41,10 +21,6 @@ namespace UnityEngine
 
         /// <summary>The file's text (UTF-8, without a byte order mark).</summary>
         public string text => m_Text ??= DecodeText(m_Bytes);
-
-        public byte[] bytes => m_Bytes;
-
-        public long dataSize => m_Bytes.LongLength;
 
         private static string DecodeText(byte[] data)
         {

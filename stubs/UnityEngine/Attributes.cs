@@ -18,7 +18,6 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
     public abstract class PropertyAttribute : Attribute
     {
-        public int order { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
@@ -67,42 +66,13 @@ namespace UnityEngine
         public RuntimeInitializeLoadType loadType { get; }
     }
 
-    /// <summary>A set of layers as bits; the layer names are Unity's built-in ones plus the ones the game's code names.</summary>
-    [Serializable]
+    /// <summary>Layer names and their indexes: Unity's built-in ones plus the ones the game's code names.</summary>
     public struct LayerMask
     {
         private static readonly string[] LayerNames = CreateLayerNames();
 
-        private int m_Mask;
-
-        public int value
-        {
-            get => m_Mask;
-            set => m_Mask = value;
-        }
-
-        public static implicit operator int(LayerMask mask) => mask.m_Mask;
-
-        public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
-
         /// <summary>Layer index of a name, -1 when no layer has that name.</summary>
         public static int NameToLayer(string layerName) => Array.IndexOf(LayerNames, layerName);
-
-        public static string LayerToName(int layer) => layer >= 0 && layer < LayerNames.Length ? LayerNames[layer] ?? "" : "";
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string layerName in layerNames)
-            {
-                int layer = NameToLayer(layerName);
-                if (layer != -1)
-                {
-                    mask |= 1 << layer;
-                }
-            }
-            return mask;
-        }
 
         private static string[] CreateLayerNames()
         {
@@ -123,16 +93,10 @@ namespace UnityEngine
 
 namespace UnityEngine.Serialization
 {
-    /// <summary>The field was saved under an older name; nothing to do without editor data.</summary>
+    /// <summary>Unity's attribute for a field saved under an older name (the namespace is imported by the code, the attribute not used).</summary>
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true, Inherited = false)]
     public class FormerlySerializedAsAttribute : Attribute
     {
-        public FormerlySerializedAsAttribute(string oldName)
-        {
-            this.oldName = oldName;
-        }
-
-        public string oldName { get; }
     }
 }
 

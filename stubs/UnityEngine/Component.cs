@@ -1,7 +1,5 @@
 // Stand-in of the Unity engine (not the engine): Component, Behaviour and MonoBehaviour (coroutines, message state).
-using System;
 using System.Collections;
-using System.Collections.Generic;
 using UnityEngine.StandIn;
 
 namespace UnityEngine
@@ -42,25 +40,10 @@ namespace UnityEngine
             }
         }
 
-        public string tag
-        {
-            get => m_GameObject.tag;
-            set => m_GameObject.tag = value;
-        }
-
-        public bool CompareTag(string tag) => m_GameObject.CompareTag(tag);
-
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
         public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
-        public void GetComponents<T>(List<T> results) => m_GameObject.GetComponents(results);
         public T GetComponentInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentInChildren<T>(includeInactive);
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) => m_GameObject.GetComponentInChildren(type, includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => m_GameObject.GetComponentsInChildren(includeInactive, results);
-        public T GetComponentInParent<T>(bool includeInactive = false) => m_GameObject.GetComponentInParent<T>(includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => m_GameObject.GetComponentsInParent<T>(includeInactive);
     }
 
     /// <summary>A component that can be enabled and disabled.</summary>
@@ -87,8 +70,6 @@ namespace UnityEngine
         {
             m_Enabled = value;
         }
-
-        public bool isActiveAndEnabled => m_Enabled && gameObject != null && gameObject.activeInHierarchy;
     }
 
     /// <summary>
@@ -133,19 +114,9 @@ namespace UnityEngine
             }
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            Coroutines.Stop(this, routine);
-        }
-
         public void StopAllCoroutines()
         {
             Coroutines.StopAll(this);
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
         }
     }
 }

@@ -49,11 +49,6 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Waits until the end of the current frame, after every LateUpdate.</summary>
-    public sealed class WaitForEndOfFrame : YieldInstruction
-    {
-    }
-
     /// <summary>A yield instruction that keeps the coroutine waiting while keepWaiting is true (checked once per frame).</summary>
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -103,30 +98,9 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Waits until the predicate is true.</summary>
-    public sealed class WaitUntil : CustomYieldInstruction
+    /// <summary>Waits until the end of the current frame, after every LateUpdate.</summary>
+    public sealed class WaitForEndOfFrame : YieldInstruction
     {
-        private readonly Func<bool> predicate;
-
-        public WaitUntil(Func<bool> predicate)
-        {
-            this.predicate = predicate;
-        }
-
-        public override bool keepWaiting => !predicate();
-    }
-
-    /// <summary>Waits while the predicate is true.</summary>
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            this.predicate = predicate;
-        }
-
-        public override bool keepWaiting => predicate();
     }
 }
 
@@ -155,17 +129,6 @@ namespace UnityEngine.StandIn
         internal static void Stop(Coroutine coroutine)
         {
             coroutine.finished = true;
-        }
-
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine coroutine in running)
-            {
-                if (ReferenceEquals(coroutine.owner, owner) && ReferenceEquals(coroutine.routine, routine))
-                {
-                    coroutine.finished = true;
-                }
-            }
         }
 
         internal static void StopAll(MonoBehaviour owner)

@@ -19,22 +19,14 @@ namespace UnityEngine
     /// </summary>
     public static class Debug
     {
-        public static bool isDebugBuild => true;
-
         public static void Log(object message) => Write(LogType.Log, message);
-        public static void Log(object message, Object context) => Write(LogType.Log, message);
         public static void LogFormat(string format, params object[] args) => Write(LogType.Log, Format(format, args));
-        public static void LogFormat(Object context, string format, params object[] args) => Write(LogType.Log, Format(format, args));
 
         public static void LogWarning(object message) => Write(LogType.Warning, message);
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
         public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, Format(format, args));
-        public static void LogWarningFormat(Object context, string format, params object[] args) => Write(LogType.Warning, Format(format, args));
 
         public static void LogError(object message) => Write(LogType.Error, message);
-        public static void LogError(object message, Object context) => Write(LogType.Error, message);
         public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, Format(format, args));
-        public static void LogErrorFormat(Object context, string format, params object[] args) => Write(LogType.Error, Format(format, args));
 
         public static void LogException(Exception exception) => LogException(exception, null);
 
@@ -42,22 +34,6 @@ namespace UnityEngine
         {
             string text = $"{exception.GetType().FullName}: {exception.Message}";
             Emit(LogType.Exception, text, exception.StackTrace ?? "");
-        }
-
-        public static void Assert(bool condition)
-        {
-            if (!condition)
-            {
-                Write(LogType.Assert, "Assertion failed");
-            }
-        }
-
-        public static void Assert(bool condition, object message)
-        {
-            if (!condition)
-            {
-                Write(LogType.Assert, message);
-            }
         }
 
         private static string Format(string format, object[] args) => string.Format(CultureInfo.InvariantCulture, format, args);

@@ -20,12 +20,6 @@ namespace UnityEngine.Events
             listeners.Add(call);
         }
 
-        /// <summary>Removes the first listener equal to the given one (same method and target).</summary>
-        protected void RemoveDelegate(System.Delegate call)
-        {
-            listeners.Remove(call);
-        }
-
         /// <summary>
         /// The listeners as they are when an invocation starts, so a listener may add or remove listeners while
         /// the event runs without changing that run.
@@ -49,11 +43,6 @@ namespace UnityEngine.Events
             AddDelegate(call);
         }
 
-        public void RemoveListener(UnityAction call)
-        {
-            RemoveDelegate(call);
-        }
-
         public void Invoke()
         {
             foreach (UnityAction call in Snapshot())
@@ -69,11 +58,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call)
         {
             AddDelegate(call);
-        }
-
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            RemoveDelegate(call);
         }
 
         public void Invoke(T0 arg0)

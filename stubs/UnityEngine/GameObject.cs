@@ -28,10 +28,6 @@ namespace UnityEngine
         /// <summary>Destroy was called; it takes effect at the end of the frame.</summary>
         internal bool pendingDestroy;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name) : this(name, false, !Engine.CreatingPrefab)
         {
         }
@@ -86,8 +82,6 @@ namespace UnityEngine
             get => m_Layer;
             set => m_Layer = value;
         }
-
-        public bool CompareTag(string tag) => m_Tag == tag;
 
         /// <summary>Activates or deactivates the object; OnEnable/OnDisable (and a first Awake) run on what changes state.</summary>
         public void SetActive(bool value)
@@ -158,12 +152,6 @@ namespace UnityEngine
             return null;
         }
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
         public T[] GetComponents<T>()
         {
             var result = new List<T>();
@@ -175,12 +163,6 @@ namespace UnityEngine
                 }
             }
             return result.ToArray();
-        }
-
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
-            results.AddRange(GetComponents<T>());
         }
 
         /// <summary>First T on this object or its descendants, depth first; inactive objects only when asked.</summary>
@@ -206,39 +188,11 @@ namespace UnityEngine
             return default;
         }
 
-        public Component GetComponentInChildren(Type type, bool includeInactive = false)
-        {
-            if (!includeInactive && !activeInHierarchy)
-            {
-                return null;
-            }
-            Component own = GetComponent(type);
-            if (own != null)
-            {
-                return own;
-            }
-            foreach (Transform child in m_Transform.children)
-            {
-                Component found = child.gameObject.GetComponentInChildren(type, includeInactive);
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-            return null;
-        }
-
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var result = new List<T>();
             CollectInChildren(result, includeInactive);
             return result.ToArray();
-        }
-
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            CollectInChildren(results, includeInactive);
         }
 
         private void CollectInChildren<T>(List<T> result, bool includeInactive)
@@ -273,19 +227,6 @@ namespace UnityEngine
             return default;
         }
 
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var result = new List<T>();
-            for (Transform t = m_Transform; (object)t != null; t = t.parent)
-            {
-                if (includeInactive || t.gameObject.activeInHierarchy)
-                {
-                    result.AddRange(t.gameObject.GetComponents<T>());
-                }
-            }
-            return result.ToArray();
-        }
-
         /// <summary>The first active scene object with the tag, or null.</summary>
         public static GameObject FindGameObjectWithTag(string tag)
         {
@@ -294,55 +235,6 @@ namespace UnityEngine
                 if (go.m_Tag == tag && go.activeInHierarchy)
                 {
                     return go;
-                }
-            }
-            return null;
-        }
-
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var result = new List<GameObject>();
-            foreach (GameObject go in Engine.SceneGameObjects)
-            {
-                if (go.m_Tag == tag && go.activeInHierarchy)
-                {
-                    result.Add(go);
-                }
-            }
-            return result.ToArray();
-        }
-
-        /// <summary>An active scene object by name, or by a path of names from a root ("a/b/c").</summary>
-        public static GameObject Find(string name)
-        {
-            bool isPath = name.Contains('/');
-            foreach (GameObject go in Engine.SceneGameObjects)
-            {
-                if (!go.activeInHierarchy)
-                {
-                    continue;
-                }
-                if (!isPath)
-                {
-                    if (go.name == name)
-                    {
-                        return go;
-                    }
-                }
-                else if ((object)go.transform.parent == null)
-                {
-                    string rest = name.TrimStart('/');
-                    int slash = rest.IndexOf('/');
-                    if (rest.Substring(0, slash) == go.name)
-                    {
-                        Transform found = go.transform.Find(rest.Substring(slash + 1));
-                        if ((object)found != null && found.gameObject.activeInHierarchy)
-                        {
-                            return found.gameObject;
-                        }
-                    }
                 }
             }
             return null;

@@ -192,8 +192,6 @@ namespace UnityEngine
         /// <summary>Scroll of this frame; reset after each frame.</summary>
         public static Vector2 mouseScrollDelta => m_MouseScrollDelta;
 
-        public static bool anyKey => held.Count > 0;
-
         public static bool anyKeyDown
         {
             get
@@ -213,13 +211,9 @@ namespace UnityEngine
 
         public static bool GetKeyDown(KeyCode key) => held.Contains(key) && !heldLastFrame.Contains(key);
 
-        public static bool GetKeyUp(KeyCode key) => !held.Contains(key) && heldLastFrame.Contains(key);
-
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
 
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
 
         /// <summary>
         /// The default Unity axes: "Mouse X"/"Mouse Y" (mouse movement since the last frame, times 0.1),
@@ -243,8 +237,6 @@ namespace UnityEngine
                     return 0f;
             }
         }
-
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
 
         private static float KeyAxis(KeyCode a, KeyCode b) => held.Contains(a) || held.Contains(b) ? 1f : 0f;
 

@@ -8,15 +8,7 @@ namespace UnityEngine
     [Flags]
     public enum HideFlags
     {
-        None = 0,
         HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
-        DontSave = 52,
-        HideAndDontSave = 61,
     }
 
     /// <summary>
@@ -55,24 +47,10 @@ namespace UnityEngine
 
         public HideFlags hideFlags { get; set; }
 
-        public int GetInstanceID() => instanceId;
-
         /// <summary>Destroys the object at the end of the current frame (after OnDisable/OnDestroy for scene objects).</summary>
         public static void Destroy(Object obj)
         {
             Engine.ScheduleDestroy(obj, 0f);
-        }
-
-        /// <summary>Destroys the object once <paramref name="t"/> seconds of game time have passed.</summary>
-        public static void Destroy(Object obj, float t)
-        {
-            Engine.ScheduleDestroy(obj, t);
-        }
-
-        /// <summary>Destroys the object right away.</summary>
-        public static void DestroyImmediate(Object obj)
-        {
-            Engine.DestroyNow(obj);
         }
 
         /// <summary>Keeps the object's root game object alive when another scene is loaded.</summary>
@@ -86,9 +64,6 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object =>
             (T)Engine.Clone(original, parent, false, null, null);
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
-            (T)Engine.Clone(original, parent, worldPositionStays, null, null);
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             (T)Engine.Clone(original, null, true, position, rotation);

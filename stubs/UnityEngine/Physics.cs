@@ -9,7 +9,6 @@ namespace UnityEngine
     public enum QueryTriggerInteraction
     {
         UseGlobal = 0,
-        Ignore = 1,
         Collide = 2
     }
 

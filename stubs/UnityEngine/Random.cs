@@ -75,18 +75,5 @@ namespace UnityEngine
         }
 
         public static Vector3 insideUnitSphere => onUnitSphere * (float)Math.Pow(value, 1.0 / 3.0);
-
-        public static Quaternion rotation
-        {
-            get
-            {
-                float u1 = value;
-                float u2 = Range(0f, Mathf.PI * 2f);
-                float u3 = Range(0f, Mathf.PI * 2f);
-                float a = Mathf.Sqrt(1f - u1);
-                float b = Mathf.Sqrt(u1);
-                return new Quaternion(a * Mathf.Sin(u2), a * Mathf.Cos(u2), b * Mathf.Sin(u3), b * Mathf.Cos(u3));
-            }
-        }
     }
 }

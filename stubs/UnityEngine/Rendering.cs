@@ -9,17 +9,13 @@ namespace UnityEngine
     [System.Flags]
     public enum DepthTextureMode
     {
-        None = 0,
         Depth = 1,
-        DepthNormals = 2,
-        MotionVectors = 4
     }
 
     /// <summary>Pixel layout of a texture. The stand-in holds every texture as Color, whatever the format.</summary>
     public enum TextureFormat
     {
         RGB24 = 3,
-        RGBA32 = 4
     }
 
     public static class QualitySettings
@@ -314,8 +310,6 @@ namespace UnityEngine.Rendering
     {
         Off = 0,
         On = 1,
-        TwoSided = 2,
-        ShadowsOnly = 3
     }
 }
 

@@ -9,11 +9,6 @@ namespace UnityEngine
     /// <summary>An asynchronous engine operation; here every one is done at once.</summary>
     public class AsyncOperation : YieldInstruction
     {
-        public bool isDone => true;
-
-        public float progress => 1f;
-
-        public bool allowSceneActivation { get; set; } = true;
     }
 
     /// <summary>
@@ -33,8 +28,6 @@ namespace UnityEngine
         private static readonly Dictionary<(string, Type), Object> otherAssets = new Dictionary<(string, Type), Object>();
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
-
-        public static Object Load(string path) => Load(path, typeof(Object));
 
         public static Object Load(string path, Type systemTypeInstance)
         {

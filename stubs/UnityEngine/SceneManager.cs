@@ -3,24 +3,6 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine.SceneManagement
 {
-    /// <summary>A loaded scene (only its name is known).</summary>
-    public struct Scene
-    {
-        internal Scene(string name)
-        {
-            this.name = name;
-        }
-
-        public string name { get; }
-
-        public bool IsValid() => name != null;
-    }
-
-    public enum LoadSceneMode
-    {
-        Single = 0,
-        Additive = 1,
-    }
 
     /// <summary>
     /// Loads scenes: LoadScene takes effect at the end of the frame, when every object not kept by DontDestroyOnLoad
@@ -32,7 +14,5 @@ namespace UnityEngine.SceneManagement
         {
             Engine.RequestSceneLoad(sceneName);
         }
-
-        public static Scene GetActiveScene() => new Scene(Engine.ActiveSceneName);
     }
 }

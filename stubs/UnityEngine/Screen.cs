@@ -7,7 +7,6 @@ namespace UnityEngine
     {
         ExclusiveFullScreen = 0,
         FullScreenWindow = 1,
-        MaximizedWindow = 2,
         Windowed = 3
     }
 
@@ -69,7 +68,6 @@ namespace UnityEngine
     public enum CursorMode
     {
         Auto = 0,
-        ForceSoftware = 1
     }
 
     /// <summary>The mouse cursor: whether it shows, how it is held, and its image.</summary>

@@ -22,8 +22,6 @@ namespace UnityEngine
         /// <summary>The stand-in's clock: unscaled simulated time, not the wall clock.</summary>
         public static float realtimeSinceStartup => unscaledTime;
 
-        public static float timeSinceLevelLoad => time - levelLoadTime;
-
         public static int frameCount { get; private set; }
 
         public static float timeScale

@@ -6,12 +6,6 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-    public enum Space
-    {
-        World = 0,
-        Self = 1,
-    }
-
     /// <summary>Position, rotation and scale of a game object, and its place in the hierarchy.</summary>
     public class Transform : Component, IEnumerable
     {
@@ -27,12 +21,6 @@ namespace UnityEngine
         {
             get => m_LocalPosition;
             set => m_LocalPosition = value;
-        }
-
-        public Quaternion localRotation
-        {
-            get => m_LocalRotation;
-            set => m_LocalRotation = value;
         }
 
         public Vector3 localScale
@@ -91,19 +79,6 @@ namespace UnityEngine
         {
             get => m_Parent;
             set => SetParent(value, true);
-        }
-
-        public Transform root
-        {
-            get
-            {
-                Transform t = this;
-                while ((object)t.m_Parent != null)
-                {
-                    t = t.m_Parent;
-                }
-                return t;
-            }
         }
 
         public int childCount => children.Count;
@@ -193,14 +168,6 @@ namespace UnityEngine
             return false;
         }
 
-        public void DetachChildren()
-        {
-            foreach (Transform child in children.ToArray())
-            {
-                child.SetParent(null, true);
-            }
-        }
-
         /// <summary>A child by name, or a descendant by a path of names ("a/b/c"); null if there is none.</summary>
         public Transform Find(string n)
         {
@@ -224,8 +191,6 @@ namespace UnityEngine
             }
             return current;
         }
-
-        public int GetSiblingIndex() => (object)m_Parent == null ? 0 : m_Parent.children.IndexOf(this);
 
         public void SetSiblingIndex(int index)
         {
@@ -260,75 +225,6 @@ namespace UnityEngine
                 m_LocalScale.z != 0f ? unrotated.z / m_LocalScale.z : 0f);
         }
 
-        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-
-        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
-
-        public Vector3 TransformVector(Vector3 vector) => TransformPoint(vector) - TransformPoint(Vector3.zero);
-
-        public void Translate(Vector3 translation) => Translate(translation, Space.Self);
-
-        public void Translate(Vector3 translation, Space relativeTo)
-        {
-            position += relativeTo == Space.World ? translation : TransformDirection(translation);
-        }
-
-        public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z), Space.Self);
-
-        public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
-
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            Quaternion turn = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self)
-            {
-                m_LocalRotation = m_LocalRotation * turn;
-            }
-            else
-            {
-                rotation = turn * rotation;
-            }
-        }
-
-        public void Rotate(float xAngle, float yAngle, float zAngle) => Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
-
-        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo) =>
-            Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
-
-        public void Rotate(Vector3 axis, float angle) => Rotate(axis, angle, Space.Self);
-
-        public void Rotate(Vector3 axis, float angle, Space relativeTo)
-        {
-            if (relativeTo == Space.Self)
-            {
-                m_LocalRotation = m_LocalRotation * Quaternion.AngleAxis(angle, axis);
-            }
-            else
-            {
-                rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-            }
-        }
-
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            Quaternion turn = Quaternion.AngleAxis(angle, axis);
-            position = point + turn * (position - point);
-            rotation = turn * rotation;
-        }
-
-        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
-
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-        {
-            Vector3 direction = worldPosition - position;
-            if (direction.sqrMagnitude > 0f)
-            {
-                rotation = Quaternion.LookRotation(direction, worldUp);
-            }
-        }
-
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
     }
 
@@ -338,19 +234,6 @@ namespace UnityEngine
     /// </summary>
     public sealed class RectTransform : Transform
     {
-        public enum Axis
-        {
-            Horizontal = 0,
-            Vertical = 1,
-        }
-
-        public enum Edge
-        {
-            Left = 0,
-            Right = 1,
-            Top = 2,
-            Bottom = 3,
-        }
 
         private Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
         private Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
@@ -364,16 +247,6 @@ namespace UnityEngine
         public Vector2 pivot { get => m_Pivot; set => m_Pivot = value; }
         public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
         public Vector2 anchoredPosition { get => m_AnchoredPosition; set => m_AnchoredPosition = value; }
-
-        public Vector3 anchoredPosition3D
-        {
-            get => new Vector3(m_AnchoredPosition.x, m_AnchoredPosition.y, m_PositionZ);
-            set
-            {
-                m_AnchoredPosition = new Vector2(value.x, value.y);
-                m_PositionZ = value.z;
-            }
-        }
 
         /// <summary>Local position: the anchor reference point in the parent's rectangle plus the anchored position.</summary>
         public override Vector3 localPosition
@@ -431,38 +304,6 @@ namespace UnityEngine
                 m_SizeDelta += offset;
                 m_AnchoredPosition += Vector2.Scale(offset, m_Pivot);
             }
-        }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            int i = (int)axis;
-            Vector2 parentSize = ParentRect.size;
-            Vector2 delta = m_SizeDelta;
-            delta[i] = size - parentSize[i] * (m_AnchorMax[i] - m_AnchorMin[i]);
-            m_SizeDelta = delta;
-        }
-
-        /// <summary>The four corners of the rectangle in local space (bottom-left, top-left, top-right, bottom-right).</summary>
-        public void GetLocalCorners(Vector3[] fourCornersArray)
-        {
-            Rect r = rect;
-            fourCornersArray[0] = new Vector3(r.xMin, r.yMin, 0f);
-            fourCornersArray[1] = new Vector3(r.xMin, r.yMax, 0f);
-            fourCornersArray[2] = new Vector3(r.xMax, r.yMax, 0f);
-            fourCornersArray[3] = new Vector3(r.xMax, r.yMin, 0f);
-        }
-
-        public void GetWorldCorners(Vector3[] fourCornersArray)
-        {
-            GetLocalCorners(fourCornersArray);
-            for (int i = 0; i < 4; i++)
-            {
-                fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
-            }
-        }
-
-        public void ForceUpdateRectTransforms()
-        {
         }
 
         internal override void CopyLocalFrom(Transform source)

@@ -6,7 +6,6 @@ namespace UnityEngine.Video
     public enum VideoSource
     {
         VideoClip = 0,
-        Url = 1
     }
 
     /// <summary>A video asset; only its frame size is known (set by whoever loads the clip).</summary>
