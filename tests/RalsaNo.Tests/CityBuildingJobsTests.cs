@@ -6,6 +6,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
+using static RalsaNo.Tests.GameSceneRun;
 
 namespace RalsaNo.Tests
 {
@@ -101,14 +102,6 @@ namespace RalsaNo.Tests
             Engine.Frame();
         }
 
-        private static void PressKey(KeyCode key)
-        {
-            Input.SetKey(key, true);
-            Engine.Frame();
-            Input.SetKey(key, false);
-            Engine.Frame();
-        }
-
         [Fact]
         public void PlaceBuildingPaysItsCostsFromTheCityStores()
         {
@@ -167,7 +160,7 @@ namespace RalsaNo.Tests
             var end = workshop.PositionCalculator.GetClosestPosition(start);
 
             // Y opens the rails; a drag from the command center to the workshop lays them.
-            PressKey(KeyCode.Y);
+            PressKeys(KeyCode.Y);
             Assert.IsType<RoadBuildInputMode>(systems.ActiveInputMode);
             DragMap(start.ToWorldCenter(), end.ToWorldCenter());
 
@@ -192,7 +185,7 @@ namespace RalsaNo.Tests
             int playerFunds = PlayerCharacter.Instance.Inventory.GetItemCount(Funds);
 
             // P and a drag over the rails pick the carts up; their load goes to the player.
-            PressKey(KeyCode.P);
+            PressKeys(KeyCode.P);
             DragMap(new GridPosition(rails.Min(x => x.x) - 1, rails.Min(x => x.y) - 1).ToWorldCenter(), new GridPosition(rails.Max(x => x.x) + 1, rails.Max(x => x.y) + 1).ToWorldCenter());
             Assert.True(load > 0);
             Assert.DoesNotContain(cart, map.TransportSystem.Carts);
@@ -238,7 +231,7 @@ namespace RalsaNo.Tests
             var workshop = BuildWorkshop(systems);
             int playerFunds = PlayerCharacter.Instance.Inventory.GetItemCount(Funds);
 
-            PressKey(KeyCode.Delete);
+            PressKeys(KeyCode.Delete);
             Assert.IsType<BulldozeInputMode>(systems.ActiveInputMode);
             ClickMap(workshop.CenterPosition);
 
@@ -257,7 +250,7 @@ namespace RalsaNo.Tests
             int funds = GameUtils.GetSharedItemCount(Funds);
 
             // M, then a click on the building and one on its new place.
-            PressKey(KeyCode.M);
+            PressKeys(KeyCode.M);
             ClickMap(workshop.CenterPosition);
             Assert.IsType<MoveInputMode>(systems.ActiveInputMode);
             ClickMap(target);
@@ -279,7 +272,7 @@ namespace RalsaNo.Tests
             Assert.True(map.DisableSystem.IsObjectEnabled(workshop));
 
             // O, then a click on the building switches it off; a second click on again.
-            PressKey(KeyCode.O);
+            PressKeys(KeyCode.O);
             ClickMap(workshop.CenterPosition);
             Assert.False(map.DisableSystem.IsObjectEnabled(workshop));
 

@@ -1,4 +1,6 @@
 using RalsaNo.Host;
+using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -8,7 +10,8 @@ using Xunit;
 namespace RalsaNo.Tests
 {
     /// <summary>
-    /// Starts a scene through the host's own scene builders, as `dotnet run --project host` does.
+    /// Starts a scene through the host's own scene builders, as `dotnet run --project host` does,
+    /// and plays a player's input into it.
     /// </summary>
     public static class GameSceneRun
     {
@@ -38,6 +41,36 @@ namespace RalsaNo.Tests
             Scenes.Register();
             Engine.RunInitializeOnLoadMethods(typeof(SystemsManager).Assembly);
             Engine.LoadScene(scene);
+        }
+
+        public static void RunFrames(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                Engine.Frame();
+            }
+        }
+
+        /// <summary>Holds the keys down for one frame, then lets them go for the next.</summary>
+        public static void PressKeys(params KeyCode[] keys)
+        {
+            foreach (var key in keys)
+            {
+                Input.SetKey(key, true);
+            }
+            Engine.Frame();
+            foreach (var key in keys)
+            {
+                Input.SetKey(key, false);
+            }
+            Engine.Frame();
+        }
+
+        /// <summary>A left click on the UI element, as the event system sends it.</summary>
+        public static void Click(Component target)
+        {
+            var click = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+            ((IPointerClickHandler)target).OnPointerClick(click);
         }
     }
 }

@@ -10,6 +10,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
+using static RalsaNo.Tests.GameSceneRun;
 
 namespace RalsaNo.Tests
 {
@@ -55,20 +56,6 @@ namespace RalsaNo.Tests
         /// <summary>The serialized child the scene data gave a script, found by its field name.</summary>
         private static T Child<T>(Component owner, string fieldName) where T : Component =>
             owner.transform.Find(fieldName).GetComponent<T>();
-
-        private static void Click(Component target)
-        {
-            var click = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
-            ((IPointerClickHandler)target).OnPointerClick(click);
-        }
-
-        private static void PressKey(KeyCode key)
-        {
-            Input.SetKey(key, true);
-            Engine.Frame();
-            Input.SetKey(key, false);
-            Engine.Frame();
-        }
 
         /// <summary>Runs frames until a new SystemsManager (not <paramref name="previous"/>) has a city map.</summary>
         private static SystemsManager RunUntilGameStarted(SystemsManager previous = null)
@@ -220,12 +207,12 @@ namespace RalsaNo.Tests
             var systems = GameSceneRun.StartGameScene();
             Engine.Run(30);
 
-            PressKey(KeyCode.F5);
+            PressKeys(KeyCode.F5);
             float savedTime = systems.TimeManager.GameTime;
             Assert.True(File.Exists(SavePath("Savegame_Quick1.game")));
 
             Engine.Run(60);
-            PressKey(KeyCode.F9);
+            PressKeys(KeyCode.F9);
             var loaded = RunUntilGameStarted(systems);
 
             Assert.Equal(systems.GameState.cityName, loaded.GameState.cityName);
@@ -283,7 +270,7 @@ namespace RalsaNo.Tests
             });
             Assert.True(GameUtils.IsIronmanMode);
 
-            PressKey(KeyCode.F5);
+            PressKeys(KeyCode.F5);
             Assert.Empty(Directory.GetFiles(Application.persistentDataPath, "*.game"));
 
             // Quitting waits for the ironman save, then quits.
@@ -310,7 +297,7 @@ namespace RalsaNo.Tests
             var control = bindWindow.GetComponentsInChildren<SettingsKeyBindControl>()
                 .Single(x => x.transform.Find("titleText").GetComponent<TextMeshProUGUI>().text == TextUtils.GetTextOrDefault("keymapping.action.QuickSave", "QuickSave"));
             Child<Button>(control, "button").onClick.Invoke();
-            PressKey(KeyCode.F6);
+            PressKeys(KeyCode.F6);
 
             Assert.Equal(KeyCode.F6, KeyBindingUtils.GetKeycode(KeyId.QuickSave));
             Assert.Equal("F6", PlayerPrefs.GetString("_KEY_QuickSave"));
@@ -325,7 +312,7 @@ namespace RalsaNo.Tests
         {
             var systems = GameSceneRun.StartGameScene();
 
-            PressKey(KeyCode.Escape);
+            PressKeys(KeyCode.Escape);
             Assert.True(systems.PanelManager.IsGameMenuOpen);
 
             GameMenuWindowScript.BackToTitleScreen();
@@ -345,7 +332,7 @@ namespace RalsaNo.Tests
             Application.logMessageReceived += onLog;
             try
             {
-                PressKey(KeyCode.Tab);
+                PressKeys(KeyCode.Tab);
             }
             finally
             {

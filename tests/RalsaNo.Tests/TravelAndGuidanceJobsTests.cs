@@ -3,6 +3,7 @@ using Infrastructure;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
+using static RalsaNo.Tests.GameSceneRun;
 
 namespace RalsaNo.Tests
 {
@@ -13,28 +14,6 @@ namespace RalsaNo.Tests
     /// </summary>
     public class TravelAndGuidanceJobsTests
     {
-        private static void RunFrames(int count)
-        {
-            for (int i = 0; i < count; i++)
-            {
-                Engine.Frame();
-            }
-        }
-
-        private static void PressKeys(params KeyCode[] keys)
-        {
-            foreach (var key in keys)
-            {
-                Input.SetKey(key, true);
-            }
-            Engine.Frame();
-            foreach (var key in keys)
-            {
-                Input.SetKey(key, false);
-            }
-            Engine.Frame();
-        }
-
         /// <summary>Launches the city and runs frames until the destination window is open.</summary>
         private static DestinationSelectWindowScript LaunchAndWaitForDestinations(SystemsManager systems)
         {
@@ -320,10 +299,5 @@ namespace RalsaNo.Tests
             }
         }
 
-        private static void Click(Component target)
-        {
-            var click = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left };
-            ((UnityEngine.EventSystems.IPointerClickHandler)target).OnPointerClick(click);
-        }
     }
 }
