@@ -13,11 +13,6 @@ namespace RalsaNo.Tests
     /// </summary>
     public class SystemsTests
     {
-        private static SystemsManager StartGame()
-        {
-            return GameSceneRun.StartGameScene();
-        }
-
         private static void Tick(SystemsManager systems, float seconds)
         {
             var map = systems.MapManager.CityMap;
@@ -30,7 +25,7 @@ namespace RalsaNo.Tests
         [Fact]
         public void FreeBuildingIsBuiltWithoutItsCost()
         {
-            var systems = StartGame();
+            var systems = GameSceneRun.StartGameScene();
             var map = systems.MapManager.CityMap;
             var construction = TypesManager.Instance.GetByKey<ConstructionType>(ConfigConstants.ObjectRails);
             var before = GameUtils.SharedInventory.MakeCopy();
@@ -46,7 +41,7 @@ namespace RalsaNo.Tests
         [Fact]
         public void CartCarriesItemsAlongRailToOtherBuilding()
         {
-            var systems = StartGame();
+            var systems = GameSceneRun.StartGameScene();
             var map = systems.MapManager.CityMap;
             // A smelter that has made plates and a research lab wanting plates, on either side of
             // the command center's top row, with two tiles between them.
@@ -84,7 +79,7 @@ namespace RalsaNo.Tests
         [Fact]
         public void HealthRestoresInsideCityNotOutside()
         {
-            var systems = StartGame();
+            var systems = GameSceneRun.StartGameScene();
             var map = systems.MapManager.CityMap;
             // Turrets repair themselves over "cycles-to-heal"; one stands in the city, one outside.
             var turret = TypesManager.Instance.GetByKey<MapObjectType>("turret");
