@@ -225,15 +225,19 @@ namespace RalsaNo.Tests
         {
             var systems = GameSceneRun.StartGameScene();
 
-            // What the save window does for "New Save" with the name typed in.
-            var metadata = SaveGameSystem.GetCurrentMetadata("", "New Save");
-            metadata.name = "My City day 0";
-            metadata.fileName = SaveGameSystem.GetFileNameFromSaveName(metadata.name);
-            systems.SaveSystem.SaveGame(metadata);
+            // Esc, Save, "New Save": the name prompt suggests the city and the day, and Done saves
+            // under it.
+            PressKeys(KeyCode.Escape);
+            Click(Child<Button>(Find<GameMenuWindowScript>(), "saveButton"));
+            Click(Find<SaveGameSlabScript>());
+            var prompt = Find<StringInputWindowScript>();
+            string suggested = systems.GameState.cityName + " day 0";
+            Assert.Equal(suggested, Child<TMP_InputField>(prompt, "input").text);
+            Click(Child<Button>(prompt, "doneButton"));
 
             var listed = SaveGameSystem.GetAllMetadatas().Single();
-            Assert.Equal("My City day 0", listed.name);
-            Assert.Equal(metadata.fileName, listed.fileName);
+            Assert.Equal(suggested, listed.name);
+            Assert.Equal(SaveGameSystem.GetFileNameFromSaveName(suggested), listed.fileName);
             Assert.True(listed.buildNum >= GameConfig.MinSavegameVersion);
 
             SaveGameSystem.LoadGame(listed.fileName);
