@@ -511,7 +511,7 @@ namespace RalsaNo {
     }
 
     /// <summary>
-    /// Returns the first unused numbered name, for example Screenshots\Screenshot3.jpg when 1 and 2
+    /// Returns the first unused numbered name, for example Screenshots/Screenshot3.jpg when 1 and 2
     /// exist; it probes every index up from 1 on each call.
     /// </summary>
     private string GetNextFreeFile(string prefix, string extension) {
@@ -520,10 +520,10 @@ namespace RalsaNo {
       }
 
       int i = 1;
-      while (File.Exists($"Screenshots\\{prefix}{i}.{extension}")) {
+      while (File.Exists(Path.Combine("Screenshots", $"{prefix}{i}.{extension}"))) {
         i++;
       }
-      return $"Screenshots\\{prefix}{i}.{extension}";
+      return Path.Combine("Screenshots", $"{prefix}{i}.{extension}");
     }
   }
 }

@@ -38,10 +38,13 @@ namespace RalsaNo
             }
 
             Transform cameraTransform = CameraScript.Instance.transform;
-            // The camera looks down at the map, so its up vector leans forward; dropping the
-            // height keeps only the direction along the ground.
-            Vector3 move = cameraTransform.right * horizontal + cameraTransform.up * vertical;
-            move.y = 0;
+            // The camera looks down at the map, so its up vector leans forward; each axis is
+            // flattened to the ground and given unit length, so a diagonal is at 45 degrees.
+            Vector3 right = cameraTransform.right;
+            Vector3 up = cameraTransform.up;
+            right.y = 0;
+            up.y = 0;
+            Vector3 move = right.normalized * horizontal + up.normalized * vertical;
             return WorldPosition.FromVector3(move.normalized);
         }
     }

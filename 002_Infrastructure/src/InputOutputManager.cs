@@ -145,7 +145,9 @@ namespace Infrastructure
             }
             else
             {
-                var input = obj.GetComponentsOfType<IInputInventory>().OrderByDescending(x => x.InputPriority).FirstOrDefault();
+                // The node stands for the building: each cart's items go to the inputs that want them
+                // (NewTransportSystem.FindInput).
+                var input = obj.GetComponentsOfType<IInputInventory>().FirstOrDefault();
                 if (input == null)
                 {
                     return null;

@@ -185,7 +185,7 @@ namespace Infrastructure
 
             if (dst is InputGraphNode input)
             {
-                return cart.Contents.Items.Any(x => input.input.InputDemand.GetItemCount(x.ItemType) > 0);
+                return cart.Contents.Items.Any(x => FindInput(input, x.ItemType) != null);
             }
 
             return dst is MapObjectComponentGraphNodeBase;
@@ -206,7 +206,7 @@ namespace Infrastructure
             {
                 foreach (var item in cart.Contents.Items.ToArray())
                 {
-                    input.input.InputItemsArrived(item.ItemType, item.Amount);
+                    (FindInput(input, item.ItemType) ?? input.input).InputItemsArrived(item.ItemType, item.Amount);
                 }
                 RemoveCart(cart);
                 return;
@@ -219,6 +219,15 @@ namespace Infrastructure
         {
             cart.SetDestination((MapObjectComponentGraphNodeBase)dst);
             nodeCarts[dst] = cart;
+        }
+
+        /// <summary>
+        /// The input of the node's building that takes the item: of those still wanting it, the one
+        /// with the highest InputPriority; null when none wants it.
+        /// </summary>
+        protected IInputInventory FindInput(InputGraphNode node, ItemType item)
+        {
+            return node.MapObject.GetComponentsOfType<IInputInventory>().Where(x => x.InputDemand.GetItemCount(item) > 0).OrderByDescending(x => x.InputPriority).FirstOrDefault();
         }
 
         /// <summary>

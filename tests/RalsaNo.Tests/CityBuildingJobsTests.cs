@@ -29,23 +29,6 @@ namespace RalsaNo.Tests
             map.ObjectsManager.GetObjectsInTile(tile).FirstOrDefault(x => x.Type.Key == "workshop");
 
         /// <summary>
-        /// Starts a new game and lets the camera come to rest over the city, so that a screen
-        /// point found for a map position still shows it when the click is handled.
-        /// </summary>
-        private static SystemsManager StartGame()
-        {
-            var systems = GameSceneRun.StartGameScene();
-            var camera = Camera.main.transform;
-            var last = camera.position + Vector3.one;
-            for (int i = 0; i < 600 && (camera.position - last).sqrMagnitude > 1e-8f; i++)
-            {
-                last = camera.position;
-                Engine.Frame();
-            }
-            return systems;
-        }
-
-        /// <summary>
         /// The nearest place to the command center, at least one tile away from it, where a 2x2
         /// workshop may be built: the centre of the 2x2 block whose bottom-left tile is a city tile.
         /// </summary>
@@ -70,11 +53,6 @@ namespace RalsaNo.Tests
             return workshop;
         }
 
-        private static void PointAt(WorldPosition pos)
-        {
-            Input.SetMousePosition(Camera.main.WorldToScreenPoint(pos.ToVector3()));
-        }
-
         /// <summary>Moves the mouse over a map position and clicks there.</summary>
         private static void ClickMap(WorldPosition pos, int button = 0)
         {
@@ -84,21 +62,6 @@ namespace RalsaNo.Tests
             Input.SetMouseButton(button, true);
             Engine.Frame();
             Input.SetMouseButton(button, false);
-            Engine.Frame();
-        }
-
-        /// <summary>Presses the mouse at one map position, moves it to another and lets go.</summary>
-        private static void DragMap(WorldPosition from, WorldPosition to)
-        {
-            PointAt(from);
-            Engine.Frame();
-            PointAt(from);
-            Input.SetMouseButton(0, true);
-            Engine.Frame();
-            PointAt(to);
-            Engine.Frame();
-            PointAt(to);
-            Input.SetMouseButton(0, false);
             Engine.Frame();
         }
 

@@ -1,5 +1,6 @@
 using System.Linq;
 using Infrastructure;
+using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -114,17 +115,36 @@ namespace RalsaNo.Tests
         }
 
         [Fact]
-        public void DistributorHandsArrivingItemsToReceiversInRange()
+        public void CartsAndDistributorsBringItemsToBuildingsThatWantThem()
         {
-            var systems = GameSceneRun.StartGameScene();
+            var systems = GameSceneRun.StartGame();
+            var map = systems.MapManager.CityMap;
             var ore = Item("ore");
+            // A warehouse holding ore, two tiles above a powered smelter, whose upkeep is an input too.
             var smelter = PlaceSmelter(systems, 4, 0);
-            var distributor = Place(systems, "distributor", 4, 3).GetComponentOfType<MapObjectComponentItemDistributor>();
-            RunSeconds(0.2f);
-            int wanted = distributor.InputDemand.GetItemCount(ore);
-            Assert.True(wanted > 0);
+            var warehouse = Place(systems, "warehouse", 4, 4);
+            var stored = warehouse.GetComponentOfType<MapObjectComponentStorage>();
+            stored.TryRecieveItem(ore, 30);
+            var start = warehouse.GetClosestPosition(smelter.MapObject.BotLeft);
+            var end = smelter.MapObject.GetClosestPosition(start);
 
-            // What a cart does on reaching the distributor's access point.
+            // Y and a drag from the warehouse to the smelter lay the rails; the warehouse's access
+            // point sends ore, as picked in the output window.
+            GameSceneRun.PressKeys(KeyCode.Y);
+            GameSceneRun.DragMap(start.ToWorldCenter(), end.ToWorldCenter());
+            map.TransportSystem.InputOutputManager.AddSlot(warehouse, new GridPosition(start.x, start.y - 1), ore, true, 0);
+            RunSeconds(60f);
+
+            // The carts unload into the smelter's production, which makes plates of all the ore.
+            Assert.Equal(0, stored.TotalInventory.GetItemCount(ore));
+            Assert.Empty(map.TransportSystem.Carts);
+            Assert.Equal(30, smelter.OutputInventory.GetItemCount(Item("plate")));
+
+            // A distributor hands what a cart brings to its access point to the receivers in range
+            // that want it.
+            var distributor = Place(systems, "distributor", 6, 1).GetComponentOfType<MapObjectComponentItemDistributor>();
+            RunSeconds(0.2f);
+            Assert.True(distributor.InputDemand.GetItemCount(ore) > 0);
             distributor.InputItemsArrived(ore, 3);
 
             Assert.Equal(3, smelter.InputInventory.GetItemCount(ore));

@@ -1,3 +1,4 @@
+using Infrastructure;
 using RalsaNo.Host;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -28,6 +29,23 @@ namespace RalsaNo.Tests
             }
             Assert.NotNull(SystemsManager.Instance.MapManager.CityMap);
             return SystemsManager.Instance;
+        }
+
+        /// <summary>
+        /// Starts a new game and lets the camera come to rest over the city, so that a screen
+        /// point found for a map position still shows it when the click is handled.
+        /// </summary>
+        public static SystemsManager StartGame()
+        {
+            var systems = StartGameScene();
+            var camera = Camera.main.transform;
+            var last = camera.position + Vector3.one;
+            for (int i = 0; i < 600 && (camera.position - last).sqrMagnitude > 1e-8f; i++)
+            {
+                last = camera.position;
+                Engine.Frame();
+            }
+            return systems;
         }
 
         public static void Load(string scene)
@@ -63,6 +81,26 @@ namespace RalsaNo.Tests
             {
                 Input.SetKey(key, false);
             }
+            Engine.Frame();
+        }
+
+        public static void PointAt(WorldPosition pos)
+        {
+            Input.SetMousePosition(Camera.main.WorldToScreenPoint(pos.ToVector3()));
+        }
+
+        /// <summary>Presses the mouse at one map position, moves it to another and lets go.</summary>
+        public static void DragMap(WorldPosition from, WorldPosition to)
+        {
+            PointAt(from);
+            Engine.Frame();
+            PointAt(from);
+            Input.SetMouseButton(0, true);
+            Engine.Frame();
+            PointAt(to);
+            Engine.Frame();
+            PointAt(to);
+            Input.SetMouseButton(0, false);
             Engine.Frame();
         }
 

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using Infrastructure;
 using UnityEngine;
@@ -273,6 +275,30 @@ namespace RalsaNo.Tests
             RunFrames(60);
             Assert.False(camera.isStrategicView);
             Assert.Equal(zoom, camera.Zoom, 2);
+        }
+
+        [Fact]
+        public void ScreenshotsAreNumberedInsideTheScreenshotsFolder()
+        {
+            GameSceneRun.StartGameScene();
+            // The game writes into the working folder; here that is an empty temporary one.
+            var workingFolder = Environment.CurrentDirectory;
+            var folder = Directory.CreateTempSubdirectory("RalsaNo.Tests-").FullName;
+            try
+            {
+                Environment.CurrentDirectory = folder;
+                PressKeys(KeyCode.LeftControl, KeyCode.F12);
+                PressKeys(KeyCode.LeftControl, KeyCode.F12);
+
+                Assert.Equal(new[] { "Screenshot1.jpg", "Screenshot2.jpg" },
+                    Directory.GetFiles(Path.Combine(folder, "Screenshots")).Select(Path.GetFileName).OrderBy(x => x));
+                Assert.Equal(new[] { "Screenshots" }, Directory.GetFileSystemEntries(folder).Select(Path.GetFileName));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = workingFolder;
+                Directory.Delete(folder, true);
+            }
         }
 
         [Fact]
