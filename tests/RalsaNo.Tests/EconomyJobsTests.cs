@@ -140,11 +140,13 @@ namespace RalsaNo.Tests
             Assert.Empty(map.TransportSystem.Carts);
             Assert.Equal(30, smelter.OutputInventory.GetItemCount(Item("plate")));
 
-            // A distributor hands what a cart brings to its access point to the receivers in range
-            // that want it.
+            // A distributor hands what arrives to the receivers in range that want it.
             var distributor = Place(systems, "distributor", 6, 1).GetComponentOfType<MapObjectComponentItemDistributor>();
             RunSeconds(0.2f);
-            Assert.True(distributor.InputDemand.GetItemCount(ore) > 0);
+            int wanted = distributor.InputDemand.GetItemCount(ore);
+            Assert.True(wanted > 0);
+
+            // What a cart does on reaching the distributor's access point.
             distributor.InputItemsArrived(ore, 3);
 
             Assert.Equal(3, smelter.InputInventory.GetItemCount(ore));
