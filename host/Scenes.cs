@@ -28,6 +28,8 @@ namespace RalsaNo.Host
         private static void BuildTitleScene()
         {
             Engine.CreateRoot<TitleScreenMenuScript>("TitleMenu");
+            // The popup that asks for feedback on quitting; it hides itself and outlives the scene.
+            Engine.CreateRoot<QuitFeedbackPopup>("QuitFeedbackPopup");
             // The scene's camera; the audio manager moves its listener off it.
             Engine.CreateRoot("Main Camera", typeof(Camera), typeof(AudioListener)).tag = "MainCamera";
             CreateRefSetter("windows-parent");
@@ -121,9 +123,80 @@ namespace RalsaNo.Host
             var windowsParent = CreateRefSetter("windows-parent");
             Engine.CreateRoot<TwoWindowsContainerScript>("TwoWindowsContainer").transform.SetParent(windowsParent.transform);
             SetField(systemsManager, "windowsParent", windowsParent.transform);
-            CreateRefSetter("hover-parent");
+            var hoverParent = CreateRefSetter("hover-parent");
             CreateRefSetter("music-player", typeof(AudioSource));
             Engine.CreateRoot<EventSystem>("EventSystem");
+            SetAttackMarkerAndPanelContents(systemsManager, windowsParent, hoverParent);
+        }
+
+        /// <summary>
+        /// The prefab contents of the ranged attack (its aim arc and its bullet) and of the strategic
+        /// view badge, and the panels' entries (quickbar slots, score lines, minimap image, the UI
+        /// that F3 hides).
+        /// </summary>
+        private static void SetAttackMarkerAndPanelContents(SystemsManager systemsManager, GameObject windowsParent, GameObject hoverParent)
+        {
+            // The ranged aim marker's two edge lines.
+            var accuracyMarker = Resources.Load<RangedAccuracyMarkerScript>("Prefabs/Markers/RangedAccuracyMarkerPrefab");
+            var lines = (GameObject[])GetField(accuracyMarker, "lines");
+            for (int i = 0; i < lines.Length; i++)
+            {
+                if (lines[i] == null)
+                {
+                    lines[i] = new GameObject("line" + i);
+                    lines[i].transform.SetParent(accuracyMarker.transform);
+                }
+            }
+
+            // The mech's ranged weapon fires the projectile prefab.
+            Resources.Load<PlayerAttackScriptProjectile>("Prefabs/PlayerAttacks/MechBullet");
+
+            // The strategic view badge carries its slab script.
+            Resources.Load<StrategicModeSlabScript>("Prefabs/Markers/MapObjStrategicViewInfoPrefab");
+
+            // The character panel's quickbar and the HUD's hold one slot per quickbar entry, each
+            // an instance of the quickbar slab prefab.
+            var quickbarSlab = Resources.Load<QuickbarSlabScript>("Prefabs/UI/Slabs/QuickbarSlabPrefab");
+            var characterPanel = Resources.Load<CharacterPanelScript>("Prefabs/UI/Panels/CharacterPanelPrefab");
+            SetQuickbarSlabs((QuickbarPanelScript)GetField(characterPanel, "quickbarPanel"), quickbarSlab);
+
+            Engine.CreateRoot<AfterFillSceneData>("PanelsContentsData").apply = () =>
+            {
+                var hud = systemsManager.Hud;
+                SetQuickbarSlabs((QuickbarPanelScript)GetField(GetField(hud, "bottomCenterScript"), "quickbar"), quickbarSlab);
+
+                // The score panel has a line for each of the score's six categories.
+                var scoreElements = new TMPro.TextMeshProUGUI[6];
+                for (int i = 0; i < scoreElements.Length; i++)
+                {
+                    scoreElements[i] = new GameObject("scoreElement" + i).AddComponent<TMPro.TextMeshProUGUI>();
+                    scoreElements[i].transform.SetParent(systemsManager.scorePanel.transform);
+                }
+                SetField(systemsManager.scorePanel, "scoreElements", scoreElements);
+
+                // The minimap image fills its panel.
+                var minimapImage = ((Component)GetField(GetField(hud, "minimapScript"), "minimapImage")).GetComponent<RectTransform>();
+                minimapImage.anchorMin = Vector2.zero;
+                minimapImage.anchorMax = Vector2.one;
+                minimapImage.sizeDelta = Vector2.zero;
+
+                // F3 hides the HUD, the windows, the hovers and the messages.
+                SetField(systemsManager, "uiObjects", new UnityEngine.Object[] { hud.gameObject, windowsParent, hoverParent, ((Transform)GetField(systemsManager, "messagesParent")).gameObject });
+            };
+        }
+
+        private static void SetQuickbarSlabs(QuickbarPanelScript quickbar, QuickbarSlabScript slabPrefab)
+        {
+            var slabs = (QuickbarSlabScript[])GetField(quickbar, "quickbarSlabs");
+            if (slabs.Length == 0)
+            {
+                slabs = new QuickbarSlabScript[PlayerQuickbar.QuickSlotCount];
+                for (int i = 0; i < slabs.Length; i++)
+                {
+                    slabs[i] = UnityEngine.Object.Instantiate(slabPrefab, quickbar.transform);
+                }
+                SetField(quickbar, "quickbarSlabs", slabs);
+            }
         }
 
         /// <summary>
