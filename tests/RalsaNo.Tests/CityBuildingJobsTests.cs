@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Infrastructure;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -290,8 +291,10 @@ namespace RalsaNo.Tests
             int funds = GameUtils.GetSharedItemCount(Funds);
             float health = StatModifiersManager.Instance.ApplyModifiers(0f, workshop, StatTextConstants.StatMaxHealth);
 
-            // What the upgrade button of the building panel calls.
-            Assert.True(map.UpgradesManager.PurchaseUpgrade(upgrade, workshop));
+            // Strategic view (Space) shows the building's badge; its upgrade button buys the upgrade.
+            PressKeys(KeyCode.Space);
+            var badge = GameUtils.GetMapEntityGameobj(workshop).GetComponentsInChildren<StrategicModeSlabScript>().Single();
+            Click((Button)typeof(StrategicModeSlabScript).GetField("upgradeButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(badge));
 
             Assert.True(map.UpgradesManager.IsUpgradeOwned(upgrade, workshop));
             Assert.Empty(map.UpgradesManager.GetAvailableUpgrades(workshop));

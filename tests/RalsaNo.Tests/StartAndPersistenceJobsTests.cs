@@ -321,6 +321,35 @@ namespace RalsaNo.Tests
         }
 
         [Fact]
+        public void QuittingAfterFiveMinutesOfPlayAsksForFeedback()
+        {
+            StartFromMenu(new NewGameWindowScript.NewGameSettingsData
+            {
+                cityName = "Testburg",
+                difficulty = DifficultyManager.CreateDefaultState(),
+            });
+            // Five minutes of play, a second a frame.
+            Engine.FrameStep = 1f;
+            try
+            {
+                RunFrames(5 * 60 + 1);
+            }
+            finally
+            {
+                Engine.FrameStep = 1f / 60f;
+            }
+
+            // Closing the game's window asks to quit: the popup shows instead.
+            Application.Quit();
+            var popup = Find<QuitFeedbackPopup>();
+            Assert.True(popup.gameObject.activeSelf);
+            Assert.False(Engine.QuitRequested);
+
+            Click(Child<Button>(popup, "quitButton"));
+            Assert.True(Engine.QuitRequested);
+        }
+
+        [Fact]
         public void OpeningGamepediaIsReportedToBothAnalyticsSdks()
         {
             // Boot sets up both SDKs; the game then reports through them.

@@ -1,6 +1,8 @@
 using System.Linq;
+using System.Reflection;
 using Infrastructure;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 using Xunit;
 using static RalsaNo.Tests.GameSceneRun;
@@ -251,8 +253,12 @@ namespace RalsaNo.Tests
             Assert.Empty(systems.GetComponentsInChildren<MessageSlabScript>());
         }
 
+        private static T HudPart<T>(SystemsManager systems, string field) =>
+            (T)typeof(HudScript).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(systems.Hud);
+
+        // Job 35: Space toggles strategic view; a left click on the minimap moves the camera there.
         [Fact]
-        public void StrategicViewTogglesWithSpace()
+        public void StrategicViewTogglesWithSpaceAndMinimapClickMovesCamera()
         {
             var systems = GameSceneRun.StartGameScene();
             var camera = systems.CameraScript;
@@ -273,6 +279,15 @@ namespace RalsaNo.Tests
             RunFrames(60);
             Assert.False(camera.isStrategicView);
             Assert.Equal(zoom, camera.Zoom, 2);
+
+            // A quarter of the image right of its centre is three quarters across the map.
+            var minimap = HudPart<MinimapPanelScript>(systems, "minimapScript");
+            var image = ((Component)typeof(MinimapPanelScript).GetField("minimapImage", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(minimap)).GetComponent<RectTransform>();
+            var point = (Vector2)image.position + new Vector2(image.rect.width / 4f, 0f);
+            minimap.OnPointerDown(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = point });
+            var mapSize = systems.MapManager.CityMap.Size.ToWorldTopRight();
+            Assert.Equal(0.75f * mapSize.x, camera.GroundPosition.x, 2);
+            Assert.Equal(0.5f * mapSize.y, camera.GroundPosition.z, 2);
         }
 
         [Fact]
@@ -287,6 +302,12 @@ namespace RalsaNo.Tests
 
                 PressKeys(KeyCode.LeftShift, KeyCode.G);
                 Assert.Equal(fuelBefore + 1000, TakeoffManager.GetFuelHave());
+
+                // F3 hides the UI (job 35) and shows it again.
+                PressKeys(KeyCode.F3);
+                Assert.False(systems.Hud.gameObject.activeInHierarchy);
+                PressKeys(KeyCode.F3);
+                Assert.True(systems.Hud.gameObject.activeInHierarchy);
 
                 // F4 plays script-player.default: its camera step sets the zoom.
                 PressKeys(KeyCode.F4);
