@@ -126,13 +126,14 @@ namespace Infrastructure
         }
 
         /// <summary>
-        /// The islands (ids 1 and up) whose distance from the given island is between min and max,
-        /// both inclusive, and that pass the filter; unreachable islands are never included.
+        /// The islands (ids 2 and up: the city island is never among them) whose distance from the
+        /// given island is between min and max, both inclusive, and that pass the filter;
+        /// unreachable islands are never included.
         /// </summary>
         public List<int> GetIslandsInDistnace(int fromIslandId, int minDistance, int maxDistance, Func<int, bool> filter)
         {
             var distances = GetDistances(fromIslandId);
-            return Enumerable.Range(1, HighestIslandId)
+            return Enumerable.Range(CityIslandId + 1, HighestIslandId - CityIslandId)
                 .Where(x => distances[x] >= 0 && distances[x] >= minDistance && distances[x] <= maxDistance && filter(x))
                 .ToList();
         }

@@ -8,7 +8,8 @@ using Xunit;
 namespace RalsaNo.Tests
 {
     /// <summary>
-    /// Map generation from configs made here, and the Dijkstra path calculator.
+    /// Map generation from configs made here and from the game's own, and the Dijkstra path
+    /// calculator.
     /// </summary>
     public class MapGenTests
     {
@@ -83,45 +84,43 @@ namespace RalsaNo.Tests
         }
 
         /// <summary>
-        /// The whole chain on a started game: islands, the city map built from them, and the
-        /// starting city. Needs the game's data set (terrain "ground", map objects
-        /// "commandcenter" and "citytile"), started through the host's GameScene.
+        /// The whole chain of the game's own "islands" steps (MapGen.json), on a new game started
+        /// through the host's GameScene: ground islands with rock borders, the starting city at
+        /// the centre, and what the biome's data spawns: ore deposits, scrap piles, a ruins store,
+        /// an enemy nest near the map edge (where its waves find spawn tiles) with its guard, and
+        /// rocks on the borders.
         /// </summary>
         [Fact]
-        public void GeneratedMapHasTerrainEverywhereAndTheCityAtTheCentre()
+        public void NewGameMapHoldsCityResourcesRuinsNestAndBlockers()
         {
             var systems = GameSceneRun.StartGameScene();
-            var genParams = systems.MapManager.CityMap.GenParams;
+            var map = systems.MapManager.CityMap;
+            Func<string, List<MapObject>> objects = key => map.ObjectsManager.GetObjectsOfType(TypesManager.Instance.GetByKey<MapObjectType>(key)).ToList();
 
-            var steps = Entity("mapgen.test.steps",
-                ("islands", IslandsStep("mapgen.test.steps.islands")),
-                ("map", Entity("mapgen.test.steps.map",
-                    ("class", "MapGenTerrainsFromIds"), ("terrain-ids", "terrain-ids"), ("result", TileBasedMapGenerator.MapResultName),
-                    ("islandsmap", "islands"), ("paramsname", "dist-config"))),
-                ("city", Entity("mapgen.test.steps.city",
-                    ("class", "MapGenAddStartingCity"), ("mapname", TileBasedMapGenerator.MapResultName), ("distance", 0L), ("steps", 0L),
-                    ("objects", Entity("mapgen.test.steps.city.objects",
-                        ("cc", Entity("mapgen.test.steps.city.objects.cc", ("object", "commandcenter"), ("position", new List<object> { 0L, 0L }))))))));
-            var layers = new List<Type> { typeof(MapGenTerrainsFromIds) };
-            Func<int, MapInstance> generate = seed => (MapInstance)Generate(steps, seed, layers, TypesManager.Instance, g => g.SetData("dist-config", genParams))
-                .mapData[TileBasedMapGenerator.MapResultName];
-
-            var map = generate(5);
-            var terrains = new string[map.Size.x, map.Size.y];
             for (int x = 0; x < map.Size.x; x++)
                 for (int y = 0; y < map.Size.y; y++)
-                    terrains[x, y] = map.GetTerrainIntile(x, y)?.Key;
-            Assert.All(terrains.Cast<string>(), key => Assert.Equal("ground", key));
+                    Assert.Equal(map.IslandsMap.GetTileIsland(x, y) == 0 ? "rock" : "ground", map.GetTerrainIntile(x, y).Key);
 
             var commandCenterType = TypesManager.Instance.GetByKey<MapObjectType>("commandcenter");
-            var commandCenter = Assert.Single(map.ObjectsManager.GetObjectsOfType(commandCenterType));
+            var commandCenter = Assert.Single(objects("commandcenter"));
             var quadCenter = map.QuadManager.GetQuadCenter(NumericConstants.CityCenterQuad.x, NumericConstants.CityCenterQuad.y);
             Assert.Equal(new MapObjectPositionCalc(quadCenter, commandCenterType.Size, commandCenter.Rotation, true).center, commandCenter.CenterPosition);
             Assert.Equal(IslandsMap.CityIslandId, map.IslandsMap.GetTileIsland(commandCenter.BotLeft.x, commandCenter.BotLeft.y));
 
-            var islandsFirst = map.IslandsMap.islandConnectionPoints;
-            var again = generate(5);
-            Assert.Equal(islandsFirst, again.IslandsMap.islandConnectionPoints);
+            Assert.Equal(2, objects("ore-deposit").Count);
+            Assert.Equal(2, objects("scrap-pile").Count);
+            Assert.Single(objects("ruins"));
+            Assert.All(objects("ore-deposit").Concat(objects("scrap-pile")).Concat(objects("ruins")),
+                obj => Assert.All(obj.Positions, pos => Assert.True(map.IslandsMap.GetTileIsland(pos.x, pos.y) > IslandsMap.CityIslandId)));
+
+            var nest = Assert.Single(objects("enemy-nest"));
+            Assert.All(nest.Positions, pos => Assert.True(Math.Min(pos.x, pos.y) <= 12, $"nest at {pos} far from the edge"));
+            Assert.Contains(map.UnitsManager.Units, unit => unit.Type.Key == "raider"
+                && Math.Max(Math.Abs(unit.GridPosition.x - nest.BotLeft.x), Math.Abs(unit.GridPosition.y - nest.BotLeft.y)) <= 6);
+
+            var rocks = objects("rock");
+            Assert.NotEmpty(rocks);
+            Assert.All(rocks, rock => Assert.Equal(0, map.IslandsMap.GetTileIsland(rock.BotLeft.x, rock.BotLeft.y)));
         }
 
         [Fact]
