@@ -101,15 +101,19 @@ namespace RalsaNo.Tests
             var systems = GameSceneRun.StartGameScene();
             var map = systems.MapManager.CityMap;
             var ore = Item("ore");
-            var deposit = Place(systems, "ore-deposit", 6, 0).GetComponentOfType<MapObjectComponentResource>();
-            Place(systems, "mine", 6, 1);
+            // The deposits map generation placed; a mine beside one, on its side toward the city.
+            var deposits = map.ObjectsManager.GetAllComponentsOfType<MapObjectComponentResource>().ToList();
+            var commandCenter = map.ObjectsManager.MapObjects.Single(x => x.Type.Key == "commandcenter");
+            var deposit = deposits.First().MapObject;
+            Place(systems, "mine", deposit.BotLeft.x - commandCenter.BotLeft.x, deposit.BotLeft.y - commandCenter.BotLeft.y + (deposit.BotLeft.y < commandCenter.BotLeft.y ? 1 : -1));
             Place(systems, "importer", 0, -3);
-            int remaining = deposit.Remaining;
+            int remaining = deposits.Sum(x => x.Remaining);
             int before = map.SharedStorageManager.SharedStorage.GetItemCount(ore);
 
-            RunSeconds(20f);
+            // Long enough for a transporter to cross the map.
+            RunSeconds(40f);
 
-            Assert.True(deposit.Remaining < remaining, $"deposit: {deposit.Remaining} of {remaining}");
+            Assert.True(deposits.Sum(x => x.Remaining) < remaining, $"deposits: {deposits.Sum(x => x.Remaining)} of {remaining}");
             Assert.True(map.SharedStorageManager.SharedStorage.GetItemCount(ore) > before);
         }
 
@@ -230,7 +234,7 @@ namespace RalsaNo.Tests
         {
             var systems = GameSceneRun.StartGameScene();
             var map = systems.MapManager.CityMap;
-            var store = Place(systems, "ruins", 4, 0).GetComponentOfType<MapObjectComponentRuinStore>();
+            var store = map.ObjectsManager.MapObjects.Single(x => x.Type.Key == "ruins").GetComponentOfType<MapObjectComponentRuinStore>();
             var offered = store.GetSets().SelectMany(store.GetSetEntries).ToList();
             Assert.Contains(TypesManager.Instance.GetByKey<CraftingType>("salvaged-toolkit"), offered);
             Assert.Equal(2, store.GetCharges());

@@ -116,6 +116,13 @@ namespace RalsaNo.Tests
             var commandCenter = TypesManager.Instance.GetByKey<MapObjectType>(ConfigConstants.ObjectCommandCenter);
             Assert.Single(landed.MapManager.CityMap.ObjectsManager.GetObjectsOfType(commandCenter));
             Assert.False(landed.MapManager.CityMap.TakeoffManager.IsInAir);
+            // The "islands-travel" steps replace the old map's objects with new ones.
+            var landedObjects = landed.MapManager.CityMap.ObjectsManager.MapObjects.ToList();
+            Assert.Equal(2, landedObjects.Count(x => x.Type.Key == "ore-deposit"));
+            Assert.Equal(2, landedObjects.Count(x => x.Type.Key == "scrap-pile"));
+            Assert.Single(landedObjects, x => x.Type.Key == "ruins");
+            Assert.Single(landedObjects, x => x.Type.Key == "enemy-nest");
+            Assert.Contains(landedObjects, x => x.Type.Key == "rock");
             // The landing counts for the first-landing milestone.
             RunFrames(5);
             Assert.True(landed.PlayerMissionsSystem.IsMissionComplete("first-landing"));
