@@ -38,11 +38,10 @@ namespace RalsaNo.Tests
         /// <summary>
         /// Runs the steps, reseeding first, and returns the generator with its data.
         /// </summary>
-        private static TileBasedMapGenerator Generate(ConfigEntity steps, int seed, List<Type> layers, TypesManager typesManager, Action<TileBasedMapGenerator> setData = null)
+        private static TileBasedMapGenerator Generate(ConfigEntity steps, int seed, List<Type> layers, TypesManager typesManager)
         {
             UnityEngine.Random.InitState(seed);
             var generator = new TileBasedMapGenerator(Entity("mapgen.test", ("steps", steps)), 40, layers, typesManager);
-            setData?.Invoke(generator);
             return generator.GenerateMap();
         }
 
