@@ -17,6 +17,36 @@ namespace RalsaNo.Host
             Engine.RegisterScene("LaunchScene", BuildLaunchScene);
             Engine.RegisterScene("TitleScene", BuildTitleScene);
             Engine.RegisterScene("GameScene", BuildGameScene);
+            Engine.DataComponentAdded = AddListAndPanelData;
+        }
+
+        /// <summary>
+        /// What the editor's prefab data gave every list and panel of a kind, wherever the stand-in makes one
+        /// (scene roots, filled references, Resources.Load'ed prefabs).
+        /// </summary>
+        private static void AddListAndPanelData(Component component)
+        {
+            // An auto-list's object carries the layout group its slabs go under (the list's Awake finds it).
+            for (Type type = component.GetType(); type != null; type = type.BaseType)
+            {
+                if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(AutoListComponentScript<,>)
+                    && component.GetComponent<UnityEngine.UI.LayoutGroup>() == null)
+                {
+                    component.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
+                }
+            }
+            // An icon-text list shows its entries on the icon-text slab prefab, unless its own data names another.
+            if (component is IconTextAutoListScript && GetField(component, "slabPrefab") == null)
+            {
+                SetField(component, "slabPrefab", Resources.Load<IconTextSlabScript>("Prefabs/UI/Slabs/IconTextSlabPrefab"));
+            }
+            // The selected object panel's widgets go into a vertical layout group.
+            if (component is SelectedObjectPanelScript && GetField(component, "widgetsContainer") == null)
+            {
+                var widgetsContainer = new GameObject("widgetsContainer", typeof(RectTransform));
+                widgetsContainer.transform.SetParent(component.transform);
+                SetField(component, "widgetsContainer", widgetsContainer.AddComponent<UnityEngine.UI.VerticalLayoutGroup>());
+            }
         }
 
         private static void BuildLaunchScene()
@@ -76,37 +106,15 @@ namespace RalsaNo.Host
                 tutorialImage.AddComponent<UnityEngine.UI.LayoutElement>();
             }
 
-            var iconTextSlab = Resources.Load<IconTextSlabScript>("Prefabs/UI/Slabs/IconTextSlabPrefab");
-
             // The HUD's warnings list shows each warning on the warning slab prefab.
             Engine.CreateRoot<AfterFillSceneData>("HudWarningsListData").apply = () =>
                 SetField(systemsManager.transform.Find("hudScript/warningPanel/warningsList").GetComponent<IconTextAutoListScript>(), "slabPrefab",
                     Resources.Load<Infrastructure.WarningSlabScript>("Prefabs/UI/Slabs/WarningSlabPrefab"));
 
-            // The HUD's status effects list shows each of the mech's effects on the icon-text slab prefab.
-            Engine.CreateRoot<AfterFillSceneData>("HudStatusEffectsListData").apply = () =>
-                SetField(systemsManager.transform.Find("hudScript/bottomCenterScript/statusEffects").GetComponent<IconTextAutoListScript>(), "slabPrefab", iconTextSlab);
-
-            // The build menu's info lists (upkeep, benefits, costs) show each entry on the icon-text slab prefab.
-            Engine.CreateRoot<AfterFillSceneData>("HudBuildInfoListsData").apply = () =>
-            {
-                var buildInfo = systemsManager.transform.Find("hudScript/bottomLeftScript/constructionHud/buildInfo");
-                foreach (var list in new[] { "upkeepList", "benefitsList", "costsList" })
-                {
-                    SetField(buildInfo.Find(list).GetComponent<IconTextAutoListScript>(), "slabPrefab", iconTextSlab);
-                }
-            };
-
-            // The item list window (a rail's output choice) shows its items on the icon-text slab prefab.
-            var itemListWindow = Resources.Load<ItemListWindowScript>("Prefabs/UI/Panels/ItemListMiniWindowPrefab");
-            SetField(GetField(itemListWindow, "itemsElementPrefab"), "slabPrefab", iconTextSlab);
-
-            // The crafting window lists its recipes on selectable slabs and a recipe's costs on
-            // icon-text slabs.
+            // The crafting window lists its recipes on selectable slabs.
             var craftingWindow = Resources.Load<CraftingWindowScript>("Prefabs/UI/Panels/CraftingWindowPrefab");
             SetField(GetField(craftingWindow, "recipesList"), "slabPrefab",
                 Resources.Load<SelectableIconTextSlabScript>("Prefabs/UI/Slabs/SelectableIconTextSlabPrefab"));
-            SetField(GetField(craftingWindow, "costsList"), "slabPrefab", iconTextSlab);
 
             var mainCamera = Engine.CreateRoot("Main Camera", typeof(Camera), typeof(AudioListener), typeof(CameraScript));
             mainCamera.tag = "MainCamera";

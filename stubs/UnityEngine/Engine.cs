@@ -73,6 +73,13 @@ namespace UnityEngine.StandIn
 
         internal static bool CreatingPrefab => prefabDepth > 0;
 
+        /// <summary>
+        /// Called with each component the stand-in makes for scene or prefab data (a scene root's, or one added to a
+        /// placeholder by the reference fill or Resources.Load), before its null references are filled: the host gives
+        /// it there what the editor's data gave every component of its kind.
+        /// </summary>
+        public static Action<Component> DataComponentAdded { get; set; }
+
         // ---------------------------------------------------------------- host API
 
         /// <summary>Registers the builder that makes a scene's root objects when the scene loads.</summary>
@@ -762,6 +769,7 @@ namespace UnityEngine.StandIn
                 Component component = go.AddComponent(type);
                 if (component != null)
                 {
+                    DataComponentAdded?.Invoke(component);
                     FillReferences(component, depth);
                 }
                 return component;
@@ -796,14 +804,15 @@ namespace UnityEngine.StandIn
             {
                 if (!(component is Transform))
                 {
+                    DataComponentAdded?.Invoke(component);
                     FillReferences(component, 0);
                 }
             }
         }
 
         /// <summary>
-        /// Gives each null serialized reference field of the component (GameObject, Transform or a concrete component type,
-        /// declared in the game's classes) a blank child object holding that type; a field whose name says "prefab" gets a
+        /// Gives each null serialized reference field of the component (GameObject, Transform or a concrete component type
+        /// other than the MonoBehaviour base, declared in the game's classes) a blank child object holding that type; a field whose name says "prefab" gets a
         /// blank prefab instead. The new components are filled the same way, down to <see cref="FillDepth"/> levels.
         /// A null serialized array or list becomes an empty one, as Unity's deserialization leaves it, and a null
         /// serialized asset field (material, sprite, audio mixer...) a blank placeholder asset.
@@ -844,7 +853,9 @@ namespace UnityEngine.StandIn
                     {
                         continue;
                     }
-                    if (isComponent && !typeof(Transform).IsAssignableFrom(fieldType) && (fieldType.IsAbstract || fieldType.ContainsGenericParameters))
+                    // No prefab content can be guessed for the bare MonoBehaviour base either.
+                    if (isComponent && !typeof(Transform).IsAssignableFrom(fieldType)
+                        && (fieldType.IsAbstract || fieldType.ContainsGenericParameters || fieldType == typeof(MonoBehaviour)))
                     {
                         continue;
                     }

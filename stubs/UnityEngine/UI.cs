@@ -221,6 +221,11 @@ namespace UnityEngine.UI
     {
     }
 
+    /// <summary>Places its children in a column.</summary>
+    public class VerticalLayoutGroup : LayoutGroup
+    {
+    }
+
     /// <summary>Places its children on a grid.</summary>
     public class GridLayoutGroup : LayoutGroup
     {
