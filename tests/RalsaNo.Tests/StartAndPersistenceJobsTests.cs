@@ -221,27 +221,42 @@ namespace RalsaNo.Tests
         }
 
         [Fact]
-        public void SaveListLoadAndDeleteThroughTheSaveWindowCalls()
+        public void SaveLoadAndDeleteThroughTheSaveWindow()
         {
             var systems = GameSceneRun.StartGameScene();
 
-            // What the save window does for "New Save" with the name typed in.
-            var metadata = SaveGameSystem.GetCurrentMetadata("", "New Save");
-            metadata.name = "My City day 0";
-            metadata.fileName = SaveGameSystem.GetFileNameFromSaveName(metadata.name);
-            systems.SaveSystem.SaveGame(metadata);
+            // Esc, the game menu's Save: the window lists "New Save", still there frames later.
+            PressKeys(KeyCode.Escape);
+            Click(Child<Button>(Find<GameMenuWindowScript>(), "saveButton"));
+            RunFrames(3);
+            Click(SaveLoadWindowScript.Instance.GetComponentsInChildren<SaveGameSlabScript>().Single());
+            // The name prompt suggests the city and day; the player types a name and clicks done.
+            var nameWindow = Find<StringInputWindowScript>();
+            Child<TMP_InputField>(nameWindow, "input").text = "My City day 0";
+            Click(Child<Button>(nameWindow, "doneButton"));
 
             var listed = SaveGameSystem.GetAllMetadatas().Single();
             Assert.Equal("My City day 0", listed.name);
-            Assert.Equal(metadata.fileName, listed.fileName);
+            Assert.True(File.Exists(SavePath(listed.fileName)));
             Assert.True(listed.buildNum >= GameConfig.MinSavegameVersion);
 
-            SaveGameSystem.LoadGame(listed.fileName);
+            // The game menu's Load lists the save; a click on it loads the game.
+            RunFrames(3);
+            Click(Child<Button>(Find<GameMenuWindowScript>(), "loadButton"));
+            RunFrames(3);
+            Click(SaveLoadWindowScript.Instance.GetComponentsInChildren<SaveGameSlabScript>().Single());
             var loaded = RunUntilGameStarted(systems);
             Assert.Equal(systems.GameState.cityName, loaded.GameState.cityName);
 
-            SaveGameSystem.DeleteGame(listed.fileName);
+            // The save's delete button, confirmed, deletes the file and takes the save off the list.
+            PressKeys(KeyCode.Escape);
+            Click(Child<Button>(Find<GameMenuWindowScript>(), "loadButton"));
+            RunFrames(3);
+            Click(Child<Button>(SaveLoadWindowScript.Instance.GetComponentsInChildren<SaveGameSlabScript>().Single(), "delButton"));
+            Click(Child<Button>(Find<YesNoWindowScript>(), "yesButton"));
+            RunFrames(3);
             Assert.Empty(SaveGameSystem.GetAllMetadatas());
+            Assert.Empty(SaveLoadWindowScript.Instance.GetComponentsInChildren<SaveGameSlabScript>());
         }
 
         [Fact]

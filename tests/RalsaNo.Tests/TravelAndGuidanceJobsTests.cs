@@ -97,12 +97,14 @@ namespace RalsaNo.Tests
             var systems = GameSceneRun.StartGameScene();
             var mapNumber = systems.MapManager.MapNumber;
             var window = LaunchAndWaitForDestinations(systems);
-            var destination = DestinationSelectWindowScript.GetRandomDestOptions()
-                .First(x => x.mapDifficulty <= systems.MapManager.WorldDifficulty);
 
-            // What a destination slab's click does for a destination no harder than the world.
-            typeof(DestinationSelectWindowScript).GetMethod("LoadNewMap", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                .Invoke(window, new object[] { destination });
+            // A few frames later, the card of a destination no harder than the world is clicked.
+            RunFrames(3);
+            var list = window.GetComponentsInChildren<DestinationSelectionAutoListScript>()
+                .First(x => x.AllItems.Any(destination => destination.mapDifficulty <= systems.MapManager.WorldDifficulty));
+            var destination = list.AllItems.First(x => x.mapDifficulty <= systems.MapManager.WorldDifficulty);
+            Assert.Contains(list.GetSlab(destination), window.GetComponentsInChildren<DestinationSelectionSlabScript>());
+            Click(list.GetSlab(destination));
             for (int i = 0; i < 60 && (SystemsManager.Instance == systems || SystemsManager.Instance.MapManager?.CityMap == null); i++)
             {
                 Engine.Frame();
@@ -197,6 +199,21 @@ namespace RalsaNo.Tests
             Assert.Same(firstLaunch, journal.SelectedMission);
             PressKeys(KeyCode.J);
             Assert.Null(systems.PanelManager.CurrentOpenPanel);
+
+            // J, the milestones tab, and frames later a click on the milestone: its details list its rewards.
+            PressKeys(KeyCode.J);
+            journal = Assert.IsType<JournalWindowScript>(systems.PanelManager.CurrentOpenPanel);
+            Click(journal.GetComponentsInChildren<TabButtonSlabScript>()[1]);
+            RunFrames(3);
+            var milestone = TypesManager.Instance.GetByKey<PlayerMissionType>("first-landing");
+            var missionsList = journal.GetComponentInChildren<TextButtonAutoListScript>();
+            Assert.Contains(missionsList.GetSlab(milestone), journal.GetComponentsInChildren<TextButtonSlabScript>());
+            Click(missionsList.GetSlab(milestone));
+            Assert.Same(milestone, journal.SelectedMission);
+            RunFrames(3);
+            var rewards = journal.GetComponentInChildren<TutorialWindowScript>().GetComponentInChildren<IconTextAutoListScript>();
+            Assert.Equal(milestone.Rewards.TypesCount, rewards.GetComponentsInChildren<IconTextSlabScript>().Length);
+            PressKeys(KeyCode.J);
 
             PressKeys(KeyCode.Tab);
             var gamepedia = Assert.IsType<GamepediaWindowScript>(systems.PanelManager.CurrentOpenPanel);
