@@ -26,13 +26,12 @@ namespace RalsaNo.Host
         /// </summary>
         private static void AddListAndPanelData(Component component)
         {
-            // An auto-list's object carries the layout group its slabs go under (the list's Awake finds it).
+            // An auto-list's object carries the layout group its slabs go under, set as its items.
             for (Type type = component.GetType(); type != null; type = type.BaseType)
             {
-                if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(AutoListComponentScript<,>)
-                    && component.GetComponent<UnityEngine.UI.LayoutGroup>() == null)
+                if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(AutoListComponentScript<,>))
                 {
-                    component.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
+                    SetField(component, "items", component.GetComponent<UnityEngine.UI.LayoutGroup>() ?? component.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>());
                 }
             }
             // An icon-text list shows its entries on the icon-text slab prefab, unless its own data names another.

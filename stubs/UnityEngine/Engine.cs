@@ -811,8 +811,8 @@ namespace UnityEngine.StandIn
         }
 
         /// <summary>
-        /// Gives each null serialized reference field of the component (GameObject, Transform or a concrete component type
-        /// other than the MonoBehaviour base, declared in the game's classes) a blank child object holding that type; a field whose name says "prefab" gets a
+        /// Gives each null serialized reference field of the component (GameObject, Transform or a concrete component type,
+        /// declared in the game's classes) a blank child object holding that type; a field whose name says "prefab" gets a
         /// blank prefab instead. The new components are filled the same way, down to <see cref="FillDepth"/> levels.
         /// A null serialized array or list becomes an empty one, as Unity's deserialization leaves it, and a null
         /// serialized asset field (material, sprite, audio mixer...) a blank placeholder asset.
@@ -853,9 +853,7 @@ namespace UnityEngine.StandIn
                     {
                         continue;
                     }
-                    // No prefab content can be guessed for the bare MonoBehaviour base either.
-                    if (isComponent && !typeof(Transform).IsAssignableFrom(fieldType)
-                        && (fieldType.IsAbstract || fieldType.ContainsGenericParameters || fieldType == typeof(MonoBehaviour)))
+                    if (isComponent && !typeof(Transform).IsAssignableFrom(fieldType) && (fieldType.IsAbstract || fieldType.ContainsGenericParameters))
                     {
                         continue;
                     }

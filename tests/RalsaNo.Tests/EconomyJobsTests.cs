@@ -1,7 +1,9 @@
 using System.Linq;
 using Infrastructure;
 using UnityEngine.StandIn;
+using UnityEngine;
 using Xunit;
+using static RalsaNo.Tests.GameSceneRun;
 
 namespace RalsaNo.Tests
 {
@@ -130,28 +132,62 @@ namespace RalsaNo.Tests
             Assert.Equal(3, smelter.InputInventory.GetItemCount(ore));
         }
 
+        /// <summary>The slab an item's entry has in the list, checked to be shown in it.</summary>
+        private static IconTextSlabBase ItemSlab(IconTextAutoListScript list, ItemType item)
+        {
+            var slab = list.GetSlab(list.AllItems.Single(x => ((IReadOnlyItemInstance)x).ItemType == item));
+            Assert.Contains(slab, list.GetComponentsInChildren<IconTextSlabBase>());
+            return slab;
+        }
+
         [Fact]
         public void ItemsMoveBetweenPlayerAndStorageBuilding()
         {
             var systems = GameSceneRun.StartGameScene();
             var plate = Item("plate");
-            var storage = Place(systems, "warehouse", 4, 0).GetComponentOfType<MapObjectComponentStorage>();
-            var player = PlayerCharacter.Instance.Inventory;
-            player.AddItem(plate, 5);
+            var warehouse = Place(systems, "warehouse", 4, 0);
+            var storage = warehouse.GetComponentOfType<MapObjectComponentStorage>();
+            var player = PlayerCharacter.Instance;
+            storage.TryRecieveItem(plate, 5);
             int usable = GameUtils.SharedInventory.GetItemCount(plate);
 
-            // Clicking an item in the player's inventory with the building open.
-            int received = storage.TryRecieveItem(plate, 3);
-            player.RemoveItem(plate, received);
-            Assert.Equal(3, storage.TotalInventory.GetItemCount(plate));
-            Assert.Equal(2, player.GetItemCount(plate));
+            // E beside the warehouse opens its panel, with its storage widget, and the player's inventory.
+            RunFrames(1);
+            Touch(PlayerCharacterScript.Instance.interactionDetector, warehouse);
+            PressKeys(KeyCode.E);
+            var panel = Engine.SceneGameObjects.Select(x => x.GetComponent<SelectedObjectPanelScript>()).Single(x => x != null);
+            for (int i = 0; i < 120 && !panel.IsOpen; i++)
+            {
+                Engine.Frame();
+            }
+            RunFrames(3);
+            Assert.Same(warehouse, panel.SelectedObject);
+            var storageList = panel.GetComponentInChildren<UiWidgetStorageScript>().GetComponentInChildren<IconTextAutoListScript>();
+
+            // A click on the plates in the warehouse's storage widget takes one into the player's inventory.
+            Click(ItemSlab(storageList, plate));
+            RunFrames(3);
+            Assert.Equal(4, storage.TotalInventory.GetItemCount(plate));
+            Assert.Equal(1, player.Inventory.GetItemCount(plate));
             // Everything stays usable for building and crafting.
             Assert.Equal(usable, GameUtils.SharedInventory.GetItemCount(plate));
 
-            // Clicking the item in the building's storage widget.
-            GameUtils.GivePlayerItems(plate, storage.TrySendItem(plate, 10), false);
-            Assert.Equal(0, storage.TotalInventory.GetItemCount(plate));
-            Assert.Equal(5, player.GetItemCount(plate));
+            // I lists the items the player holds.
+            PressKeys(KeyCode.Escape);
+            PressKeys(KeyCode.I);
+            RunFrames(3);
+            var inventoryList = Engine.SceneGameObjects.Select(x => x.GetComponent<HudStorageAreaScript>())
+                .Single(x => x != null && x.gameObject.activeInHierarchy).GetComponentInChildren<IconTextAutoListScript>();
+            Assert.Equal(player.Inventory.Count(), inventoryList.GetComponentsInChildren<IconTextSlabBase>().Length);
+            ItemSlab(inventoryList, plate);
+
+            // T lists the items usable for building, held in the city and by the player.
+            PressKeys(KeyCode.I);
+            PressKeys(KeyCode.T);
+            RunFrames(3);
+            var usableList = Assert.IsType<HudStorageAreaScript>(systems.PanelManager.CurrentOpenPanel).GetComponentInChildren<IconTextAutoListScript>();
+            Assert.Equal(usable, ((IReadOnlyItemInstance)usableList.AllItems.Single(x => ((IReadOnlyItemInstance)x).ItemType == plate)).Amount);
+            ItemSlab(usableList, plate);
         }
 
         [Fact]

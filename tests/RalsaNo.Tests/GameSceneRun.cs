@@ -1,3 +1,4 @@
+using System.Reflection;
 using RalsaNo.Host;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -64,6 +65,18 @@ namespace RalsaNo.Tests
                 Input.SetKey(key, false);
             }
             Engine.Frame();
+        }
+
+        /// <summary>
+        /// The stand-in has no physics world, so the contact message the physics engine would
+        /// send to a trigger script is sent here by hand: the script touches the entity's object.
+        /// </summary>
+        public static void Touch(MonoBehaviour trigger, MapEntity entity)
+        {
+            var entityObject = GameUtils.GetMapEntityGameobj(entity);
+            var collider = entityObject.GetComponent<Collider>() ?? entityObject.AddComponent<BoxCollider>();
+            trigger.GetType().GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(Collider) }, null)
+                .Invoke(trigger, new object[] { collider });
         }
 
         /// <summary>A left click on the UI element, as the event system sends it.</summary>
