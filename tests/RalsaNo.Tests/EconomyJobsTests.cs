@@ -132,14 +132,6 @@ namespace RalsaNo.Tests
             Assert.Equal(3, smelter.InputInventory.GetItemCount(ore));
         }
 
-        /// <summary>The slab an item's entry has in the list, checked to be shown in it.</summary>
-        private static IconTextSlabBase ItemSlab(IconTextAutoListScript list, ItemType item)
-        {
-            var slab = list.GetSlab(list.AllItems.Single(x => ((IReadOnlyItemInstance)x).ItemType == item));
-            Assert.Contains(slab, list.GetComponentsInChildren<IconTextSlabBase>());
-            return slab;
-        }
-
         [Fact]
         public void ItemsMoveBetweenPlayerAndStorageBuilding()
         {
@@ -155,7 +147,7 @@ namespace RalsaNo.Tests
             RunFrames(1);
             Touch(PlayerCharacterScript.Instance.interactionDetector, warehouse);
             PressKeys(KeyCode.E);
-            var panel = Engine.SceneGameObjects.Select(x => x.GetComponent<SelectedObjectPanelScript>()).Single(x => x != null);
+            var panel = SelectedObjectPanelScript.Instance;
             for (int i = 0; i < 120 && !panel.IsOpen; i++)
             {
                 Engine.Frame();
@@ -176,8 +168,7 @@ namespace RalsaNo.Tests
             PressKeys(KeyCode.Escape);
             PressKeys(KeyCode.I);
             RunFrames(3);
-            var inventoryList = Engine.SceneGameObjects.Select(x => x.GetComponent<HudStorageAreaScript>())
-                .Single(x => x != null && x.gameObject.activeInHierarchy).GetComponentInChildren<IconTextAutoListScript>();
+            var inventoryList = Shown<HudStorageAreaScript>().GetComponentInChildren<IconTextAutoListScript>();
             Assert.Equal(player.Inventory.Count(), inventoryList.GetComponentsInChildren<IconTextSlabBase>().Length);
             ItemSlab(inventoryList, plate);
 
@@ -233,7 +224,15 @@ namespace RalsaNo.Tests
             lab.TryRecieveItem(Item("plate"), 10);
             Assert.False(steel.IsUnlocked);
 
-            systems.ResearchManager.SetQueue(alloys);
+            // R opens the research window; frames later a click on the one research entry queues it.
+            PressKeys(KeyCode.R);
+            RunFrames(3);
+            var entry = Assert.Single(Shown<ResearchWindowScript>().GetComponentsInChildren<ResearchSlabScript>());
+            // Its unlock, the steel recipe, shows.
+            Assert.Single(entry.GetComponentInChildren<IconTextAutoListScript>().GetComponentsInChildren<IconTextSlabBase>());
+            Click(entry);
+            Assert.Same(alloys, systems.ResearchManager.CurrentResearch);
+            PressKeys(KeyCode.R);
             RunSeconds(10f);
 
             Assert.True(systems.ResearchManager.IsResearchComplete(alloys));

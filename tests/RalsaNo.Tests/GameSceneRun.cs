@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Reflection;
 using RalsaNo.Host;
 using UnityEngine;
@@ -77,6 +78,18 @@ namespace RalsaNo.Tests
             var collider = entityObject.GetComponent<Collider>() ?? entityObject.AddComponent<BoxCollider>();
             trigger.GetType().GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(Collider) }, null)
                 .Invoke(trigger, new object[] { collider });
+        }
+
+        /// <summary>The script T of the one active scene object holding one (an open window's).</summary>
+        public static T Shown<T>() where T : Component =>
+            Engine.SceneGameObjects.Select(x => x.GetComponent<T>()).Single(x => x != null && x.gameObject.activeInHierarchy);
+
+        /// <summary>The slab of an item's entry in the list, checked to be shown in it.</summary>
+        public static IconTextSlabBase ItemSlab(IconTextAutoListScript list, ItemType item)
+        {
+            var slab = list.GetSlab(list.AllItems.Single(x => (x as IReadOnlyItemInstance)?.ItemType == item));
+            Assert.Contains(slab, list.GetComponentsInChildren<IconTextSlabBase>());
+            return slab;
         }
 
         /// <summary>A left click on the UI element, as the event system sends it.</summary>
