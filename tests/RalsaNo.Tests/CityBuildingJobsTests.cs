@@ -111,8 +111,17 @@ namespace RalsaNo.Tests
             var spot = FreeWorkshopSpot(systems);
             int funds = GameUtils.GetSharedItemCount(Funds);
 
-            systems.BuildManager.ActivateBuildMode(workshop);
+            // B, the second category (buildings), its one construction (the workshop): the build
+            // info lists its costs.
+            PressKeys(KeyCode.B);
+            var menus = systems.Hud.transform.Find("bottomLeftScript/constructionHud");
+            Click(menus.Find("buildCategoriesButtons").GetComponentsInChildren<HudButtonScript>()[1].GetComponentInChildren<Button>());
+            RunFrames(1);
+            Click(Assert.Single(menus.Find("buildOptionsButtons").GetComponentsInChildren<HudButtonScript>()).GetComponentInChildren<Button>());
             Assert.IsType<BuildInputMode>(systems.ActiveInputMode);
+            RunFrames(3);
+            var costs = menus.Find("buildInfo/costsList");
+            Assert.Equal(workshop.Costs.TypesCount, costs.GetComponentsInChildren<IconTextSlabBase>().Length);
             ClickMap(spot);
 
             var built = WorkshopAt(map, spot.ToGridPosition());
@@ -174,8 +183,11 @@ namespace RalsaNo.Tests
             Assert.False(input.IsOutput);
             Assert.Equal(rails.Last(), input.position);
 
-            // The command center's access point sends funds, as picked in the output window.
-            io.AddSlot(cc, rails.First(), Funds, true, 0);
+            // The rail starts at the command center, whose output window opens: frames later a
+            // click on funds makes its access point send funds.
+            RunFrames(3);
+            Click(ItemSlab(Shown<ItemListWindowScript>(), Funds));
+            Assert.Equal(Funds, io.GetObjSlots(cc).Single(x => x.IsOutput).ItemType);
             for (int i = 0; i < 600 && !map.TransportSystem.Carts.Any(); i++)
             {
                 Engine.Frame();

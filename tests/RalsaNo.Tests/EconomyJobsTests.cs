@@ -154,10 +154,10 @@ namespace RalsaNo.Tests
             }
             RunFrames(3);
             Assert.Same(warehouse, panel.SelectedObject);
-            var storageList = panel.GetComponentInChildren<UiWidgetStorageScript>().GetComponentInChildren<IconTextAutoListScript>();
+            var storageWidget = panel.GetComponentInChildren<UiWidgetStorageScript>();
 
             // A click on the plates in the warehouse's storage widget takes one into the player's inventory.
-            Click(ItemSlab(storageList, plate));
+            Click(ItemSlab(storageWidget, plate));
             RunFrames(3);
             Assert.Equal(4, storage.TotalInventory.GetItemCount(plate));
             Assert.Equal(1, player.Inventory.GetItemCount(plate));
@@ -168,17 +168,17 @@ namespace RalsaNo.Tests
             PressKeys(KeyCode.Escape);
             PressKeys(KeyCode.I);
             RunFrames(3);
-            var inventoryList = Shown<HudStorageAreaScript>().GetComponentInChildren<IconTextAutoListScript>();
-            Assert.Equal(player.Inventory.Count(), inventoryList.GetComponentsInChildren<IconTextSlabBase>().Length);
-            ItemSlab(inventoryList, plate);
+            var inventory = Shown<HudStorageAreaScript>();
+            Assert.Equal(player.Inventory.Count(), inventory.GetComponentsInChildren<IconTextSlabBase>().Length);
+            ItemSlab(inventory, plate);
 
             // T lists the items usable for building, held in the city and by the player.
             PressKeys(KeyCode.I);
             PressKeys(KeyCode.T);
             RunFrames(3);
-            var usableList = Assert.IsType<HudStorageAreaScript>(systems.PanelManager.CurrentOpenPanel).GetComponentInChildren<IconTextAutoListScript>();
-            Assert.Equal(usable, ((IReadOnlyItemInstance)usableList.AllItems.Single(x => ((IReadOnlyItemInstance)x).ItemType == plate)).Amount);
-            ItemSlab(usableList, plate);
+            var usableWindow = Assert.IsType<HudStorageAreaScript>(systems.PanelManager.CurrentOpenPanel);
+            Assert.Equal(usable, ((IReadOnlyItemInstance)usableWindow.GetComponentInChildren<IconTextAutoListScript>().AllItems.Single(x => x.Key == plate.Key)).Amount);
+            ItemSlab(usableWindow, plate);
         }
 
         [Fact]

@@ -84,10 +84,11 @@ namespace RalsaNo.Tests
         public static T Shown<T>() where T : Component =>
             Engine.SceneGameObjects.Select(x => x.GetComponent<T>()).Single(x => x != null && x.gameObject.activeInHierarchy);
 
-        /// <summary>The slab of an item's entry in the list, checked to be shown in it.</summary>
-        public static IconTextSlabBase ItemSlab(IconTextAutoListScript list, ItemType item)
+        /// <summary>The slab of an item's entry in the lists under the window, checked to be shown in its list.</summary>
+        public static IconTextSlabBase ItemSlab(Component window, ItemType item)
         {
-            var slab = list.GetSlab(list.AllItems.Single(x => (x as IReadOnlyItemInstance)?.ItemType == item));
+            var list = window.GetComponentsInChildren<IconTextAutoListScript>().Single(x => x.GetAllSlabs() != null && x.AllItems.Any(entry => entry.Key == item.Key));
+            var slab = list.GetSlab(list.AllItems.Single(x => x.Key == item.Key));
             Assert.Contains(slab, list.GetComponentsInChildren<IconTextSlabBase>());
             return slab;
         }
