@@ -73,14 +73,14 @@ namespace UnityEngine.StandIn
 
         internal static bool CreatingPrefab => prefabDepth > 0;
 
+        // ---------------------------------------------------------------- host API
+
         /// <summary>
         /// Called with each component the stand-in makes for scene or prefab data (a scene root's, or one added to a
         /// placeholder by the reference fill or Resources.Load), before its null references are filled: the host gives
         /// it there what the editor's data gave every component of its kind.
         /// </summary>
         public static Action<Component> DataComponentAdded { get; set; }
-
-        // ---------------------------------------------------------------- host API
 
         /// <summary>Registers the builder that makes a scene's root objects when the scene loads.</summary>
         public static void RegisterScene(string name, Action build)
