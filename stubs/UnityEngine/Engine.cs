@@ -75,6 +75,13 @@ namespace UnityEngine.StandIn
 
         // ---------------------------------------------------------------- host API
 
+        /// <summary>
+        /// Called with each component the stand-in makes for scene or prefab data (a scene root's, or one added to a
+        /// placeholder by the reference fill or Resources.Load), before its null references are filled: the host gives
+        /// it there what the editor's data gave every component of its kind.
+        /// </summary>
+        public static Action<Component> DataComponentAdded { get; set; }
+
         /// <summary>Registers the builder that makes a scene's root objects when the scene loads.</summary>
         public static void RegisterScene(string name, Action build)
         {
@@ -762,6 +769,7 @@ namespace UnityEngine.StandIn
                 Component component = go.AddComponent(type);
                 if (component != null)
                 {
+                    DataComponentAdded?.Invoke(component);
                     FillReferences(component, depth);
                 }
                 return component;
@@ -796,6 +804,7 @@ namespace UnityEngine.StandIn
             {
                 if (!(component is Transform))
                 {
+                    DataComponentAdded?.Invoke(component);
                     FillReferences(component, 0);
                 }
             }

@@ -2,7 +2,9 @@ using System.Linq;
 using Infrastructure;
 using UnityEngine;
 using UnityEngine.StandIn;
+using UnityEngine;
 using Xunit;
+using static RalsaNo.Tests.GameSceneRun;
 
 namespace RalsaNo.Tests
 {
@@ -161,23 +163,48 @@ namespace RalsaNo.Tests
         {
             var systems = GameSceneRun.StartGameScene();
             var plate = Item("plate");
-            var storage = Place(systems, "warehouse", 4, 0).GetComponentOfType<MapObjectComponentStorage>();
-            var player = PlayerCharacter.Instance.Inventory;
-            player.AddItem(plate, 5);
+            var warehouse = Place(systems, "warehouse", 4, 0);
+            var storage = warehouse.GetComponentOfType<MapObjectComponentStorage>();
+            var player = PlayerCharacter.Instance;
+            storage.TryRecieveItem(plate, 5);
             int usable = GameUtils.SharedInventory.GetItemCount(plate);
 
-            // Clicking an item in the player's inventory with the building open.
-            int received = storage.TryRecieveItem(plate, 3);
-            player.RemoveItem(plate, received);
-            Assert.Equal(3, storage.TotalInventory.GetItemCount(plate));
-            Assert.Equal(2, player.GetItemCount(plate));
+            // E beside the warehouse opens its panel, with its storage widget, and the player's inventory.
+            RunFrames(1);
+            Touch(PlayerCharacterScript.Instance.interactionDetector, warehouse);
+            PressKeys(KeyCode.E);
+            var panel = SelectedObjectPanelScript.Instance;
+            for (int i = 0; i < 120 && !panel.IsOpen; i++)
+            {
+                Engine.Frame();
+            }
+            RunFrames(3);
+            Assert.Same(warehouse, panel.SelectedObject);
+            var storageWidget = panel.GetComponentInChildren<UiWidgetStorageScript>();
+
+            // A click on the plates in the warehouse's storage widget takes one into the player's inventory.
+            Click(ItemSlab(storageWidget, plate));
+            RunFrames(3);
+            Assert.Equal(4, storage.TotalInventory.GetItemCount(plate));
+            Assert.Equal(1, player.Inventory.GetItemCount(plate));
             // Everything stays usable for building and crafting.
             Assert.Equal(usable, GameUtils.SharedInventory.GetItemCount(plate));
 
-            // Clicking the item in the building's storage widget.
-            GameUtils.GivePlayerItems(plate, storage.TrySendItem(plate, 10), false);
-            Assert.Equal(0, storage.TotalInventory.GetItemCount(plate));
-            Assert.Equal(5, player.GetItemCount(plate));
+            // I lists the items the player holds.
+            PressKeys(KeyCode.Escape);
+            PressKeys(KeyCode.I);
+            RunFrames(3);
+            var inventory = Shown<HudStorageAreaScript>();
+            Assert.Equal(player.Inventory.Count(), inventory.GetComponentsInChildren<IconTextSlabBase>().Length);
+            ItemSlab(inventory, plate);
+
+            // T lists the items usable for building, held in the city and by the player.
+            PressKeys(KeyCode.I);
+            PressKeys(KeyCode.T);
+            RunFrames(3);
+            var usableWindow = Assert.IsType<HudStorageAreaScript>(systems.PanelManager.CurrentOpenPanel);
+            Assert.Equal(usable, ((IReadOnlyItemInstance)usableWindow.GetComponentInChildren<IconTextAutoListScript>().AllItems.Single(x => x.Key == plate.Key)).Amount);
+            ItemSlab(usableWindow, plate);
         }
 
         [Fact]
@@ -223,7 +250,15 @@ namespace RalsaNo.Tests
             lab.TryRecieveItem(Item("plate"), 10);
             Assert.False(steel.IsUnlocked);
 
-            systems.ResearchManager.SetQueue(alloys);
+            // R opens the research window; frames later a click on the one research entry queues it.
+            PressKeys(KeyCode.R);
+            RunFrames(3);
+            var entry = Assert.Single(Shown<ResearchWindowScript>().GetComponentsInChildren<ResearchSlabScript>());
+            // Its unlock, the steel recipe, shows.
+            Assert.Single(entry.GetComponentInChildren<IconTextAutoListScript>().GetComponentsInChildren<IconTextSlabBase>());
+            Click(entry);
+            Assert.Same(alloys, systems.ResearchManager.CurrentResearch);
+            PressKeys(KeyCode.R);
             RunSeconds(10f);
 
             Assert.True(systems.ResearchManager.IsResearchComplete(alloys));

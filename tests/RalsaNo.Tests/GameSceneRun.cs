@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Reflection;
 using Infrastructure;
 using RalsaNo.Host;
 using UnityEngine;
@@ -102,6 +104,31 @@ namespace RalsaNo.Tests
             PointAt(to);
             Input.SetMouseButton(0, false);
             Engine.Frame();
+        }
+
+        /// <summary>
+        /// The stand-in has no physics world, so the contact message the physics engine would
+        /// send to a trigger script is sent here by hand: the script touches the entity's object.
+        /// </summary>
+        public static void Touch(MonoBehaviour trigger, MapEntity entity)
+        {
+            var entityObject = GameUtils.GetMapEntityGameobj(entity);
+            var collider = entityObject.GetComponent<Collider>() ?? entityObject.AddComponent<BoxCollider>();
+            trigger.GetType().GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(Collider) }, null)
+                .Invoke(trigger, new object[] { collider });
+        }
+
+        /// <summary>The script T of the one active scene object holding one (an open window's).</summary>
+        public static T Shown<T>() where T : Component =>
+            Engine.SceneGameObjects.Select(x => x.GetComponent<T>()).Single(x => x != null && x.gameObject.activeInHierarchy);
+
+        /// <summary>The slab of an item's entry in the lists under the window, checked to be shown in its list.</summary>
+        public static IconTextSlabBase ItemSlab(Component window, ItemType item)
+        {
+            var list = window.GetComponentsInChildren<IconTextAutoListScript>().Single(x => x.GetAllSlabs() != null && x.AllItems.Any(entry => entry.Key == item.Key));
+            var slab = list.GetSlab(list.AllItems.Single(x => x.Key == item.Key));
+            Assert.Contains(slab, list.GetComponentsInChildren<IconTextSlabBase>());
+            return slab;
         }
 
         /// <summary>A left click on the UI element, as the event system sends it.</summary>

@@ -221,15 +221,16 @@ namespace RalsaNo.Tests
         }
 
         [Fact]
-        public void SaveListLoadAndDeleteThroughTheSaveWindowCalls()
+        public void SaveLoadAndDeleteThroughTheSaveWindow()
         {
             var systems = GameSceneRun.StartGameScene();
 
-            // Esc, Save, "New Save": the name prompt suggests the city and the day, and Done saves
-            // under it.
+            // Esc, the game menu's Save: the window lists "New Save", still there frames later.
             PressKeys(KeyCode.Escape);
             Click(Child<Button>(Find<GameMenuWindowScript>(), "saveButton"));
-            Click(Find<SaveGameSlabScript>());
+            RunFrames(3);
+            Click(SaveLoadWindowScript.Instance.GetComponentsInChildren<SaveGameSlabScript>().Single());
+            // The name prompt suggests the city and the day, and Done saves under it.
             var prompt = Find<StringInputWindowScript>();
             string suggested = systems.GameState.cityName + " day 0";
             Assert.Equal(suggested, Child<TMP_InputField>(prompt, "input").text);
@@ -237,15 +238,26 @@ namespace RalsaNo.Tests
 
             var listed = SaveGameSystem.GetAllMetadatas().Single();
             Assert.Equal(suggested, listed.name);
-            Assert.Equal(SaveGameSystem.GetFileNameFromSaveName(suggested), listed.fileName);
+            Assert.True(File.Exists(SavePath(listed.fileName)));
             Assert.True(listed.buildNum >= GameConfig.MinSavegameVersion);
 
-            SaveGameSystem.LoadGame(listed.fileName);
+            // The game menu's Load lists the save; a click on it loads the game.
+            RunFrames(3);
+            Click(Child<Button>(Find<GameMenuWindowScript>(), "loadButton"));
+            RunFrames(3);
+            Click(SaveLoadWindowScript.Instance.GetComponentsInChildren<SaveGameSlabScript>().Single());
             var loaded = RunUntilGameStarted(systems);
             Assert.Equal(systems.GameState.cityName, loaded.GameState.cityName);
 
-            SaveGameSystem.DeleteGame(listed.fileName);
+            // The save's delete button, confirmed, deletes the file and takes the save off the list.
+            PressKeys(KeyCode.Escape);
+            Click(Child<Button>(Find<GameMenuWindowScript>(), "loadButton"));
+            RunFrames(3);
+            Click(Child<Button>(SaveLoadWindowScript.Instance.GetComponentsInChildren<SaveGameSlabScript>().Single(), "delButton"));
+            Click(Child<Button>(Find<YesNoWindowScript>(), "yesButton"));
+            RunFrames(3);
             Assert.Empty(SaveGameSystem.GetAllMetadatas());
+            Assert.Empty(SaveLoadWindowScript.Instance.GetComponentsInChildren<SaveGameSlabScript>());
         }
 
         [Fact]
