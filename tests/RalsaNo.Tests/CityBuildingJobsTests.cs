@@ -35,13 +35,7 @@ namespace RalsaNo.Tests
         private static SystemsManager StartGame()
         {
             var systems = GameSceneRun.StartGameScene();
-            var camera = Camera.main.transform;
-            var last = camera.position + Vector3.one;
-            for (int i = 0; i < 600 && (camera.position - last).sqrMagnitude > 1e-8f; i++)
-            {
-                last = camera.position;
-                Engine.Frame();
-            }
+            WaitForCameraToRest();
             return systems;
         }
 
@@ -70,23 +64,6 @@ namespace RalsaNo.Tests
             return workshop;
         }
 
-        private static void PointAt(WorldPosition pos)
-        {
-            Input.SetMousePosition(Camera.main.WorldToScreenPoint(pos.ToVector3()));
-        }
-
-        /// <summary>Moves the mouse over a map position and clicks there.</summary>
-        private static void ClickMap(WorldPosition pos, int button = 0)
-        {
-            PointAt(pos);
-            Engine.Frame();
-            PointAt(pos);
-            Input.SetMouseButton(button, true);
-            Engine.Frame();
-            Input.SetMouseButton(button, false);
-            Engine.Frame();
-        }
-
         /// <summary>Presses the mouse at one map position, moves it to another and lets go.</summary>
         private static void DragMap(WorldPosition from, WorldPosition to)
         {
@@ -111,7 +88,10 @@ namespace RalsaNo.Tests
             var spot = FreeWorkshopSpot(systems);
             int funds = GameUtils.GetSharedItemCount(Funds);
 
-            systems.BuildManager.ActivateBuildMode(workshop);
+            ChooseFromBuildMenu(workshop);
+            // The category lists every building.
+            Assert.Equal(new[] { "workshop", "mine", "importer", "smelter", "generator", "distributor", "warehouse", "lab", "turret", "win-shield" }.Select(x => Construction(x).Icon),
+                BuildMenu("buildOptionsButtons").AllButtons.Select(x => x.Key.sprite));
             Assert.IsType<BuildInputMode>(systems.ActiveInputMode);
             ClickMap(spot);
 

@@ -1,7 +1,10 @@
+using System.Linq;
+using Infrastructure;
 using RalsaNo.Host;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
+using UnityEngine.UI;
 using Xunit;
 
 // The game keeps its systems in singletons, so tests run one at a time.
@@ -71,6 +74,84 @@ namespace RalsaNo.Tests
         {
             var click = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
             ((IPointerClickHandler)target).OnPointerClick(click);
+        }
+
+        /// <summary>
+        /// Runs frames until the camera comes to rest, so that a screen point found for a map
+        /// position still shows it when a click there is handled.
+        /// </summary>
+        public static void WaitForCameraToRest()
+        {
+            var camera = Camera.main.transform;
+            var last = camera.position + Vector3.one;
+            for (int i = 0; i < 600 && (camera.position - last).sqrMagnitude > 1e-8f; i++)
+            {
+                last = camera.position;
+                Engine.Frame();
+            }
+        }
+
+        public static void PointAt(WorldPosition pos)
+        {
+            Input.SetMousePosition(Camera.main.WorldToScreenPoint(pos.ToVector3()));
+        }
+
+        /// <summary>Moves the mouse over a map position and clicks there.</summary>
+        public static void ClickMap(WorldPosition pos, int button = 0)
+        {
+            PointAt(pos);
+            Engine.Frame();
+            PointAt(pos);
+            Input.SetMouseButton(button, true);
+            Engine.Frame();
+            Input.SetMouseButton(button, false);
+            Engine.Frame();
+        }
+
+        /// <summary>
+        /// Chooses a construction as the player does: B opens the build menu, then a click on the
+        /// construction's category and one on its button.
+        /// </summary>
+        public static void ChooseFromBuildMenu(ConstructionType construction)
+        {
+            PressKeys(KeyCode.B);
+            ClickMenuButton(BuildMenu("buildCategoriesButtons"), construction.Category.Icon);
+            ClickMenuButton(BuildMenu("buildOptionsButtons"), construction.Icon);
+        }
+
+        /// <summary>The build menu's row of category buttons or of construction buttons.</summary>
+        public static ButtonsPanelScript BuildMenu(string row)
+        {
+            return SystemsManager.Instance.Hud.transform.Find("bottomLeftScript/constructionHud/" + row).GetComponent<ButtonsPanelScript>();
+        }
+
+        /// <summary>
+        /// Chooses the construction in the build menu, clicks the place nearest to the tile where it
+        /// may be built to build it there, and right clicks to leave build mode. Returns the building.
+        /// </summary>
+        public static MapObject BuildFromMenu(string constructionKey, GridPosition near)
+        {
+            var construction = TypesManager.Instance.GetByKey<ConstructionType>(constructionKey);
+            var map = SystemsManager.Instance.MapManager.CityMap;
+            var size = construction.ConstructedObject.Size;
+            var position = Enumerable.Range(-8, 17).SelectMany(x => Enumerable.Range(-8, 17).Select(y => near + new GridPosition(x, y)))
+                .Select(tile => new WorldPosition(tile.x + size.x / 2f, tile.y + size.y / 2f))
+                .Where(pos => SystemsManager.Instance.BuildManager.IsMatchBuildLimits(construction, map, pos, 0, out _))
+                .OrderBy(pos => MapUtils.GetDistanceSquared(pos, near.ToWorldCenter())).First();
+            WaitForCameraToRest();
+            ChooseFromBuildMenu(construction);
+            ClickMap(position);
+            ClickMap(position, 1);
+            var built = map.ObjectsManager.GetObjectsInTile(position.ToGridPosition()).FirstOrDefault(x => x.Type == construction.ConstructedObject);
+            Assert.NotNull(built);
+            return built;
+        }
+
+        /// <summary>Clicks the button of the menu row that shows the icon.</summary>
+        private static void ClickMenuButton(ButtonsPanelScript row, Sprite icon)
+        {
+            var button = row.AllButtons.Select(x => x.Value).Single(x => x.Data.sprite == icon);
+            Click(button.GetComponentInChildren<Button>());
         }
     }
 }
