@@ -51,13 +51,16 @@ namespace RalsaNo
 		}
 
 		/// <summary>
-		/// Add handlers run first for instance components and then for type components. Only after
-		/// that does it subscribe to later child adds and removals, so a component already present
-		/// is not reported twice.
+		/// Add handlers run first for instance components and then for type components. It
+		/// subscribes to later child adds and removals before they run, so a component a handler
+		/// adds (a power user's disabling, say) is reported too; the components present before are
+		/// taken first, so none is reported twice.
 		/// </summary>
 		public TEntity CallEntityAddHandlers(TEntity obj)
 		{
 			GameComponent[] components = obj.GetComponents().ToArray();
+			obj.onChildComponentAdded += CallComponentAddHandlers;
+			obj.onChildComponentRemoved += CallComponentRemoveHandlers;
 			GameComponent[] array = components;
 			foreach (GameComponent c in array)
 			{
@@ -72,9 +75,6 @@ namespace RalsaNo
 				// TypeComponent.
 				CallComponentTypeAddHandlers(obj, (TypeComponent)c2);
 			}
-
-			obj.onChildComponentAdded += CallComponentAddHandlers;
-			obj.onChildComponentRemoved += CallComponentRemoveHandlers;
 
 			return obj;
 		}

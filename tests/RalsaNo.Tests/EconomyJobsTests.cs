@@ -2,13 +2,14 @@ using System.Linq;
 using Infrastructure;
 using UnityEngine.StandIn;
 using Xunit;
+using static RalsaNo.Tests.GameSceneRun;
 
 namespace RalsaNo.Tests
 {
     /// <summary>
     /// The economy jobs (JOBS.md section D) on a new game started as the program starts it:
-    /// buildings are put on the city map the way the map adds objects, then the game runs frames
-    /// and its own systems do the work.
+    /// buildings are built from the build menu (or put on the city map the way the map adds
+    /// objects), then the game runs frames and its own systems do the work.
     /// </summary>
     public class EconomyJobsTests
     {
@@ -57,11 +58,26 @@ namespace RalsaNo.Tests
             return Place(systems, "smelter", dx, dy).GetComponentOfType<MapObjectComponentProduction>();
         }
 
+        /// <summary>The bottom-left tile of the command center, which new buildings are built near.</summary>
+        private static GridPosition CityCenter(SystemsManager systems) =>
+            systems.MapManager.CityMap.ObjectsManager.GetAllComponentsOfType<MapObjectComponentStorage>().First().MapObject.BotLeft;
+
+        /// <summary>
+        /// A powered, staffed smelter built from the build menu, with a generator, the power start
+        /// point, built beside it.
+        /// </summary>
+        private static MapObjectComponentProduction BuildSmelter(SystemsManager systems)
+        {
+            var smelter = BuildFromMenu("smelter", CityCenter(systems));
+            BuildFromMenu("generator", smelter.BotLeft);
+            return smelter.GetComponentOfType<MapObjectComponentProduction>();
+        }
+
         [Fact]
         public void ProductionTurnsInputsIntoOutputsAndRecipeChangeRefunds()
         {
             var systems = GameSceneRun.StartGameScene();
-            var smelter = PlaceSmelter(systems, 4, 0);
+            var smelter = BuildSmelter(systems);
             var plate = Item("plate");
             var ore = Item("ore");
             Assert.Equal("plate", smelter.CurrentProduction.Key);
@@ -87,7 +103,7 @@ namespace RalsaNo.Tests
         public void ProductionWithoutInputsMakesNothing()
         {
             var systems = GameSceneRun.StartGameScene();
-            var smelter = PlaceSmelter(systems, 4, 0);
+            var smelter = BuildSmelter(systems);
 
             RunSeconds(4f);
 
@@ -135,7 +151,7 @@ namespace RalsaNo.Tests
         {
             var systems = GameSceneRun.StartGameScene();
             var plate = Item("plate");
-            var storage = Place(systems, "warehouse", 4, 0).GetComponentOfType<MapObjectComponentStorage>();
+            var storage = BuildFromMenu("warehouse", CityCenter(systems)).GetComponentOfType<MapObjectComponentStorage>();
             var player = PlayerCharacter.Instance.Inventory;
             player.AddItem(plate, 5);
             int usable = GameUtils.SharedInventory.GetItemCount(plate);
@@ -160,16 +176,21 @@ namespace RalsaNo.Tests
             var systems = GameSceneRun.StartGameScene();
             var map = systems.MapManager.CityMap;
             var worker = Item("worker");
-            var powered = PlaceSmelter(systems, 4, 0);
-            var unpowered = Place(systems, "smelter", -12, 0);
-            powered.TryRecieveItem(Item("ore"), 10);
+            var smelter = BuildFromMenu("smelter", CityCenter(systems));
+            smelter.GetComponentOfType<MapObjectComponentProduction>().TryRecieveItem(Item("ore"), 10);
 
+            // Staffed but without power it stays off.
+            RunSeconds(2f);
+            Assert.False(map.DisableSystem.IsObjectEnabled(smelter));
+            Assert.Equal(2, systems.EconomyBalanceSystem.GetAssigned(worker));
+
+            // A generator built beside it powers it.
+            BuildFromMenu("generator", smelter.BotLeft);
             RunSeconds(2f);
 
-            Assert.True(map.DisableSystem.IsObjectEnabled(powered.MapObject));
-            Assert.False(map.DisableSystem.IsObjectEnabled(unpowered));
-            Assert.True(map.PowerSystem.IsConnected(powered.MapObject));
-            Assert.Equal(4, systems.EconomyBalanceSystem.GetAssigned(worker));
+            Assert.True(map.DisableSystem.IsObjectEnabled(smelter));
+            Assert.True(map.PowerSystem.IsConnected(smelter));
+            Assert.Equal(2, systems.EconomyBalanceSystem.GetAssigned(worker));
             Assert.True(systems.EconomyBalanceSystem.GetBalance(Item("plate")) > 0);
         }
 
@@ -180,7 +201,7 @@ namespace RalsaNo.Tests
             var map = systems.MapManager.CityMap;
             var worker = Item("worker");
             systems.GlobalStorageSystem.RemoveItem(worker, systems.GlobalStorageSystem.GlobalInventory.GetItemCount(worker) - 1);
-            var smelter = PlaceSmelter(systems, 4, 0);
+            var smelter = BuildSmelter(systems);
 
             RunSeconds(1f);
 
@@ -193,7 +214,7 @@ namespace RalsaNo.Tests
             var systems = GameSceneRun.StartGameScene();
             var alloys = TypesManager.Instance.GetByKey<ResearchType>("alloys");
             var steel = TypesManager.Instance.GetByKey<ProductionType>("steel");
-            var lab = Place(systems, "lab", 4, 0).GetComponentOfType<MapObjectComponentProduction>();
+            var lab = BuildFromMenu("lab", CityCenter(systems)).GetComponentOfType<MapObjectComponentProduction>();
             lab.TryRecieveItem(Item("plate"), 10);
             Assert.False(steel.IsUnlocked);
 
@@ -211,7 +232,7 @@ namespace RalsaNo.Tests
             var systems = GameSceneRun.StartGameScene();
             var plate = Item("plate");
             var toolkit = TypesManager.Instance.GetByKey<CraftingType>("toolkit");
-            var storage = Place(systems, "warehouse", 4, 0).GetComponentOfType<MapObjectComponentStorage>();
+            var storage = BuildFromMenu("warehouse", CityCenter(systems)).GetComponentOfType<MapObjectComponentStorage>();
             storage.TryRecieveItem(plate, 7);
 
             Assert.True(systems.CraftingManager.PerformCraft(toolkit));

@@ -200,13 +200,15 @@ namespace RalsaNo.Tests
 
             PressKeys(KeyCode.Tab);
             var gamepedia = Assert.IsType<GamepediaWindowScript>(systems.PanelManager.CurrentOpenPanel);
-            // The construction tab, then its first entry.
-            Click(gamepedia.GetComponentsInChildren<TabButtonSlabScript>()[1]);
-            var entry = gamepedia.GetComponentsInChildren<GamepediaSlabScript>().First();
-            Click(entry);
+            // The unseen tab, open first, lists the one entry shown as new; a click on it sees it.
+            Click(Assert.Single(gamepedia.GetComponentsInChildren<GamepediaSlabScript>()));
 
             var seen = systems.GameState.gamepediaSeenState.seenPerType[typeof(ConstructionType).FullName];
-            Assert.Contains(TypesManager.Instance.GetAllEntities<ConstructionType>(), x => seen.Contains(x.Id));
+            Assert.Equal(new[] { TypesManager.Instance.GetByKey<ConstructionType>("workshop").Id }, seen);
+            // The unseen tab lists it no more.
+            Click(gamepedia.GetComponentsInChildren<TabButtonSlabScript>()[0]);
+            Engine.Frame();
+            Assert.Empty(gamepedia.GetComponentsInChildren<GamepediaSlabScript>());
         }
 
         [Fact]
@@ -232,6 +234,24 @@ namespace RalsaNo.Tests
             PlayerCharacter.Instance.MoveBackToStartPoint();
             RunFrames(10);
             Assert.True(takeoff.IsInAir);
+        }
+
+        // Job 34: the HUD counts the items config.hud.itemcount names, as the city's stock changes.
+        [Fact]
+        public void HudCountsTheCityItems()
+        {
+            var systems = GameSceneRun.StartGameScene();
+            var funds = TypesManager.Instance.GetByKey<ItemType>("funds");
+            Engine.Frame();
+            var counters = systems.Hud.GetComponentsInChildren<ItemCountSlabScript>();
+            Assert.Equal(2, counters.Length);
+            var fundsText = counters[0].transform.Find("displayText").GetComponent<TMPro.TextMeshProUGUI>();
+            int total = systems.TotalInventory.TotalInventory.GetItemCount(funds);
+            Assert.Equal(total + " ", fundsText.text);
+
+            GameUtils.RemoveSharedCosts(funds, 10);
+            Engine.Frame();
+            Assert.Equal(total - 10 + " ", fundsText.text);
         }
 
         [Fact]
