@@ -91,6 +91,7 @@ namespace RalsaNo.Tests
             }
         }
 
+        /// <summary>Moves the mouse over a map position.</summary>
         public static void PointAt(WorldPosition pos)
         {
             Input.SetMousePosition(Camera.main.WorldToScreenPoint(pos.ToVector3()));
