@@ -54,18 +54,6 @@ namespace RalsaNo.Tests
             return workshop;
         }
 
-        /// <summary>Moves the mouse over a map position and clicks there.</summary>
-        private static void ClickMap(WorldPosition pos, int button = 0)
-        {
-            PointAt(pos);
-            Engine.Frame();
-            PointAt(pos);
-            Input.SetMouseButton(button, true);
-            Engine.Frame();
-            Input.SetMouseButton(button, false);
-            Engine.Frame();
-        }
-
         [Fact]
         public void PlaceBuildingPaysItsCostsFromTheCityStores()
         {
@@ -75,16 +63,13 @@ namespace RalsaNo.Tests
             var spot = FreeWorkshopSpot(systems);
             int funds = GameUtils.GetSharedItemCount(Funds);
 
-            // B, the second category (buildings), its one construction (the workshop): the build
-            // info lists its costs.
-            PressKeys(KeyCode.B);
-            var menus = systems.Hud.transform.Find("bottomLeftScript/constructionHud");
-            Click(menus.Find("buildCategoriesButtons").GetComponentsInChildren<HudButtonScript>()[1].GetComponentInChildren<Button>());
-            RunFrames(1);
-            Click(Assert.Single(menus.Find("buildOptionsButtons").GetComponentsInChildren<HudButtonScript>()).GetComponentInChildren<Button>());
+            ChooseFromBuildMenu(workshop);
+            // The category lists every building.
+            Assert.Equal(new[] { "workshop", "mine", "importer", "smelter", "generator", "distributor", "warehouse", "lab", "turret", "win-shield" }.Select(x => Construction(x).Icon),
+                BuildMenu("buildOptionsButtons").AllButtons.Select(x => x.Key.sprite));
             Assert.IsType<BuildInputMode>(systems.ActiveInputMode);
             RunFrames(3);
-            var costs = menus.Find("buildInfo/costsList");
+            var costs = systems.Hud.transform.Find("bottomLeftScript/constructionHud/buildInfo/costsList");
             Assert.Equal(workshop.Costs.TypesCount, costs.GetComponentsInChildren<IconTextSlabBase>().Length);
             ClickMap(spot);
 
