@@ -18,20 +18,6 @@ namespace RalsaNo.Tests
         private static ItemType Item(string key) => TypesManager.Instance.GetByKey<ItemType>(key);
 
         /// <summary>
-        /// Adds a map object of the type with its bottom-left tile at the given offset from the
-        /// command center's bottom-left tile.
-        /// </summary>
-        private static MapObject Place(SystemsManager systems, string key, int dx, int dy)
-        {
-            var map = systems.MapManager.CityMap;
-            var type = TypesManager.Instance.GetByKey<MapObjectType>(key);
-            var commandCenter = map.ObjectsManager.GetAllComponentsOfType<MapObjectComponentStorage>().First().MapObject;
-            var botLeft = commandCenter.BotLeft + new GridPosition(dx, dy);
-            var center = new WorldPosition(botLeft.x + type.Size.x / 2f, botLeft.y + type.Size.y / 2f);
-            return map.AddMapObject(type.CreateObjectState(center, 0));
-        }
-
-        /// <summary>
         /// Runs the game for the given game seconds, a tenth of a second per frame.
         /// </summary>
         private static void RunSeconds(float seconds)
@@ -49,15 +35,6 @@ namespace RalsaNo.Tests
             {
                 Engine.FrameStep = step;
             }
-        }
-
-        /// <summary>
-        /// A powered, staffed smelter: the generator beside it is the power start point.
-        /// </summary>
-        private static MapObjectComponentProduction PlaceSmelter(SystemsManager systems, int dx, int dy)
-        {
-            Place(systems, "generator", dx + 2, dy);
-            return Place(systems, "smelter", dx, dy).GetComponentOfType<MapObjectComponentProduction>();
         }
 
         /// <summary>The bottom-left tile of the command center, which new buildings are built near.</summary>
@@ -116,15 +93,22 @@ namespace RalsaNo.Tests
         [Fact]
         public void HarvesterMinesDepositAndTransportersHaulToImporter()
         {
-            var systems = GameSceneRun.StartGameScene();
+            var systems = GameSceneRun.StartGame();
             var map = systems.MapManager.CityMap;
             var ore = Item("ore");
-            // The deposits map generation placed; a mine beside one, on its side toward the city.
+            // An importer built from the build menu in the city; then, with the mech walked to a
+            // deposit map generation placed and the enemies guarding it destroyed, a mine built
+            // beside it, within its 2 tiles' reach.
+            BuildFromMenu("importer", CityCenter(systems));
             var deposits = map.ObjectsManager.GetAllComponentsOfType<MapObjectComponentResource>().ToList();
-            var commandCenter = map.ObjectsManager.MapObjects.Single(x => x.Type.Key == "commandcenter");
             var deposit = deposits.First().MapObject;
-            Place(systems, "mine", deposit.BotLeft.x - commandCenter.BotLeft.x, deposit.BotLeft.y - commandCenter.BotLeft.y + (deposit.BotLeft.y < commandCenter.BotLeft.y ? 1 : -1));
-            Place(systems, "importer", 0, -3);
+            PlayerCharacter.Instance.SetPosition(deposit.CenterPosition);
+            foreach (var guard in map.UnitsManager.UnitPositionManager.GetUnitsInRange(deposit.CenterPosition, 10f, x => x.Type.IsEnemy))
+            {
+                guard.Attackable.TakeDamage(1000f, null);
+            }
+            var mine = BuildFromMenu("mine", deposit.BotLeft);
+            Assert.True(mine.GetDistanceSquared(deposit) <= 4f);
             int remaining = deposits.Sum(x => x.Remaining);
             int before = map.SharedStorageManager.SharedStorage.GetItemCount(ore);
 
@@ -141,19 +125,21 @@ namespace RalsaNo.Tests
             var systems = GameSceneRun.StartGame();
             var map = systems.MapManager.CityMap;
             var ore = Item("ore");
-            // A warehouse holding ore, two tiles above a powered smelter, whose upkeep is an input too.
-            var smelter = PlaceSmelter(systems, 4, 0);
-            var warehouse = Place(systems, "warehouse", 4, 4);
+            // A warehouse holding ore, built above a powered smelter, whose upkeep is an input too.
+            var smelter = BuildSmelter(systems);
+            var warehouse = BuildFromMenu("warehouse", smelter.MapObject.BotLeft + new GridPosition(0, 4));
             var stored = warehouse.GetComponentOfType<MapObjectComponentStorage>();
             stored.TryRecieveItem(ore, 30);
             var start = warehouse.GetClosestPosition(smelter.MapObject.BotLeft);
             var end = smelter.MapObject.GetClosestPosition(start);
 
-            // Y and a drag from the warehouse to the smelter lay the rails; the warehouse's access
-            // point sends ore, as picked in the output window.
-            GameSceneRun.PressKeys(KeyCode.Y);
-            GameSceneRun.DragMap(start.ToWorldCenter(), end.ToWorldCenter());
-            map.TransportSystem.InputOutputManager.AddSlot(warehouse, new GridPosition(start.x, start.y - 1), ore, true, 0);
+            // Y and a drag from the warehouse to the smelter lay the rails; in the output window
+            // that opens, frames later a click on ore makes the warehouse's access point send ore.
+            PressKeys(KeyCode.Y);
+            DragMap(start.ToWorldCenter(), end.ToWorldCenter());
+            RunFrames(3);
+            Click(ItemSlab(Shown<ItemListWindowScript>(), ore));
+            Assert.Equal(ore, map.TransportSystem.InputOutputManager.GetObjSlots(warehouse).Single(x => x.IsOutput).ItemType);
             RunSeconds(60f);
 
             // The carts unload into the smelter's production, which makes plates of all the ore.
@@ -162,7 +148,7 @@ namespace RalsaNo.Tests
             Assert.Equal(30, smelter.OutputInventory.GetItemCount(Item("plate")));
 
             // A distributor hands what arrives to the receivers in range that want it.
-            var distributor = Place(systems, "distributor", 6, 1).GetComponentOfType<MapObjectComponentItemDistributor>();
+            var distributor = BuildFromMenu("distributor", smelter.MapObject.BotLeft).GetComponentOfType<MapObjectComponentItemDistributor>();
             RunSeconds(0.2f);
             int wanted = distributor.InputDemand.GetItemCount(ore);
             Assert.True(wanted > 0);
@@ -315,7 +301,7 @@ namespace RalsaNo.Tests
             var offered = store.GetSets().SelectMany(store.GetSetEntries).ToList();
             Assert.Contains(TypesManager.Instance.GetByKey<CraftingType>("salvaged-toolkit"), offered);
             Assert.Equal(2, store.GetCharges());
-            Place(systems, "warehouse", 4, 3).GetComponentOfType<MapObjectComponentStorage>().TryRecieveItem(Item("plate"), 1);
+            BuildFromMenu("warehouse", CityCenter(systems)).GetComponentOfType<MapObjectComponentStorage>().TryRecieveItem(Item("plate"), 1);
 
             // Crafting from the store window takes a charge first.
             Assert.True(store.DecreaseCharge());

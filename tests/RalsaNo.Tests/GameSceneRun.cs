@@ -187,11 +187,11 @@ namespace RalsaNo.Tests
             var construction = TypesManager.Instance.GetByKey<ConstructionType>(constructionKey);
             var map = SystemsManager.Instance.MapManager.CityMap;
             var size = construction.ConstructedObject.Size;
-            var position = Enumerable.Range(-8, 17).SelectMany(x => Enumerable.Range(-8, 17).Select(y => near + new GridPosition(x, y)))
+            WaitForCameraToRest();
+            var position = Enumerable.Range(-8, 17).SelectMany(x => Enumerable.Range(-8, 17).Select(y => near + new GridPosition(x, y))).Where(map.IsInBounds)
                 .Select(tile => new WorldPosition(tile.x + size.x / 2f, tile.y + size.y / 2f))
                 .Where(pos => SystemsManager.Instance.BuildManager.IsMatchBuildLimits(construction, map, pos, 0, out _))
                 .OrderBy(pos => MapUtils.GetDistanceSquared(pos, near.ToWorldCenter())).First();
-            WaitForCameraToRest();
             ChooseFromBuildMenu(construction);
             ClickMap(position);
             ClickMap(position, 1);
