@@ -10,8 +10,8 @@ namespace RalsaNo.Tests
 {
     /// <summary>
     /// The economy jobs (JOBS.md section D) on a new game started as the program starts it:
-    /// buildings are built from the build menu (or put on the city map the way the map adds
-    /// objects), then the game runs frames and its own systems do the work.
+    /// buildings are built from the build menu, then the game runs frames and its own systems
+    /// do the work.
     /// </summary>
     public class EconomyJobsTests
     {
@@ -96,7 +96,7 @@ namespace RalsaNo.Tests
             var systems = GameSceneRun.StartGame();
             var map = systems.MapManager.CityMap;
             var ore = Item("ore");
-            // An importer built from the build menu in the city; then, with the mech walked to a
+            // An importer built from the build menu in the city; then, with the mech moved to a
             // deposit map generation placed and the enemies guarding it destroyed, a mine built
             // beside it, within its 2 tiles' reach.
             BuildFromMenu("importer", CityCenter(systems));
