@@ -2,7 +2,6 @@ using System.Linq;
 using Infrastructure;
 using UnityEngine;
 using UnityEngine.StandIn;
-using UnityEngine;
 using Xunit;
 using static RalsaNo.Tests.GameSceneRun;
 
