@@ -145,9 +145,7 @@ namespace Infrastructure
             }
             else
             {
-                // The node stands for the building: each cart's items go to the inputs that want them
-                // (NewTransportSystem.FindInput).
-                var input = obj.GetComponentsOfType<IInputInventory>().FirstOrDefault();
+                var input = obj.GetComponentsOfType<IInputInventory>().OrderByDescending(x => x.InputPriority).FirstOrDefault();
                 if (input == null)
                 {
                     return null;
