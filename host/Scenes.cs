@@ -34,6 +34,11 @@ namespace RalsaNo.Host
                     SetField(component, "items", component.GetComponent<UnityEngine.UI.LayoutGroup>() ?? component.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>());
                 }
             }
+            // Every unit's display object carries a collider, which the attacks' triggers touch.
+            if (component is UnitScript && component.GetComponent<Collider>() == null)
+            {
+                component.gameObject.AddComponent<BoxCollider>().size = new Vector3(1f, 2f, 1f);
+            }
             // An icon-text list shows its entries on the icon-text slab prefab, unless its own data names another.
             if (component is IconTextAutoListScript && GetField(component, "slabPrefab") == null)
             {
@@ -80,10 +85,12 @@ namespace RalsaNo.Host
             // The player mech prefab that the player-character unit's display names carries the
             // player's script, as the editor's prefab did.
             var playerMech = Resources.Load<PlayerCharacterScript>("Prefabs/Units/PlayerMech");
-            // Its two weapon arms, melee (hand 0) and ranged (hand 1).
+            // Its two weapon arms, melee (hand 0) and ranged (hand 1), and its interaction detector: a trigger
+            // reaching one and a half units around it, short of the distance that closes a building's window.
             if (playerMech.weaponScripts.Length == 0)
             {
                 playerMech.weaponScripts = new[] { NewWeaponArm(playerMech, "MeleeArm"), NewWeaponArm(playerMech, "RangedArm") };
+                AddTrigger(playerMech.interactionDetector, Vector3.zero, new Vector3(3f, 2f, 3f));
             }
             // The enemy raider's prefab carries its unit and attack scripts, and the turret's its attack
             // script, as the editor's prefabs did.
@@ -155,8 +162,18 @@ namespace RalsaNo.Host
                 }
             }
 
-            // The mech's ranged weapon fires the projectile prefab.
-            Resources.Load<PlayerAttackScriptProjectile>("Prefabs/PlayerAttacks/MechBullet");
+            // The mech's attacks are triggers: the melee swing reaches two units ahead of the arm, the
+            // charged swing's shockwave two units around it, and the ranged weapon fires the projectile prefab.
+            AddTrigger(Resources.Load<PlayerAttackScriptBase>("Prefabs/PlayerAttacks/MeleeSwing"), new Vector3(0f, 0f, 1f), new Vector3(2f, 2f, 2f));
+            AddTrigger(Resources.Load<PlayerAttackScriptBase>("Prefabs/PlayerAttacks/Shockwave"), Vector3.zero, new Vector3(4f, 2f, 4f));
+            AddTrigger(Resources.Load<PlayerAttackScriptProjectile>("Prefabs/PlayerAttacks/MechBullet"), Vector3.zero, new Vector3(0.5f, 1f, 0.5f));
+
+            // No renderer draws what the vision cameras see into the fog mask: it reads as seen everywhere.
+            var fogMask = Resources.Load<RenderTexture>("Textures/FogOfWarMask");
+            fogMask.width = 1;
+            fogMask.height = 1;
+            Graphics.Blit(Texture2D.whiteTexture, fogMask);
+            RenderTexture.active = null;
 
             // The strategic view badge carries its slab script.
             Resources.Load<StrategicModeSlabScript>("Prefabs/Markers/MapObjStrategicViewInfoPrefab");
@@ -221,17 +238,29 @@ namespace RalsaNo.Host
         }
 
         /// <summary>
-        /// Adds a weapon arm to the mech prefab: its weapon script, the animator it drives and the
-        /// point its attacks start from.
+        /// Adds a weapon arm to the mech prefab, under the transform that turns to the attack's facing:
+        /// its weapon script, the animator it drives and the point its attacks start from.
         /// </summary>
-        private static MechWeaponScript NewWeaponArm(Component mech, string name)
+        private static MechWeaponScript NewWeaponArm(PlayerCharacterScript mech, string name)
         {
             var arm = new GameObject(name);
-            arm.transform.SetParent(mech.transform);
+            arm.transform.SetParent(mech.attackFacingTransform);
             var weapon = arm.AddComponent<MechWeaponScript>();
             weapon.projectileSpawnPos = arm.transform;
             SetField(weapon, "unitAnimator", arm.AddComponent<Animator>());
             return weapon;
+        }
+
+        /// <summary>Gives a prefab's object a box trigger of the given centre and size (in its own space), once.</summary>
+        private static void AddTrigger(Component prefab, Vector3 center, Vector3 size)
+        {
+            if (prefab.GetComponent<Collider>() == null)
+            {
+                var trigger = prefab.gameObject.AddComponent<BoxCollider>();
+                trigger.isTrigger = true;
+                trigger.center = center;
+                trigger.size = size;
+            }
         }
 
         private static GameObject CreateRefSetter(string key, params Type[] components)

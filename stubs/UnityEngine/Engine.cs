@@ -17,7 +17,7 @@ namespace UnityEngine.StandIn
     /// register scene builders, make scene root objects, load a scene, run frames.
     /// <para>
     /// A frame: a requested scene load is done; Time advances by <see cref="FrameStep"/>; Start runs on scripts that
-    /// have not started; Update; coroutines whose wait is over resume; LateUpdate; coroutines waiting for the end of
+    /// have not started; the trigger contacts send their messages (<see cref="Physics"/>); Update; coroutines whose wait is over resume; LateUpdate; coroutines waiting for the end of
     /// the frame resume; destroyed objects go (OnDisable, OnDestroy); a scene load requested in the frame is done.
     /// </para>
     /// <para>
@@ -227,6 +227,7 @@ namespace UnityEngine.StandIn
             try
             {
                 RunStarts();
+                Physics.SendTriggerMessages();
                 RunMessage("Update");
                 Coroutines.RunPass();
                 RunMessage("LateUpdate");
@@ -257,6 +258,7 @@ namespace UnityEngine.StandIn
                 }
             }
             Coroutines.StopAll();
+            Physics.ClearContacts();
             sceneObjects.Clear();
             behaviours.Clear();
             startQueue.Clear();
@@ -584,7 +586,27 @@ namespace UnityEngine.StandIn
             }
         }
 
-        private static MethodInfo FindMessage(Type type, string message)
+        /// <summary>
+        /// Calls a contact message method taking the other collider (OnTriggerEnter(Collider)...) on each script of the
+        /// object, enabled or not, as the physics engine does; an exception thrown by one is logged.
+        /// </summary>
+        internal static void SendContactMessage(GameObject go, string message, Collider other)
+        {
+            foreach (Component component in go.components.ToArray())
+            {
+                MethodInfo method = component is MonoBehaviour mb && !mb.isDestroyed ? FindMessage(mb.GetType(), message, typeof(Collider)) : null;
+                try
+                {
+                    method?.Invoke(component, new object[] { other });
+                }
+                catch (TargetInvocationException e)
+                {
+                    Debug.LogException(e.InnerException ?? e);
+                }
+            }
+        }
+
+        private static MethodInfo FindMessage(Type type, string message, Type parameter = null)
         {
             if (messageMethods.TryGetValue((type, message), out MethodInfo cached))
             {
@@ -594,7 +616,7 @@ namespace UnityEngine.StandIn
             for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
             {
                 found = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly,
-                    null, Type.EmptyTypes, null);
+                    null, parameter == null ? Type.EmptyTypes : new[] { parameter }, null);
                 if (found != null)
                 {
                     break;

@@ -1,6 +1,6 @@
-// Stand-in of the Unity engine (not the engine): colliders and the physics queries. There is no physics world and
-// no simulation (no collision or trigger messages are sent); the queries test the world-space bounds (axis-aligned
-// boxes) of the enabled colliders on active objects.
+// Stand-in of the Unity engine (not the engine): colliders, the physics queries and trigger messages. There is no
+// physics world and no simulation (no rigidbodies, forces or collision response); the queries and the trigger contacts
+// test the world-space bounds (axis-aligned boxes) of the enabled colliders on active objects.
 using System.Collections.Generic;
 using UnityEngine.StandIn;
 
@@ -16,6 +16,9 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
+
+        /// <summary>A trigger takes no part in collisions; its contacts send OnTriggerEnter and OnTriggerExit.</summary>
+        public bool isTrigger { get; set; }
 
         /// <summary>World-space axis-aligned box around the collider.</summary>
         public virtual Bounds bounds
@@ -82,7 +85,7 @@ namespace UnityEngine
 
         /// <summary>
         /// All colliders on layerMask's layers that the ray meets within maxDistance of its origin, in no set
-        /// order. Colliders have no trigger flag here, so queryTriggerInteraction changes nothing.
+        /// order. Triggers are hit with either queryTriggerInteraction (UseGlobal hits them by default).
         /// </summary>
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
         {
@@ -111,6 +114,66 @@ namespace UnityEngine
                 }
             }
             return found.ToArray();
+        }
+
+        // The pairs of colliders, at least one a trigger, whose bounds overlapped at the last contact pass.
+        private static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+
+        /// <summary>
+        /// The frame's contact pass: OnTriggerEnter goes to the scripts on both objects of each pair of colliders (on
+        /// two objects, at least one a trigger) whose bounds start to overlap, each with the other's collider, and
+        /// OnTriggerExit to those still live of each pair that stops overlapping or loses a side (disabled, inactive or
+        /// destroyed).
+        /// </summary>
+        internal static void SendTriggerMessages()
+        {
+            List<Collider> colliders = LiveColliders(AllLayers);
+            var bounds = colliders.ConvertAll(collider => collider.bounds);
+            var now = new HashSet<(Collider, Collider)>();
+            for (int i = 0; i < colliders.Count; i++)
+            {
+                for (int j = i + 1; j < colliders.Count; j++)
+                {
+                    if ((colliders[i].isTrigger || colliders[j].isTrigger) && colliders[i].gameObject != colliders[j].gameObject
+                        && bounds[i].Intersects(bounds[j]))
+                    {
+                        now.Add(colliders[i].GetHashCode() < colliders[j].GetHashCode() ? (colliders[i], colliders[j]) : (colliders[j], colliders[i]));
+                    }
+                }
+            }
+            HashSet<(Collider, Collider)> before = touching;
+            touching = now;
+            foreach ((Collider a, Collider b) in before)
+            {
+                if (!now.Contains((a, b)))
+                {
+                    SendContact(a, b, "OnTriggerExit");
+                    SendContact(b, a, "OnTriggerExit");
+                }
+            }
+            foreach ((Collider a, Collider b) in now)
+            {
+                if (!before.Contains((a, b)))
+                {
+                    SendContact(a, b, "OnTriggerEnter");
+                    SendContact(b, a, "OnTriggerEnter");
+                }
+            }
+        }
+
+        /// <summary>Forgets the contacts, as a new run starts.</summary>
+        internal static void ClearContacts()
+        {
+            touching.Clear();
+        }
+
+        // Sends the contact message to the scripts on the collider's object, unless it has been destroyed.
+        private static void SendContact(Collider to, Collider other, string message)
+        {
+            if (to)
+            {
+                Engine.SendContactMessage(to.gameObject, message, other);
+            }
         }
 
         // The enabled colliders of the scene's active objects on the mask's layers.

@@ -175,6 +175,20 @@ namespace UnityEngine
 
         /// <summary>Bits of the depth buffer (0, 16, 24 or 32).</summary>
         public int depth { get; set; }
+
+        /// <summary>Width in pixels; a new size drops the pixels.</summary>
+        public new int width
+        {
+            get => base.width;
+            set => Resize(value, base.height);
+        }
+
+        /// <summary>Height in pixels; a new size drops the pixels.</summary>
+        public new int height
+        {
+            get => base.height;
+            set => Resize(base.width, value);
+        }
     }
 
     /// <summary>A 2D image (a part of a texture) used by images and sprite renderers.</summary>

@@ -169,9 +169,11 @@ namespace RalsaNo.Tests
             storage.TryRecieveItem(plate, 5);
             int usable = GameUtils.SharedInventory.GetItemCount(plate);
 
-            // E beside the warehouse opens its panel, with its storage widget, and the player's inventory.
-            RunFrames(1);
-            Touch(PlayerCharacterScript.Instance.interactionDetector, warehouse);
+            // The mech walks up beside the warehouse, on its side away from the command center; E
+            // opens its panel, with its storage widget, and the player's inventory.
+            var away = warehouse.CenterPosition - systems.MapManager.CityMap.ObjectsManager.MapObjects.First(x => x.Type.Key == ConfigConstants.ObjectCommandCenter).CenterPosition;
+            var side = Mathf.Abs(away.x) > Mathf.Abs(away.y) ? new WorldPosition(Mathf.Sign(away.x) * 1.5f, 0f) : new WorldPosition(0f, Mathf.Sign(away.y) * 1.5f);
+            WalkTo(warehouse.CenterPosition + side);
             PressKeys(KeyCode.E);
             var panel = SelectedObjectPanelScript.Instance;
             for (int i = 0; i < 120 && !panel.IsOpen; i++)
@@ -190,8 +192,11 @@ namespace RalsaNo.Tests
             // Everything stays usable for building and crafting.
             Assert.Equal(usable, GameUtils.SharedInventory.GetItemCount(plate));
 
+            // Walking away closes the panel.
+            WalkTo(warehouse.CenterPosition + side * 5f);
+            Assert.False(panel.IsOpen);
+
             // I lists the items the player holds.
-            PressKeys(KeyCode.Escape);
             PressKeys(KeyCode.I);
             RunFrames(3);
             var inventory = Shown<HudStorageAreaScript>();

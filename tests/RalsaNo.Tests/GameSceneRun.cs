@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using Infrastructure;
 using RalsaNo.Host;
 using UnityEngine;
@@ -97,15 +96,28 @@ namespace RalsaNo.Tests
         }
 
         /// <summary>
-        /// The stand-in has no physics world, so the contact message the physics engine would
-        /// send to a trigger script is sent here by hand: the script touches the entity's object.
+        /// Walks the mech with the movement keys until it stands at the position, lets go of them
+        /// and lets it come to a stop.
         /// </summary>
-        public static void Touch(MonoBehaviour trigger, MapEntity entity)
+        public static void WalkTo(WorldPosition target)
         {
-            var entityObject = GameUtils.GetMapEntityGameobj(entity);
-            var collider = entityObject.GetComponent<Collider>() ?? entityObject.AddComponent<BoxCollider>();
-            trigger.GetType().GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(Collider) }, null)
-                .Invoke(trigger, new object[] { collider });
+            var player = PlayerCharacter.Instance;
+            for (int i = 0; i < 1200; i++)
+            {
+                var delta = target - player.Position;
+                if (Mathf.Abs(delta.x) < 0.1f && Mathf.Abs(delta.y) < 0.1f)
+                {
+                    break;
+                }
+                Input.SetKey(KeyCode.D, delta.x >= 0.1f);
+                Input.SetKey(KeyCode.A, delta.x <= -0.1f);
+                Input.SetKey(KeyCode.W, delta.y >= 0.1f);
+                Input.SetKey(KeyCode.S, delta.y <= -0.1f);
+                Engine.Frame();
+            }
+            Input.ReleaseAll();
+            RunFrames(10);
+            Assert.True(MapUtils.GetDistanceSquared(player.Position, target) < 0.25f);
         }
 
         /// <summary>The script T of the one active scene object holding one (an open window's).</summary>
