@@ -26,6 +26,9 @@ namespace RalsaNo.Tests
         private static MapObject CommandCenter(MapInstance map) =>
             map.ObjectsManager.GetObjectsOfType(TypesManager.Instance.GetByKey<MapObjectType>(ConfigConstants.ObjectCommandCenter)).First();
 
+        private static BuildingUpgradeType Upgrade(MapObject building) =>
+            building.Type.TypeComponents.GetComponentOfType<MapObjTypeComponentUpgradable>().Upgrades.Single();
+
         private static MapObject WorkshopAt(MapInstance map, GridPosition tile) =>
             map.ObjectsManager.GetObjectsInTile(tile).FirstOrDefault(x => x.Type.Key == "workshop");
 
@@ -189,15 +192,32 @@ namespace RalsaNo.Tests
         {
             var systems = StartGame();
             var map = systems.MapManager.CityMap;
+            var cc = CommandCenter(map);
+            // A rail from the command center to a workshop, and a warehouse.
             var workshop = BuildWorkshop(systems);
+            var start = cc.PositionCalculator.GetClosestPosition(workshop.PositionCalculator.botLeft);
+            PressKeys(KeyCode.Y);
+            DragMap(start.ToWorldCenter(), workshop.PositionCalculator.GetClosestPosition(start).ToWorldCenter());
+            RunFrames(3);
+            PressKeys(KeyCode.Escape);
+            var warehouse = BuildFromMenu("warehouse", cc.PositionCalculator.botLeft);
+            var rail = map.ObjectsManager.MapObjects.First(x => x.Type.Key == ConfigConstants.ObjectRails);
             int playerFunds = PlayerCharacter.Instance.Inventory.GetItemCount(Funds);
 
+            // Delete, then a click on a rail tile and one on the warehouse: each goes, for half its costs.
             PressKeys(KeyCode.Delete);
             Assert.IsType<BulldozeInputMode>(systems.ActiveInputMode);
-            ClickMap(workshop.CenterPosition);
+            ClickMap(rail.CenterPosition);
+            ClickMap(warehouse.CenterPosition);
 
-            Assert.Empty(map.ObjectsManager.GetObjectsOfType(workshop.Type));
-            Assert.Equal(playerFunds + Construction("workshop").Costs.GetItemCount(Funds) / 2, PlayerCharacter.Instance.Inventory.GetItemCount(Funds));
+            Assert.DoesNotContain(rail, map.ObjectsManager.MapObjects);
+            Assert.DoesNotContain(warehouse, map.ObjectsManager.MapObjects);
+            Assert.Equal(playerFunds + Construction("roadtile").Costs.GetItemCount(Funds) / 2 + Construction("warehouse").Costs.GetItemCount(Funds) / 2,
+                PlayerCharacter.Instance.Inventory.GetItemCount(Funds));
+
+            // The command center can't be demolished.
+            ClickMap(cc.CenterPosition);
+            Assert.Contains(cc, map.ObjectsManager.MapObjects);
         }
 
         [Fact]
@@ -247,7 +267,7 @@ namespace RalsaNo.Tests
             var systems = StartGame();
             var map = systems.MapManager.CityMap;
             var workshop = BuildWorkshop(systems);
-            var upgrade = map.UpgradesManager.GetAvailableUpgrades(workshop).Single();
+            var upgrade = Upgrade(workshop);
             int funds = GameUtils.GetSharedItemCount(Funds);
             float health = StatModifiersManager.Instance.ApplyModifiers(0f, workshop, StatTextConstants.StatMaxHealth);
 
@@ -257,23 +277,36 @@ namespace RalsaNo.Tests
             Click((Button)typeof(StrategicModeSlabScript).GetField("upgradeButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(badge));
 
             Assert.True(map.UpgradesManager.IsUpgradeOwned(upgrade, workshop));
-            Assert.Empty(map.UpgradesManager.GetAvailableUpgrades(workshop));
             Assert.Equal(funds - upgrade.Costs.GetItemCount(Funds), GameUtils.GetSharedItemCount(Funds));
             Assert.Equal(health + 50f, StatModifiersManager.Instance.ApplyModifiers(0f, workshop, StatTextConstants.StatMaxHealth));
             Assert.Equal(1, systems.GameState.gameStats.buildingsUpgraded);
         }
 
         [Fact]
-        public void UpgradeIsRefusedWithoutCosts()
+        public void UpgradeFromTheBuildingPanelIsRefusedWithoutCostsThenPaid()
         {
             var systems = StartGame();
             var map = systems.MapManager.CityMap;
-            var workshop = BuildWorkshop(systems);
-            var upgrade = map.UpgradesManager.GetAvailableUpgrades(workshop).Single();
-            GameUtils.RemoveSharedCosts(Funds, GameUtils.GetSharedItemCount(Funds));
+            var smelter = BuildFromMenu("smelter", CommandCenter(map).PositionCalculator.botLeft);
+            var upgrade = Upgrade(smelter);
+            int funds = GameUtils.GetSharedItemCount(Funds);
 
-            Assert.False(map.UpgradesManager.PurchaseUpgrade(upgrade, workshop));
-            Assert.False(map.UpgradesManager.IsUpgradeOwned(upgrade, workshop));
+            // E beside the smelter opens its panel, which offers the upgrade.
+            OpenPanelBeside(smelter);
+            var upgradeButton = (Button)typeof(SelectedObjectPanelScript).GetField("upgradeButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(SelectedObjectPanelScript.Instance);
+            Assert.True(upgradeButton.gameObject.activeInHierarchy);
+
+            // Without the funds a click buys nothing.
+            GameUtils.RemoveSharedCosts(Funds, funds);
+            Click(upgradeButton);
+            Assert.False(map.UpgradesManager.IsUpgradeOwned(upgrade, smelter));
+
+            // With them it pays, applies the upgrade and hides the button.
+            PlayerCharacter.Instance.Inventory.AddItem(Funds, funds);
+            Click(upgradeButton);
+            Assert.True(map.UpgradesManager.IsUpgradeOwned(upgrade, smelter));
+            Assert.Equal(funds - upgrade.Costs.GetItemCount(Funds), GameUtils.GetSharedItemCount(Funds));
+            Assert.False(upgradeButton.gameObject.activeSelf);
         }
     }
 }

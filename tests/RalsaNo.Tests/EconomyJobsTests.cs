@@ -169,19 +169,9 @@ namespace RalsaNo.Tests
             storage.TryRecieveItem(plate, 5);
             int usable = GameUtils.SharedInventory.GetItemCount(plate);
 
-            // The mech walks up beside the warehouse, on its side away from the command center; E
-            // opens its panel, with its storage widget, and the player's inventory.
-            var away = warehouse.CenterPosition - systems.MapManager.CityMap.ObjectsManager.MapObjects.First(x => x.Type.Key == ConfigConstants.ObjectCommandCenter).CenterPosition;
-            var side = Mathf.Abs(away.x) > Mathf.Abs(away.y) ? new WorldPosition(Mathf.Sign(away.x) * 1.5f, 0f) : new WorldPosition(0f, Mathf.Sign(away.y) * 1.5f);
-            WalkTo(warehouse.CenterPosition + side);
-            PressKeys(KeyCode.E);
+            // E beside the warehouse opens its panel, with its storage widget, and the player's inventory.
+            var side = OpenPanelBeside(warehouse);
             var panel = SelectedObjectPanelScript.Instance;
-            for (int i = 0; i < 120 && !panel.IsOpen; i++)
-            {
-                Engine.Frame();
-            }
-            RunFrames(3);
-            Assert.Same(warehouse, panel.SelectedObject);
             var storageWidget = panel.GetComponentInChildren<UiWidgetStorageScript>();
 
             // A click on the plates in the warehouse's storage widget takes one into the player's inventory.
@@ -193,7 +183,7 @@ namespace RalsaNo.Tests
             Assert.Equal(usable, GameUtils.SharedInventory.GetItemCount(plate));
 
             // Walking away closes the panel.
-            WalkTo(warehouse.CenterPosition + side * 5f);
+            WalkTo(warehouse.CenterPosition + side * 8f);
             Assert.False(panel.IsOpen);
 
             // I lists the items the player holds.
@@ -301,7 +291,10 @@ namespace RalsaNo.Tests
         {
             var systems = GameSceneRun.StartGameScene();
             var map = systems.MapManager.CityMap;
-            var store = map.ObjectsManager.MapObjects.Single(x => x.Type.Key == "ruins").GetComponentOfType<MapObjectComponentRuinStore>();
+            var ruins = map.ObjectsManager.MapObjects.Single(x => x.Type.Key == "ruins");
+            var store = ruins.GetComponentOfType<MapObjectComponentRuinStore>();
+            // E beside the ruins opens their panel.
+            OpenPanelBeside(ruins);
             var offered = store.GetSets().SelectMany(store.GetSetEntries).ToList();
             Assert.Contains(TypesManager.Instance.GetByKey<CraftingType>("salvaged-toolkit"), offered);
             Assert.Equal(2, store.GetCharges());

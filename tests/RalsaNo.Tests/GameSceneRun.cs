@@ -120,6 +120,28 @@ namespace RalsaNo.Tests
             Assert.True(MapUtils.GetDistanceSquared(player.Position, target) < 0.25f);
         }
 
+        /// <summary>
+        /// Walks the mech up beside the building, half a tile from its edge on its side away from
+        /// the command center, and presses E, which opens the building's panel; returns the way out
+        /// from the building on that side.
+        /// </summary>
+        public static WorldPosition OpenPanelBeside(MapObject building)
+        {
+            var commandCenter = SystemsManager.Instance.MapManager.CityMap.ObjectsManager.MapObjects.First(x => x.Type.Key == ConfigConstants.ObjectCommandCenter);
+            var away = building.CenterPosition - commandCenter.CenterPosition;
+            var side = Mathf.Abs(away.x) > Mathf.Abs(away.y) ? new WorldPosition(Mathf.Sign(away.x), 0f) : new WorldPosition(0f, Mathf.Sign(away.y));
+            WalkTo(building.CenterPosition + side * (building.Type.Size.x / 2f + 0.5f));
+            PressKeys(KeyCode.E);
+            var panel = SelectedObjectPanelScript.Instance;
+            for (int i = 0; i < 120 && !panel.IsOpen; i++)
+            {
+                Engine.Frame();
+            }
+            RunFrames(3);
+            Assert.Same(building, panel.SelectedObject);
+            return side;
+        }
+
         /// <summary>The script T of the one active scene object holding one (an open window's).</summary>
         public static T Shown<T>() where T : Component =>
             Engine.SceneGameObjects.Select(x => x.GetComponent<T>()).Single(x => x != null && x.gameObject.activeInHierarchy);
