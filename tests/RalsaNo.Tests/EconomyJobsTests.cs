@@ -293,12 +293,12 @@ namespace RalsaNo.Tests
             var map = systems.MapManager.CityMap;
             var ruins = map.ObjectsManager.MapObjects.Single(x => x.Type.Key == "ruins");
             var store = ruins.GetComponentOfType<MapObjectComponentRuinStore>();
-            // E beside the ruins opens their panel.
-            OpenPanelBeside(ruins);
             var offered = store.GetSets().SelectMany(store.GetSetEntries).ToList();
             Assert.Contains(TypesManager.Instance.GetByKey<CraftingType>("salvaged-toolkit"), offered);
             Assert.Equal(2, store.GetCharges());
             BuildFromMenu("warehouse", CityCenter(systems)).GetComponentOfType<MapObjectComponentStorage>().TryRecieveItem(Item("plate"), 1);
+            // E beside the ruins opens their panel.
+            OpenPanelBeside(ruins);
 
             // Crafting from the store window takes a charge first.
             Assert.True(store.DecreaseCharge());

@@ -102,7 +102,7 @@ namespace RalsaNo.Tests
         public static void WalkTo(WorldPosition target)
         {
             var player = PlayerCharacter.Instance;
-            for (int i = 0; i < 1200; i++)
+            for (int i = 0; i < 3600; i++)
             {
                 var delta = target - player.Position;
                 if (Mathf.Abs(delta.x) < 0.1f && Mathf.Abs(delta.y) < 0.1f)
@@ -121,16 +121,19 @@ namespace RalsaNo.Tests
         }
 
         /// <summary>
-        /// Walks the mech up beside the building, half a tile from its edge on its side away from
-        /// the command center, and presses E, which opens the building's panel; returns the way out
+        /// Walks the mech up beside the building, half a tile from its edge on its side (within the
+        /// map) farthest from the command center, and presses E, which opens the building's panel; returns the way out
         /// from the building on that side.
         /// </summary>
         public static WorldPosition OpenPanelBeside(MapObject building)
         {
-            var commandCenter = SystemsManager.Instance.MapManager.CityMap.ObjectsManager.MapObjects.First(x => x.Type.Key == ConfigConstants.ObjectCommandCenter);
-            var away = building.CenterPosition - commandCenter.CenterPosition;
-            var side = Mathf.Abs(away.x) > Mathf.Abs(away.y) ? new WorldPosition(Mathf.Sign(away.x), 0f) : new WorldPosition(0f, Mathf.Sign(away.y));
-            WalkTo(building.CenterPosition + side * (building.Type.Size.x / 2f + 0.5f));
+            var map = SystemsManager.Instance.MapManager.CityMap;
+            var commandCenter = map.ObjectsManager.MapObjects.First(x => x.Type.Key == ConfigConstants.ObjectCommandCenter);
+            float reach = building.Type.Size.x / 2f + 0.5f;
+            var side = new[] { new WorldPosition(1f, 0f), new WorldPosition(-1f, 0f), new WorldPosition(0f, 1f), new WorldPosition(0f, -1f) }
+                .Where(x => map.IsInBounds((building.CenterPosition + x * reach).ToGridPosition()))
+                .OrderByDescending(x => MapUtils.GetDistanceSquared(building.CenterPosition + x, commandCenter.CenterPosition)).First();
+            WalkTo(building.CenterPosition + side * reach);
             PressKeys(KeyCode.E);
             var panel = SelectedObjectPanelScript.Instance;
             for (int i = 0; i < 120 && !panel.IsOpen; i++)
