@@ -52,13 +52,13 @@ namespace RalsaNo.Host
         {
             var launch = Engine.CreateRoot("Launch", typeof(LaunchSceneScript), typeof(GoogleAnalyticsV4));
             launch.GetComponent<LaunchSceneScript>().googleAnalytics = launch.GetComponent<GoogleAnalyticsV4>();
+            // The popup that asks for feedback on quitting; it hides itself and outlives the scene.
+            Engine.CreateRoot<QuitFeedbackPopup>("QuitFeedbackPopup");
         }
 
         private static void BuildTitleScene()
         {
             Engine.CreateRoot<TitleScreenMenuScript>("TitleMenu");
-            // The popup that asks for feedback on quitting; it hides itself and outlives the scene.
-            Engine.CreateRoot<QuitFeedbackPopup>("QuitFeedbackPopup");
             // The scene's camera; the audio manager moves its listener off it.
             Engine.CreateRoot("Main Camera", typeof(Camera), typeof(AudioListener)).tag = "MainCamera";
             CreateRefSetter("windows-parent");

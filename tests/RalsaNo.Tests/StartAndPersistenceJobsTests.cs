@@ -339,29 +339,55 @@ namespace RalsaNo.Tests
         [Fact]
         public void QuittingAfterFiveMinutesOfPlayAsksForFeedback()
         {
-            StartFromMenu(new NewGameWindowScript.NewGameSettingsData
+            // From launch: a new game from the title's new-game window, the seconds of play (a
+            // second a frame), Esc, the game menu's quit back to the title, then the title's Quit.
+            void PlayThenQuitFromTitle(int seconds)
             {
-                cityName = "Testburg",
-                difficulty = DifficultyManager.CreateDefaultState(),
-            });
-            // Five minutes of play, a second a frame.
-            Engine.FrameStep = 1f;
-            try
-            {
-                RunFrames(5 * 60 + 1);
-            }
-            finally
-            {
-                Engine.FrameStep = 1f / 60f;
+                GameSceneRun.Load("LaunchScene");
+                RunFrames(2);
+                Click(Child<TextButtonSlabScript>(Find<TitleScreenMenuScript>(), "newGameButton"));
+                Click(Child<TextButtonSlabScript>(Find<NewGameWindowScript>(), "startButton"));
+                Click(Child<Button>(Find<StringInputWindowScript>(), "doneButton"));
+                RunUntilGameStarted();
+                Engine.FrameStep = 1f;
+                try
+                {
+                    RunFrames(seconds);
+                }
+                finally
+                {
+                    Engine.FrameStep = 1f / 60f;
+                }
+                PressKeys(KeyCode.Escape);
+                Click(Child<Button>(Find<GameMenuWindowScript>(), "quitButton"));
+                Engine.Frame();
+                Click(Child<TextButtonSlabScript>(Find<TitleScreenMenuScript>(), "quitButton"));
             }
 
-            // Closing the game's window asks to quit: the popup shows instead.
-            Application.Quit();
+            // Under a minute of play: the game quits at once.
+            PlayThenQuitFromTitle(30);
+            Assert.True(Engine.QuitRequested);
+            Assert.False(Find<QuitFeedbackPopup>().gameObject.activeSelf);
+
+            // The next run, over five minutes of play: the popup shows instead.
+            PlayThenQuitFromTitle(5 * 60 + 1);
             var popup = Find<QuitFeedbackPopup>();
             Assert.True(popup.gameObject.activeSelf);
             Assert.False(Engine.QuitRequested);
 
-            Click(Child<Button>(popup, "quitButton"));
+            // Leave feedback opens the feedback page and quits.
+            var logged = new List<string>();
+            Application.LogCallback onLog = (text, stack, type) => logged.Add(text);
+            Application.logMessageReceived += onLog;
+            try
+            {
+                Click(Child<Button>(popup, "feedbackButton"));
+            }
+            finally
+            {
+                Application.logMessageReceived -= onLog;
+            }
+            Assert.Contains("Application.OpenURL: " + GameConfig.FeedbackUrl, logged);
             Assert.True(Engine.QuitRequested);
         }
 
