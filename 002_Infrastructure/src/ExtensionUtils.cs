@@ -218,10 +218,16 @@ namespace Infrastructure
             slider.onValueChanged.AddListener(action);
         }
 
+        /// <summary>
+        /// Makes action the toggle's only value-changed handler; a null action leaves it none.
+        /// </summary>
         public static void SetOnValueChanged(this Toggle toggle, UnityAction<bool> action)
         {
             toggle.onValueChanged.RemoveAllListeners();
-            toggle.onValueChanged.AddListener(action);
+            if (action != null)
+            {
+                toggle.onValueChanged.AddListener(action);
+            }
         }
 
         public static void SetOnValueChanged(this TMP_InputField inputField, UnityAction<string> action)

@@ -121,7 +121,7 @@ namespace RalsaNo.Tests
         }
 
         [Fact]
-        public void NewGameFromMenuStartsGameWithChosenNameAndRelaxedMode()
+        public void NewGameFromMenuStartsGameWithChosenNameRelaxedModeAndNoTutorials()
         {
             GameSceneRun.Load("TitleScene");
             Engine.Frame();
@@ -131,6 +131,25 @@ namespace RalsaNo.Tests
             var newGameWindow = Find<NewGameWindowScript>();
             Assert.True(newGameWindow.IsOpen);
             Child<WidgetToggleScript>(newGameWindow, "relaxedModeToggle").toggle.isOn = true;
+            // A click on the tutorial toggle unticks it and logs no error.
+            var errors = new List<string>();
+            Application.LogCallback onLog = (text, stack, type) =>
+            {
+                if (type == LogType.Error || type == LogType.Exception)
+                {
+                    errors.Add(text);
+                }
+            };
+            Application.logMessageReceived += onLog;
+            try
+            {
+                Click(Child<WidgetToggleScript>(newGameWindow, "tutorialToggle").toggle);
+            }
+            finally
+            {
+                Application.logMessageReceived -= onLog;
+            }
+            Assert.Empty(errors);
             Click(Child<TextButtonSlabScript>(newGameWindow, "startButton"));
 
             var nameInput = Find<StringInputWindowScript>();
@@ -141,6 +160,7 @@ namespace RalsaNo.Tests
             Assert.Equal("GameScene", Engine.ActiveSceneName);
             Assert.Equal("Testburg", systems.GameState.cityName);
             Assert.False(systems.GameState.increasingDifficulty);
+            Assert.True(systems.GameState.tutorialsDisabled);
             Assert.NotNull(CommandCenter(systems));
         }
 
