@@ -30,8 +30,9 @@ namespace RalsaNo.Tests
             map.ObjectsManager.GetObjectsInTile(tile).FirstOrDefault(x => x.Type.Key == "workshop");
 
         /// <summary>
-        /// The nearest place to the command center, at least one tile away from it, where a 2x2
-        /// workshop may be built: the centre of the 2x2 block whose bottom-left tile is a city tile.
+        /// The nearest place to the command center, at least one tile away from it (else touching
+        /// it), where a 2x2 workshop may be built: the centre of the 2x2 block whose bottom-left
+        /// tile is a city tile.
         /// </summary>
         private static WorldPosition FreeWorkshopSpot(SystemsManager systems)
         {
@@ -40,8 +41,8 @@ namespace RalsaNo.Tests
             var workshop = Construction("workshop");
             return map.CityAreaManager.CityTiles
                 .Select(tile => new { tile, gap = Mathf.Max(Mathf.Max(tile.x - cc.topRight.x, cc.botLeft.x - tile.x - 1), Mathf.Max(tile.y - cc.topRight.y, cc.botLeft.y - tile.y - 1)) - 1 })
-                .Where(x => x.gap >= 1)
-                .OrderBy(x => x.gap).ThenBy(x => x.tile.x).ThenBy(x => x.tile.y)
+                .Where(x => x.gap >= 0)
+                .OrderBy(x => x.gap == 0).ThenBy(x => x.gap).ThenBy(x => x.tile.x).ThenBy(x => x.tile.y)
                 .Select(x => new WorldPosition(x.tile.x + 1, x.tile.y + 1))
                 .First(pos => systems.BuildManager.IsMatchBuildLimits(workshop, map, pos, 0, out _));
         }
