@@ -194,13 +194,12 @@ namespace RalsaNo.Tests
             var systems = StartGame();
             var map = systems.MapManager.CityMap;
             var cc = CommandCenter(map);
-            // A rail from the command center to a workshop, and a warehouse.
-            var workshop = BuildWorkshop(systems);
-            var start = cc.PositionCalculator.GetClosestPosition(workshop.PositionCalculator.botLeft);
+            // Two rail tiles, dragged over free city land, and a warehouse.
+            var rails = Construction("roadtile");
+            var start = map.CityAreaManager.CityTiles.First(tile => new[] { tile, tile + new GridPosition(1, 0) }
+                .All(x => systems.BuildManager.IsMatchBuildLimits(rails, map, x.ToWorldCenter(), 0, out _)));
             PressKeys(KeyCode.Y);
-            DragMap(start.ToWorldCenter(), workshop.PositionCalculator.GetClosestPosition(start).ToWorldCenter());
-            RunFrames(3);
-            PressKeys(KeyCode.Escape);
+            DragMap(start.ToWorldCenter(), (start + new GridPosition(1, 0)).ToWorldCenter());
             var warehouse = BuildFromMenu("warehouse", cc.PositionCalculator.botLeft);
             var rail = map.ObjectsManager.MapObjects.First(x => x.Type.Key == ConfigConstants.ObjectRails);
             int playerFunds = PlayerCharacter.Instance.Inventory.GetItemCount(Funds);
@@ -213,7 +212,7 @@ namespace RalsaNo.Tests
 
             Assert.DoesNotContain(rail, map.ObjectsManager.MapObjects);
             Assert.DoesNotContain(warehouse, map.ObjectsManager.MapObjects);
-            Assert.Equal(playerFunds + Construction("roadtile").Costs.GetItemCount(Funds) / 2 + Construction("warehouse").Costs.GetItemCount(Funds) / 2,
+            Assert.Equal(playerFunds + rails.Costs.GetItemCount(Funds) / 2 + Construction("warehouse").Costs.GetItemCount(Funds) / 2,
                 PlayerCharacter.Instance.Inventory.GetItemCount(Funds));
 
             // The command center can't be demolished.
