@@ -17,8 +17,9 @@ namespace UnityEngine.StandIn
     /// register scene builders, make scene root objects, load a scene, run frames.
     /// <para>
     /// A frame: a requested scene load is done; Time advances by <see cref="FrameStep"/>; Start runs on scripts that
-    /// have not started; the trigger contacts send their messages (<see cref="Physics"/>); Update; coroutines whose wait is over resume; LateUpdate; coroutines waiting for the end of
-    /// the frame resume; destroyed objects go (OnDisable, OnDestroy); a scene load requested in the frame is done.
+    /// have not started; trigger contacts send their messages (<see cref="Physics"/>); Update; coroutines whose wait
+    /// is over resume; LateUpdate; coroutines waiting for the end of the frame resume; destroyed objects go (OnDisable,
+    /// OnDestroy); a scene load requested in the frame is done.
     /// </para>
     /// <para>
     /// Messages (Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy) are methods of those names without
