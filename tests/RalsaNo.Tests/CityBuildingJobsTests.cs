@@ -69,7 +69,7 @@ namespace RalsaNo.Tests
 
             ChooseFromBuildMenu(workshop);
             // The category lists every building.
-            Assert.Equal(new[] { "workshop", "mine", "importer", "smelter", "generator", "distributor", "warehouse", "lab", "turret", "win-shield" }.Select(x => Construction(x).Icon),
+            Assert.Equal(new[] { "workshop", "importer", "smelter", "generator", "distributor", "warehouse", "lab", "turret", "win-shield" }.Select(x => Construction(x).Icon),
                 BuildMenu("buildOptionsButtons").AllButtons.Select(x => x.Key.sprite));
             Assert.IsType<BuildInputMode>(systems.ActiveInputMode);
             RunFrames(3);

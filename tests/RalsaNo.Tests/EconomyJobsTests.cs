@@ -95,13 +95,13 @@ namespace RalsaNo.Tests
             var systems = GameSceneRun.StartGame();
             var map = systems.MapManager.CityMap;
             var ore = Item("ore");
-            // An importer built from the build menu in the city; then, with the mech moved to a
+            // An importer built from the build menu in the city; then, with the mech walked up to a
             // deposit map generation placed and the enemies guarding it destroyed, a mine built
             // beside it, within its 2 tiles' reach.
             BuildFromMenu("importer", CityCenter(systems));
             var deposits = map.ObjectsManager.GetAllComponentsOfType<MapObjectComponentResource>().ToList();
             var deposit = deposits.First().MapObject;
-            PlayerCharacter.Instance.SetPosition(deposit.CenterPosition);
+            WalkBeside(deposit);
             foreach (var guard in map.UnitsManager.UnitPositionManager.GetUnitsInRange(deposit.CenterPosition, 10f, x => x.Type.IsEnemy))
             {
                 guard.Attackable.TakeDamage(1000f, null);

@@ -121,19 +121,28 @@ namespace RalsaNo.Tests
         }
 
         /// <summary>
-        /// Walks the mech up beside the building, half a tile from its edge on its side (within the
-        /// map) farthest from the command center, and presses E, which opens the building's panel; returns the way out
-        /// from the building on that side.
+        /// Walks the mech up beside the map object, half a tile from its edge on its side (within
+        /// the map) farthest from the command center; returns the way out from the object on that side.
         /// </summary>
-        public static WorldPosition OpenPanelBeside(MapObject building)
+        public static WorldPosition WalkBeside(MapObject mapObject)
         {
             var map = SystemsManager.Instance.MapManager.CityMap;
             var commandCenter = map.ObjectsManager.MapObjects.First(x => x.Type.Key == ConfigConstants.ObjectCommandCenter);
-            float reach = building.Type.Size.x / 2f + 0.5f;
+            float reach = mapObject.Type.Size.x / 2f + 0.5f;
             var side = new[] { new WorldPosition(1f, 0f), new WorldPosition(-1f, 0f), new WorldPosition(0f, 1f), new WorldPosition(0f, -1f) }
-                .Where(x => map.IsInBounds((building.CenterPosition + x * reach).ToGridPosition()))
-                .OrderByDescending(x => MapUtils.GetDistanceSquared(building.CenterPosition + x, commandCenter.CenterPosition)).First();
-            WalkTo(building.CenterPosition + side * reach);
+                .Where(x => map.IsInBounds((mapObject.CenterPosition + x * reach).ToGridPosition()))
+                .OrderByDescending(x => MapUtils.GetDistanceSquared(mapObject.CenterPosition + x, commandCenter.CenterPosition)).First();
+            WalkTo(mapObject.CenterPosition + side * reach);
+            return side;
+        }
+
+        /// <summary>
+        /// Walks the mech up beside the building and presses E, which opens the building's panel;
+        /// returns the way out from the building on the mech's side.
+        /// </summary>
+        public static WorldPosition OpenPanelBeside(MapObject building)
+        {
+            var side = WalkBeside(building);
             PressKeys(KeyCode.E);
             var panel = SelectedObjectPanelScript.Instance;
             for (int i = 0; i < 120 && !panel.IsOpen; i++)
