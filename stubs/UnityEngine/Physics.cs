@@ -132,10 +132,14 @@ namespace UnityEngine
             var now = new HashSet<(Collider, Collider)>();
             for (int i = 0; i < colliders.Count; i++)
             {
-                for (int j = i + 1; j < colliders.Count; j++)
+                if (!colliders[i].isTrigger)
                 {
-                    if ((colliders[i].isTrigger || colliders[j].isTrigger) && colliders[i].gameObject != colliders[j].gameObject
-                        && bounds[i].Intersects(bounds[j]))
+                    continue;
+                }
+                // A pair of two triggers is met from both sides; the ordered pair makes it one entry.
+                for (int j = 0; j < colliders.Count; j++)
+                {
+                    if (colliders[i].gameObject != colliders[j].gameObject && bounds[i].Intersects(bounds[j]))
                     {
                         now.Add(colliders[i].GetHashCode() < colliders[j].GetHashCode() ? (colliders[i], colliders[j]) : (colliders[j], colliders[i]));
                     }
