@@ -23,9 +23,6 @@ namespace RalsaNo.Tests
 
         private static ItemType Funds => TypesManager.Instance.GetByKey<ItemType>("funds");
 
-        private static MapObject CommandCenter(MapInstance map) =>
-            map.ObjectsManager.GetObjectsOfType(TypesManager.Instance.GetByKey<MapObjectType>(ConfigConstants.ObjectCommandCenter)).First();
-
         private static BuildingUpgradeType Upgrade(MapObject building) =>
             building.Type.TypeComponents.GetComponentOfType<MapObjTypeComponentUpgradable>().Upgrades.Single();
 

@@ -120,6 +120,9 @@ namespace RalsaNo.Tests
             Assert.True(MapUtils.GetDistanceSquared(player.Position, target) < 0.25f);
         }
 
+        public static MapObject CommandCenter(MapInstance map) =>
+            map.ObjectsManager.GetObjectsOfType(TypesManager.Instance.GetByKey<MapObjectType>(ConfigConstants.ObjectCommandCenter)).First();
+
         /// <summary>
         /// Walks the mech up beside the map object, half a tile from its edge on its side (within
         /// the map) farthest from the command center; returns the way out from the object on that side.
@@ -127,7 +130,7 @@ namespace RalsaNo.Tests
         public static WorldPosition WalkBeside(MapObject mapObject)
         {
             var map = SystemsManager.Instance.MapManager.CityMap;
-            var commandCenter = map.ObjectsManager.MapObjects.First(x => x.Type.Key == ConfigConstants.ObjectCommandCenter);
+            var commandCenter = CommandCenter(map);
             float reach = mapObject.Type.Size.x / 2f + 0.5f;
             var side = new[] { new WorldPosition(1f, 0f), new WorldPosition(-1f, 0f), new WorldPosition(0f, 1f), new WorldPosition(0f, -1f) }
                 .Where(x => map.IsInBounds((mapObject.CenterPosition + x * reach).ToGridPosition()))
