@@ -51,6 +51,16 @@ namespace RalsaNo.Host
                 widgetsContainer.transform.SetParent(component.transform);
                 SetField(component, "widgetsContainer", widgetsContainer.AddComponent<UnityEngine.UI.VerticalLayoutGroup>());
             }
+            // Its upgrade button sits in its level line, which hides both for a building with no upgrades.
+            if (component is SelectedObjectPanelScript && GetField(component, "levelLine") == null)
+            {
+                var levelLine = new GameObject("levelLine", typeof(RectTransform));
+                levelLine.transform.SetParent(component.transform);
+                SetField(component, "levelLine", levelLine);
+                var upgradeButton = new GameObject("upgradeButton", typeof(RectTransform));
+                upgradeButton.transform.SetParent(levelLine.transform);
+                SetField(component, "upgradeButton", upgradeButton.AddComponent<UnityEngine.UI.Button>());
+            }
         }
 
         private static void BuildLaunchScene()

@@ -293,6 +293,16 @@ namespace RalsaNo.Tests
             var upgradeButton = (Button)typeof(SelectedObjectPanelScript).GetField("upgradeButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(SelectedObjectPanelScript.Instance);
             Assert.True(upgradeButton.gameObject.activeInHierarchy);
 
+            // The command center's panel, opened next, has no upgrade to offer: no button shows,
+            // and a click on it buys nothing.
+            var commandCenter = CommandCenter(map);
+            OpenPanelBeside(commandCenter);
+            Assert.False(upgradeButton.gameObject.activeInHierarchy);
+            Click(upgradeButton);
+            Assert.Equal(funds, GameUtils.GetSharedItemCount(Funds));
+            Assert.False(map.UpgradesManager.IsUpgradeOwned(upgrade, commandCenter));
+            OpenPanelBeside(smelter);
+
             // Without the funds a click buys nothing.
             GameUtils.RemoveSharedCosts(Funds, funds);
             Click(upgradeButton);
