@@ -130,7 +130,19 @@ namespace RalsaNo.Tests
             Click(Child<TextButtonSlabScript>(menu, "newGameButton"));
             var newGameWindow = Find<NewGameWindowScript>();
             Assert.True(newGameWindow.IsOpen);
-            Child<WidgetToggleScript>(newGameWindow, "relaxedModeToggle").toggle.isOn = true;
+            // The score multiplier shown follows the choices: ironman "hard" raises it, relaxed
+            // time lowers it.
+            var scoreText = Child<TextMeshProUGUI>(newGameWindow, "scoreText");
+            Engine.Frame();
+            string normalScore = scoreText.text;
+            ChooseDifficulty(newGameWindow, "ironman", "hard");
+            Assert.True(ShownMultiplier(scoreText.text) > ShownMultiplier(normalScore));
+            ChooseDifficulty(newGameWindow, "ironman", "normal");
+            Assert.Equal(normalScore, scoreText.text);
+            Click(Child<WidgetToggleScript>(newGameWindow, "relaxedModeToggle").toggle);
+            Engine.Frame();
+            float relaxedMultiplier = ShownMultiplier(scoreText.text);
+            Assert.True(relaxedMultiplier < ShownMultiplier(normalScore));
             // A click on the tutorial toggle unticks it and logs no error.
             var errors = new List<string>();
             Application.LogCallback onLog = (text, stack, type) =>
@@ -153,6 +165,8 @@ namespace RalsaNo.Tests
             Click(Child<TextButtonSlabScript>(newGameWindow, "startButton"));
 
             var nameInput = Find<StringInputWindowScript>();
+            // It suggests a name from the city name pool.
+            Assert.Contains("\"" + Child<TMP_InputField>(nameInput, "input").text + "\"", Resources.Load<TextAsset>("Data/NamePools").text);
             Child<TMP_InputField>(nameInput, "input").text = "Testburg";
             Child<Button>(nameInput, "doneButton").onClick.Invoke();
 
@@ -161,8 +175,24 @@ namespace RalsaNo.Tests
             Assert.Equal("Testburg", systems.GameState.cityName);
             Assert.False(systems.GameState.increasingDifficulty);
             Assert.True(systems.GameState.tutorialsDisabled);
+            Assert.Equal(relaxedMultiplier, systems.DifficultyManager.Multiplier, 3);
             Assert.NotNull(CommandCenter(systems));
         }
+
+        /// <summary>Opens a difficulty setting's dropdown in the New Game window and clicks the option, then lets a frame pass.</summary>
+        private static void ChooseDifficulty(NewGameWindowScript window, string settingId, string option)
+        {
+            var setting = ((Dictionary<string, SettingsDropdownScript>)typeof(NewGameWindowScript)
+                .GetField("difficultySelections", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(window))[settingId];
+            Click(setting.transform.Find("dropDown/dropDown/button").GetComponent<Button>());
+            string label = TextUtils.GetText("difficulty.settings." + settingId + ".options." + option);
+            Click(Shown<TextSelectWindowScript>().GetComponentsInChildren<TextButtonSlabScript>().Single(x => x.transform.Find("text").GetComponent<TextMeshProUGUI>().text == label));
+            Engine.Frame();
+        }
+
+        /// <summary>The multiplier in a score text such as "Score multiplier: 75%".</summary>
+        private static float ShownMultiplier(string scoreText) =>
+            float.Parse(scoreText.Substring(scoreText.LastIndexOf(' ') + 1).TrimEnd('%'), System.Globalization.CultureInfo.InvariantCulture) / 100f;
 
         [Fact]
         public void GameSceneStartsWithCommandCenterHoldingStartingItems()
