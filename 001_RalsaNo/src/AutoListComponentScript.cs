@@ -90,6 +90,7 @@ namespace RalsaNo {
 			if( this.gameObject.activeInHierarchy) {
 				IRequiresUpdate uc;
 				if( (uc=this.container as IRequiresUpdate)!=null ) {
+					StopAllCoroutines();
 					StartCoroutine(UpdateContainerCoroutine(uc));
 				} else {
 					StopAllCoroutines();
@@ -117,7 +118,7 @@ namespace RalsaNo {
 				return;
 			}
 			// Destroys every child, then rebuilds slabs from the container in sorted order.
-			this.transform.DestroyChildren();
+			items.transform.DestroyChildren();
 			this.slabs = new Dictionary<T, P>();
 			IEnumerable<T> displayItems = container;
 			if (sorts != null) {
