@@ -122,7 +122,7 @@ namespace RalsaNo {
 							MapUtils.GetDistanceInSteps(obj.PositionCalculator.GetClosestPosition(x, y), x, y, false) > distance) {
 						continue;						
 					}
-					ModifyBlockedRange(x, y, component.BlockTags, obj, isAdd);
+					ModifyBlockedRange(x, y, component.BlockTags, Tuple.Create(obj, component), isAdd);
 				}
 			}
 		}
@@ -201,7 +201,8 @@ namespace RalsaNo {
 		
 		protected bool IsBelongToMovingObject(object affector)
 		{
-			return affector == ignoreObject;
+			var pair = affector as Tuple<MapObject, MapObjTypeComponentBlockAround>;
+			return affector == ignoreObject || (pair != null && pair.Item1 == ignoreObject);
 		}
 	}
 }
