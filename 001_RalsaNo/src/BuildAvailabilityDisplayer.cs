@@ -160,8 +160,8 @@ namespace RalsaNo
 				for (int y = 0; y < gridSize; y++)
 				{
 					float height = 0f;
-					// x and y are local indices, but they are compared against the map size.
-					if (x >= 0 && y >= 0 && x < w && y < h)
+					// x and y are local indices, offset by minPos before they are compared against the map size.
+					if (minPos.x + x >= 0 && minPos.y + y >= 0 && minPos.x + x < w && minPos.y + y < h)
 					{
 						var gridPos = new GridPosition(minPos.x + x, minPos.y + y);
 						height = map.FloorHeightManager.GetHeight(gridPos);
