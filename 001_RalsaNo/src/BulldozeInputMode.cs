@@ -40,13 +40,13 @@ namespace RalsaNo {
 				var construction = clickedObject.Type.GetConstruction();
 
 				if(construction != null) {
-					GameConfig.Config.GetValue<float>("config.demolish.refund-amount");
+					var refundAmount = GameConfig.Config.GetValue<float>("config.demolish.refund-amount");
 					var globalRefund = GameConfig.Config.GetValue<bool>("config.demolish.refund-global");
 
 					var inventory = construction.Costs.MakeCopy();
-					// Refund is half the cost, rounded down: a cost of 7 gives back 3, a cost of 1
-					// gives back nothing.
-					inventory.Multiply(0.5f, UnityEngine.Mathf.FloorToInt);
+					// Refund is the configured fraction of the cost, rounded down: at one half, a cost of 7
+					// gives back 3, a cost of 1 gives back nothing.
+					inventory.Multiply(refundAmount, UnityEngine.Mathf.FloorToInt);
 
 					//Do not return globals when global refund is off
 					if(!globalRefund) {
