@@ -17,6 +17,7 @@ namespace RalsaNo {
 
         public CameraControllerRotateAround(CameraScript cameraScript, RotateAroundData data) : base(cameraScript) {
             this.data = data;
+            remainingRotateTime = data.duration;
             IsFinished = false;
         }
 
@@ -27,7 +28,7 @@ namespace RalsaNo {
             if (IsFinished) return;
             // Degrees per second give one full turn every rotateTime seconds. Example: rotateTime
             // 10 and dt 0.1 gives 3.6 degrees.
-            var degreesChange = 360f / rotateAroundData.rotateTime * deltaTime;
+            var degreesChange = 360f / rotateAroundData.rotateTime * deltaTime * rotateAroundData.direction;
             // The 2D centre maps x to world x and y to world z at ground height 0.
             var centerPosition = new Vector3(rotateAroundData.center.x, 0, rotateAroundData.center.y);
             var axis = cameraTransform.position - centerPosition;
