@@ -228,8 +228,8 @@ namespace RalsaNo
       if (moveData.transitionTime <= 0)
       {
         PositionCamera((moveData.destPos == null) ? groundPosition : moveData.destPos.ToVector3(), true);
-        SetRotation(moveData.angles.IsNan() ? transform.eulerAngles : moveData.angles, true);
-        SetZoom(float.IsNaN(moveData.zoom) ? zoom : moveData.zoom, true);
+        SetRotation(moveData.angles.IsNan() ? transform.eulerAngles : moveData.angles, true, true);
+        SetZoom(float.IsNaN(moveData.zoom) ? zoom : moveData.zoom, true, true);
       }
       else
       {
