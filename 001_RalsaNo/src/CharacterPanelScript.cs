@@ -99,9 +99,9 @@ namespace RalsaNo
                 {
                     Utils.LogException("Weapon is null");
                 }
-                this.weaponData[i].SetIcon(item.Icon);
-                this.weaponData[i].SetText(item.Name);
-                this.weaponData[i].SetHover(item.Hover);
+                this.weaponData[i].SetIcon(item?.Icon ?? this.emptySlotSprite);
+                this.weaponData[i].SetText(item?.Name);
+                this.weaponData[i].SetHover(item?.Hover);
                 this.weaponData[i].SetLevelIcon(item?.LevelIcon);
                 this.weaponSlabs[i].Refresh();
             }
