@@ -65,7 +65,7 @@ namespace RalsaNo
             this.maxWalkDistance = GameConfig.Config.GetValue<int>("display.citizens.max-walk-distance");
             this.speed = GameConfig.Config.GetValue<RangeValue>("display.citizens.walk-speed");
 
-            this.populationToCitizenRatio = GameConfig.Config.GetValue<int>("display.citizens.pop-to-char-ratio");
+            this.populationToCitizenRatio = GameConfig.Config.GetValue<float>("display.citizens.pop-to-char-ratio");
             this.maxCitizens = GameConfig.Config.GetValue<int>("display.citizens.max-chars");
             this.appearCheckTime = GameConfig.Config.GetValue<RangeValue>("display.citizens.appear-check-interval");
             this.maxAppearPerCheck = GameConfig.Config.GetValue<RangeValue>("display.citizens.max-appear-per-check");
