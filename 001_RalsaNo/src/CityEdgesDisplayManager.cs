@@ -46,6 +46,8 @@ public class CityEdgesDisplayManager : MonoBehaviour
 
 	protected void Unregister()
 	{
+		if (map != null)
+			map.ObjectsManager.RemoveComponentHandler<MapObjectComponentEdgeDisplay>(EdgeAdded, EdgeRemoved);
 	}
 
 	protected void SetupInitialEdges()
