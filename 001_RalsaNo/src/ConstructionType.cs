@@ -35,8 +35,6 @@ namespace RalsaNo
 			ConstructedObject = configEntity.GetValue<MapObjectType>(ConfigConstants.PropertyMapObject);
 			Costs = GameUtils.ParseInventory(ConfigUtils.ParseDictionary<int>(configEntity, ConfigConstants.PropertyCosts));
 			BuildTime = configEntity.GetValueOrDefault(ConfigConstants.PropertyTime, 0f);
-			// Whatever time the config gives, build time is forced to zero.
-			BuildTime = 0;
 			RandomRotation = configEntity.GetValueOrDefault(ConfigConstants.PropertyRandomRotation, false);
 			Category = configEntity.GetValue<ConstructionCategoryType>(ConfigConstants.PropertCategory);
 			ExpValue = configEntity.GetValueOrDefault(ConfigConstants.PropertyExperienceValue, 0);
