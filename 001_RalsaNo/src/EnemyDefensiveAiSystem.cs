@@ -71,7 +71,7 @@ namespace RalsaNo
 
             // Untargetable means the untargetable stat, applied to a base of 0, comes out above 0;
             // computed once per tick and shared by all guards.
-            playerUntargetable = StatModifiersManager.Instance
+            playerUntargetable = playerUnitAttackable != null && StatModifiersManager.Instance
                 .ApplyModifiers(0f, playerUnitAttackable.MapEntity, untargetableStat) > 0f;
 
             foreach (var controller in ais)
@@ -287,7 +287,9 @@ namespace RalsaNo
         protected void ReturnToGuardPoint(UnitComponentDefensiveAi aiComponent, AiStateInfo aiState)
         {
             // Within squared distance 0.3 of home (about 0.55 units) the guard counts as home and
-            // no move is issued.
+            // no move is issued. Returning drops aggro, so the next scan uses the normal aggro
+            // range again.
+            aiState.aggroed = false;
             if (aiComponent.ReturnTask != null || aiComponent.MapEntity.CenterPosition.GetDistanceSquared(aiComponent.HomePosition) <= 0.3f)
                 return;
             CancelPreviousCommands(aiComponent);
@@ -301,8 +303,6 @@ namespace RalsaNo
             }
             aiComponent.ReturnTask = (UnitComponentMoveTask)aiComponent.Unit.AddComponent(
                 new UnitComponentMoveTaskState(aiComponent.HomePosition));
-            // Returning drops aggro, so the next scan uses the normal aggro range again.
-            aiState.aggroed = false;
         }
 
         protected void ChaseTarget(UnitComponentDefensiveAi aiComponent, AiStateInfo aiState, MapEntityComponentAttackable target)
