@@ -41,9 +41,12 @@ namespace RalsaNo
             var flowField = flowFields[id];
             if (changedBlockerMaps.Contains(flowField.BlockedMapId))
             {
-                flowField.Recalc();
-                // The mark is removed after the first field recalculates, so another field sharing
-                // the same blocker map keeps its old data.
+                foreach (var other in flowFields)
+                {
+                    if (other != null && other.BlockedMapId == flowField.BlockedMapId)
+                        other.Recalc();
+                }
+                // Every field sharing the blocker map has been recalculated, so the mark can go.
                 changedBlockerMaps.Remove(flowField.BlockedMapId);
             }
             return flowField;
