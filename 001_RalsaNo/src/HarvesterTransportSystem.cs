@@ -103,6 +103,9 @@ namespace RalsaNo {
 
 		protected void RemoveHarvester(MapObjectComponentResourceHarvester obj) {
 			this.harvesters.Remove(obj);
+			if (this.nextHarvester == obj) {
+				this.nextHarvester = null;
+			}
 		}
 
 		protected void AddTransporter(UnitComponentTransporter obj) {
@@ -196,6 +199,7 @@ namespace RalsaNo {
 						if (importer.MapObject.GetDistanceSquared(transporter.MapEntity.CenterPosition) < 1) {
 							importer.InputItemsArrived(transporter.TotalInventory);
 							map.UnitsManager.RemoveObject(transporter.Unit);
+							break;
 						}
 					}
 				}
