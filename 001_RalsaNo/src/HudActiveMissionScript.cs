@@ -126,6 +126,9 @@ namespace RalsaNo {
             // Hides the tracker once no milestone is left to show.
             if (amountDisplayed == 0) {
                 DisableDisplay();
+            } else if (SystemsManager.Instance.GameState.tutorialFinished) {
+                // Shown again only where the HUD shows milestones, once the tutorial is finished.
+                gameObject.SetActive(true);
             }
         }
 

@@ -188,6 +188,10 @@ namespace RalsaNo.Tests
             Assert.False(systems.PanelManager.TutorialWindow.IsOpen);
             Assert.False(systems.TimeManager.IsPaused);
             Assert.True(missions.IsMissionComplete(popupMission));
+            // The milestone tracker, refreshed after the completion, stays hidden while the
+            // tutorial runs.
+            RunFrames(90);
+            Assert.False(HudPart<HudActiveMissionScript>(systems, "milestonesDisplay").gameObject.activeSelf);
 
             systems.GameState.tutorialsDisabled = true;
             var skipped = TypesManager.Instance.GetByKey<PlayerMissionType>("reorganizing");
