@@ -115,6 +115,9 @@ namespace RalsaNo
                 isDatasContainer.Add(data);
             }
 
+            benefitsList.Initialize(isDatasContainer);
+            benefitsList.ResetDisplay();
+
 
             UpdateFreeBuildings();
         }
