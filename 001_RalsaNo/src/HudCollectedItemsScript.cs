@@ -27,10 +27,12 @@ namespace RalsaNo
 
         public void Initialize()
         {
-            // Clears slabs left from an earlier session. counts and timers are not reset here.
+            // Clears slabs, counts and timers left from an earlier session.
             slabsParent.DestroyChildren();
             slabs = new Dictionary<ItemType, IconTextSlabScript>();
             datas = new Dictionary<ItemType, IconTextSlabData>();
+            timers = new Dictionary<ItemType, float>();
+            counts = new Dictionary<ItemType, int>();
             displayTime = GameConfig.Config.GetValue<float>("display.items-collected.display-time");
             animTime = GameConfig.Config.GetValue<float>("display.items-collected.anim-time");
             animScale = GameConfig.Config.GetValue<float>("display.items-collected.anim-scale");
