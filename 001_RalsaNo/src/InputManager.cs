@@ -341,7 +341,7 @@ namespace RalsaNo {
             // The enumeration is lazy, so GetKeyDown is evaluated again for each action; all of it
             // happens within one frame.
             var keyArray = ((KeyId[])Enum.GetValues(typeof(KeyId))).Where(x => UnityEngine.Input.GetKeyDown(KeyBindingUtils.GetKeycode(x)));
-            foreach (var action in actions) {
+            foreach (var action in new List<Action<KeyId>>(actions)) {
                 foreach (var key in keyArray) {
                     action(key);
                 }
