@@ -26,10 +26,8 @@ namespace RalsaNo
             PerItemAmounts = ConfigUtils.ParseDictionarySpecificKey<ItemType, RangeValue>(config, "item-amounts");
             AllowMultiples = config.GetValueOrDefault<bool>("multiples", false);
 
-            // This replaces the parsed item-chances, so every item listed in item-amounts gets an
-            // equal weight of 1.
-            ItemChances = new Dictionary<ItemType, float>();
-
+            // Every item listed in item-amounts without a configured chance gets a default weight
+            // of 1.
             foreach (KeyValuePair<ItemType, RangeValue> item in PerItemAmounts)
             {
                 if (!ItemChances.ContainsKey(item.Key))
