@@ -49,7 +49,9 @@ namespace RalsaNo
             // Ids that no longer resolve turn into null entries rather than being dropped.
             ret.relics = creationState.relicIds.Select(x => TypesManager.GetByIdWithNull<ItemType>(x)).ToList();
             ret.lastGivenRelic = creationState.lastGivenRelic;
-            ret.resourceSpawnInstance.resourceLevels = creationState.resourceAmounts.ToDictionary(x => 
+            ret.resourceSpawnInstance.resourceLevels = creationState.resourceAmounts
+                .Where(x => TypesManager.GetByIdWithNull<MapSpawnType>(x.Key) != null)
+                .ToDictionary(x => 
                 TypesManager.GetByIdWithNull<MapSpawnType>(x.Key), 
                 x => x.Value
             );
