@@ -59,7 +59,7 @@ namespace RalsaNo
 		{
 			// Only shows a map when none is shown yet. Showing a different map needs
 			// DisplayMap(null) first.
-			if (MapScript.DisplayedMapInstance == null)
+			if (map != null && MapScript.DisplayedMapInstance == null)
 			{
 				MapScript mapScript = MapScript.CreateMap();
 				MapScript.DisplayedMapInstance = mapScript;
