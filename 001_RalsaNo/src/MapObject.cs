@@ -24,8 +24,8 @@ namespace RalsaNo
 
         protected MapObjectState State => (MapObjectState)this.state;
         /// <summary>
-        /// The position calculator is built lazily without snapping and then cached; changing
-        /// position or rotation does not rebuild it here.
+        /// The position calculator is built lazily without snapping and then cached until
+        /// position or rotation is changed through SetPosition.
         /// </summary>
         protected MapObjectPositionCalc PosCalc => _posCalc ?? (_posCalc = new MapObjectPositionCalc(this.State.worldPosition, this.Type.Size, this.State.rotation, false));
 
@@ -79,6 +79,7 @@ namespace RalsaNo
             {
                 this.State.rotation = rotation;
             }
+            _posCalc = null;
             base.SetPosition(pos);
         }
 
