@@ -213,11 +213,10 @@ namespace RalsaNo
                     }
                 }
 
-                // A key drawn from resultChances must still be in lootCategoriesWithTypes, or the
-                // lookup fails.
+                // Keys are drawn only from categories still in lootCategoriesWithTypes.
                 for (int i = 0; i < amountsLeft && lootCategoriesWithTypes.Count > 0; i++)
                 {
-                    string key = Utils.GetRandomByChances(resultChances);
+                    string key = Utils.GetRandomByChances(resultChances.Where(x => lootCategoriesWithTypes.ContainsKey(x.Key)).ToDictionary(x => x.Key, x => x.Value));
 
                     Dictionary<string, float> preferredTypeChances = new Dictionary<string, float>();
                     foreach (var pair in lootCategoriesWithTypes[key])
@@ -246,7 +245,7 @@ namespace RalsaNo
                         lootCategoriesWithTypes[key].Remove(type);
                     }
                     
-                    if (lootCategoriesWithTypes[key].Count == 0)
+                    if (lootCategoriesWithTypes[key].Values.All(x => x.Count == 0))
                     {
                         lootCategoriesWithTypes.Remove(key);
                     }
