@@ -138,6 +138,7 @@ namespace RalsaNo
             var remainingCopy = remainingCosts.MakeCopy();
             remainingCosts.RemoveInventory(storageInventory);
             GameUtils.RemoveCosts(storageInventory, remainingCopy, true);
+            requiredItems.SetItemsStored(storageInventory.Items.Select(x => x.Amount).Sum());
         }
 
         /// <summary>
