@@ -200,9 +200,10 @@ namespace RalsaNo
             // back by half of that corner, which puts it over the map centre.
             minimapCamera.transform.position = map.Size.ToWorldTopRight().ToVector3(minimapCamera.transform.position.y);
             minimapCamera.transform.position -= map.Size.ToWorldTopRight().ToVector3(0) / 2.0f;
-            // The orthographic size is half the visible height, so it is set to the camera's z,
-            // which is half the map depth; for a map 200 deep that is 100.
-            minimapCamera.orthographicSize = minimapCamera.transform.position.z;
+            // The orthographic size is half the visible height, so it is set to the larger of half
+            // the map depth and half the map width over the texture ratio, so the whole map is seen.
+            float imgAspectRatio = (float)minimapImage.mainTexture.width / (float)minimapImage.mainTexture.height;
+            minimapCamera.orthographicSize = Mathf.Max(minimapCamera.transform.position.z, minimapCamera.transform.position.x / imgAspectRatio);
             ResizeMinimap();
         }
 
@@ -265,17 +266,23 @@ namespace RalsaNo
         private void ResizeMinimap()
         {
             // Both ratios are width over height; the texture is cropped along U by the map ratio,
-            // so a map ratio of 2 on a square texture gives a uvRect width of 2 and an offset of
-            // -0.5.
+            // or along V when the map is relatively wider than the texture.
             float imgAspectRatio = (float)minimapImage.mainTexture.width / (float)minimapImage.mainTexture.height;
             float mapAspectRatio = (float)map.Size.x / (float)map.Size.y;
             float aspectRatio = mapAspectRatio / imgAspectRatio;
 
             // Everything that is over the ratio we want is cut off
             float overflow = (1.0f - aspectRatio) / 2.0f;
-            // A negative overflow means the UV rect is wider than the texture, so it samples past
-            // the texture edges instead of cropping.
-            minimapImage.uvRect = new Rect(overflow, 0f, aspectRatio, 1f);
+            if (aspectRatio > 1.0f)
+            {
+                // The map fills the texture width, so the top and bottom are cut off instead
+                float overflowV = (1.0f - 1.0f / aspectRatio) / 2.0f;
+                minimapImage.uvRect = new Rect(0f, overflowV, 1f, 1.0f / aspectRatio);
+            }
+            else
+            {
+                minimapImage.uvRect = new Rect(overflow, 0f, aspectRatio, 1f);
+            }
 
             // Grab the width of the container
             float width = minimapContainer.rect.width;
