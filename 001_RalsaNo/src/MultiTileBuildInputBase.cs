@@ -131,7 +131,7 @@ namespace RalsaNo
         protected virtual void ShowSinglePreview()
         {
             DestroyPreviews();
-            ShowPreviewAtPosition(lastMousePosition, 0);
+            ShowPreviewAtPosition(lastMousePosition, rotation);
         }
 
         protected virtual void ShowPreviewAtPosition(WorldPosition worldPosition, int rotation)
@@ -153,7 +153,7 @@ namespace RalsaNo
         {
             // Only the first preview moves; this assumes no drag is in progress and exactly one
             // preview exists.
-            previewDisplayInstances.Keys.First().SetPosition(pos, 0);
+            previewDisplayInstances.Keys.First().SetPosition(pos, rotation);
         }
 
         protected virtual void UpdateDragPreview(WorldPosition lastPosition, WorldPosition currentPosition)
@@ -203,9 +203,8 @@ namespace RalsaNo
 
         protected virtual void Rotate(int direction)
         {
-            // C# % keeps the sign, so rotating left from 0 gives -1, not 3; unlike
-            // RotatingSelectInputMode this is not normalised.
-            rotation = (rotation + direction) % 4;
+            // C# % keeps the sign, so 4 is added first: rotating left from 0 gives 3, not -1.
+            rotation = (rotation + direction + 4) % 4;
 
             if (dragStartWorldPosition != null)
             {
