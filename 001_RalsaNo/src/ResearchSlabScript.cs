@@ -118,6 +118,7 @@ namespace RalsaNo
         protected void SetActiveResearch(bool isActive)
         {
             activeObj.SetActive(isActive);
+            wasActiveResearch = isActive;
         }
         /// <summary>
         /// Checks run in order: complete, then current research, then prerequisites missing; the
