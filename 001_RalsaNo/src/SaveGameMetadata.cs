@@ -29,7 +29,7 @@ namespace RalsaNo
     [Serializable]
     public class SaveGameMetadata : IIdentifiable
     {
-        public string Key => key;
+        public string Key => key ?? (key = Guid.NewGuid().ToString());
 
         public byte[] screenshot;
         public string name;
@@ -43,6 +43,6 @@ namespace RalsaNo
         public string fileName;
 
         [NonSerialized] 
-        public string key = new Guid().ToString();
+        public string key = Guid.NewGuid().ToString();
     }
 }
