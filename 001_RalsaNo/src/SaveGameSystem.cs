@@ -160,17 +160,19 @@ namespace RalsaNo
                     yield return null;
                     yield return null;
 
+                    string filename = null;
+                    string renamedOldSave = null;
                     try
                     {
-                        var filename = GetFileNameFromSaveName(IronmanNamePrefix + "_" + Utils.MakeValidFilename(gameState.cityName));
-                        string renamedOldSave = null;
+                        filename = GetFileNameFromSaveName(IronmanNamePrefix + "_" + Utils.MakeValidFilename(gameState.cityName));
 
                         if (CheckIronmanSaveExists(gameState.cityName))
                         {
-                            renamedOldSave = GetSaveFullPath("Bak_" + filename);
+                            var backupPath = GetSaveFullPath("Bak_" + filename);
 
-                            Debug.Log("Renaming old save to " + renamedOldSave);
-                            File.Move(GetSaveFullPath(filename), renamedOldSave);
+                            Debug.Log("Renaming old save to " + backupPath);
+                            File.Move(GetSaveFullPath(filename), backupPath);
+                            renamedOldSave = backupPath;
                         }
                         
                         var data = new SaveData();
@@ -181,12 +183,27 @@ namespace RalsaNo
                         if (!string.IsNullOrEmpty(renamedOldSave))
                         {
                             Debug.Log("Save successful, deleting old save");
-                            File.Delete(renamedOldSave);
+                            var oldSave = renamedOldSave;
+                            renamedOldSave = null;
+                            File.Delete(oldSave);
                         }
                     }
                     catch (System.Exception e)
                     {
                         Debug.LogException(e);
+
+                        if (!string.IsNullOrEmpty(renamedOldSave) && File.Exists(renamedOldSave))
+                        {
+                            try
+                            {
+                                File.Delete(GetSaveFullPath(filename));
+                                File.Move(renamedOldSave, GetSaveFullPath(filename));
+                            }
+                            catch (System.Exception restoreException)
+                            {
+                                Debug.LogException(restoreException);
+                            }
+                        }
                     }
                     
                     SystemsManager.Instance.savingMessagePanel.gameObject.SetActive(false);
