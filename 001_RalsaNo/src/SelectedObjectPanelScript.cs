@@ -39,8 +39,8 @@ namespace RalsaNo
         /// </summary>
         protected float maxDistanceFromPlayerSqr;
         /// <summary>
-        /// Nothing shown sets this to true, so the warning listeners are added again on every
-        /// Initialize.
+        /// This is set to true once the warning listeners are added, so they are added only on
+        /// the first Initialize.
         /// </summary>
         protected bool wasFirstInitialize;
 
@@ -129,6 +129,7 @@ namespace RalsaNo
                 // Set a listener for warnings
                 obj.MapInstance.WarningManager.onWarningAdded += OnWarningAdded;
                 obj.MapInstance.WarningManager.onWarningRemoved += OnWarningRemoved;
+                wasFirstInitialize = true;
             }
 
             // Set info hover
