@@ -71,10 +71,11 @@ namespace RalsaNo
             // Lock onto center in 3rd person
             if (CameraScript.Instance != null && CameraScript.Instance.IsThird)
             {
-                // Third-person view locks the cursor to the center; the call below then sets the
-                // lock state again from the saved confine setting.
+                // Third-person view locks the cursor to the center; the saved confine setting
+                // applies only outside third person.
                 Cursor.lockState = CursorLockMode.Locked;
                 Cursor.visible = false;
+                return;
             }
 
             SetMouseConfinement(IsMouseConfined);
