@@ -133,9 +133,9 @@ namespace RalsaNo
 		{
 			int statLevel = GetStat(stat);
 			// Level i uses modifiers prefixed with i, so each level's copy is kept distinct.
-			// Example: stat 2 with MaxValue 5 sets levels 1 and 2 and removes 3 and 4; the loop
-			// stops below MaxValue.
-			for (int i = 1; i < stat.MaxValue; i++)
+			// Example: stat 2 with MaxValue 5 sets levels 1 and 2 and removes 3 to 5; the loop
+			// runs through MaxValue.
+			for (int i = 1; i <= stat.MaxValue; i++)
 			{
 				if (i <= statLevel)
 				{
