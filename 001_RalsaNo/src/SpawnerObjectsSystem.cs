@@ -81,9 +81,9 @@ namespace RalsaNo
 						wave.EnemyStrength * extraValue, wave.ExtraDifficultyLevel);
 
 					activeRaid.RemoveNextWave();
-					// Later waves are checked against time relative to the raid's start, unlike
-					// the first check, so several due waves spawn in one tick.
-					wave = activeRaid.GetNextWaveIfTime(spawner.SpawnerTime - activeRaid.TimeInRaidPlan);
+					// Later waves are checked against the same time as the first check, so
+					// several due waves spawn in one tick.
+					wave = activeRaid.GetNextWaveIfTime(spawner.SpawnerTime);
 				}
 
 				// Raids with no waves left are dropped from the plan.
