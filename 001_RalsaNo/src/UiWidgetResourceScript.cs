@@ -43,7 +43,10 @@ namespace RalsaNo
             newObj.Initialize(resource);
 
             if (!newObj.hasConstructionOptions)
+            {
+                Destroy(newObj.gameObject);
                 return null;
+            }
 
             return newObj;
         }
