@@ -32,9 +32,9 @@ namespace RalsaNo
 
         public override void ComponentRemoved()
         {
-            // Only the entity-removed handler is detached here. The grid-changed handler stays
-            // subscribed on the target.
+            // Both the entity-removed and the grid-changed handlers are detached here.
             Map.GetEntityManager(Target).onEntityRemoved -= EntityRemoved;
+            Target.onGridChanged -= TargetPosChagned;
             base.ComponentRemoved();
         }
 
