@@ -220,11 +220,11 @@ namespace RalsaNo
         {
             if (globalStorage.IsExceededCapacity(itemType))
             {
-                // The call passes have and max into SetToExceeded, whose parameters are (max,
+                // The call passes max and have into SetToExceeded, whose parameters are (max,
                 // have), so the text format receives them in that order.
                 int max = globalStorage.GetGlobalLimit(itemType);
                 int have = globalStorage.GlobalInventory.GetItemCount(itemType);
-                SetToExceeded(have, max);
+                SetToExceeded(max, have);
                 return true;
             }
 
