@@ -208,11 +208,11 @@ namespace RalsaNo
 
 		protected IEnumerator DoParallelAnimation(ParallelAnimationData animData)
 		{
-			List<IEnumerator> enums = animData.paralels.Select(x => GetAnimationEnumerator(x)).ToList();
+			List<IEnumerator> enums = animData.paralels.Select(x => GetAnimationEnumerator(x)).Where(x => x != null).ToList();
 			while (enums.Count > 0)
 			{
 				// Walks backwards so RemoveAt does not skip the next enumerator. Children that are
-				// not recognised come back null and are not filtered out.
+				// not recognised come back null and are filtered out above.
 				for (int i = enums.Count - 1; i >= 0; i--)
 				{
 					if (!enums[i].MoveNext())
