@@ -312,7 +312,12 @@ namespace RalsaNo.Tests
         {
             var systems = GameSceneRun.StartGameScene();
             var camera = systems.CameraScript;
+            // An unpowered smelter, which can be upgraded, shows a warning marker.
+            var smelter = BuildFromMenu("smelter", CommandCenter(systems.MapManager.CityMap).PositionCalculator.botLeft);
             RunFrames(60);
+            var smelterScript = MapScript.DisplayedMapInstance.EntityScriptManager.GetMapEntityScript(smelter).MonoBehaviour;
+            bool MarkerShown() => smelterScript.GetComponentInChildren<MapObjectWarningAreaScript>(true).gameObject.activeSelf;
+            Assert.True(MarkerShown());
             var zoom = camera.Zoom;
             var maxZoom = GameConfig.Config.GetValue<float>("display.camera.max-zoom");
 
@@ -320,6 +325,8 @@ namespace RalsaNo.Tests
             RunFrames(60);
             Assert.True(camera.isStrategicView);
             Assert.Equal(maxZoom, camera.Zoom, 2);
+            // The level badges take the place of the warnings.
+            Assert.False(MarkerShown());
             // Locked: zooming is ignored while in strategic view.
             camera.SetZoom(zoom);
             RunFrames(30);
@@ -329,6 +336,7 @@ namespace RalsaNo.Tests
             RunFrames(60);
             Assert.False(camera.isStrategicView);
             Assert.Equal(zoom, camera.Zoom, 2);
+            Assert.True(MarkerShown());
 
             // A quarter of the image right of its centre is three quarters across the map.
             var minimap = HudPart<MinimapPanelScript>(systems, "minimapScript");
