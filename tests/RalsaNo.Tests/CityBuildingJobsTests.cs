@@ -12,7 +12,7 @@ using static RalsaNo.Tests.GameSceneRun;
 namespace RalsaNo.Tests
 {
     /// <summary>
-    /// City-building jobs (JOBS.md 9-15): placing a building, rails with access points and carts,
+    /// City-building jobs: placing a building, rails with access points and carts,
     /// buying city land, demolishing, moving, switching a building off and upgrading it. Each job
     /// runs on a new game, through the keys and mouse clicks the player would use where the game
     /// takes them from the map, and through the method a window button calls otherwise.

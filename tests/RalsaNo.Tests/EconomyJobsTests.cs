@@ -8,7 +8,7 @@ using static RalsaNo.Tests.GameSceneRun;
 namespace RalsaNo.Tests
 {
     /// <summary>
-    /// The economy jobs (JOBS.md section D) on a new game started as the program starts it:
+    /// The economy jobs on a new game started as the program starts it:
     /// buildings are built from the build menu, then the game runs frames and its own systems
     /// do the work.
     /// </summary>

@@ -31,7 +31,7 @@ namespace RalsaNo.Tests
     }
 
     /// <summary>
-    /// Start-up, persistence and meta jobs (JOBS.md 1-8, 36-38): boot, title menu, new game from
+    /// Start-up, persistence and meta jobs: boot, title menu, new game from
     /// the menu or from GameScene, the simulation clock, quick/window/auto/ironman saves,
     /// key rebinding, the game menu and quitting, analytics.
     /// </summary>

@@ -12,7 +12,7 @@ using static RalsaNo.Tests.GameSceneRun;
 namespace RalsaNo.Tests
 {
     /// <summary>
-    /// Travel, guidance, view and debug jobs (JOBS.md 30-35, 39): launching the city, picking a
+    /// Travel, guidance, view and debug jobs: launching the city, picking a
     /// destination and landing on the next map, missions and milestones, journal and Gamepedia,
     /// HUD warnings and messages, the camera, and the debug hotkeys.
     /// </summary>
@@ -268,7 +268,7 @@ namespace RalsaNo.Tests
             Assert.True(takeoff.IsInAir);
         }
 
-        // Job 34: the HUD counts the items config.hud.itemcount names, as the city's stock changes.
+        // The HUD counts the items config.hud.itemcount names, as the city's stock changes.
         [Fact]
         public void HudCountsTheCityItems()
         {
@@ -306,7 +306,7 @@ namespace RalsaNo.Tests
         private static T HudPart<T>(SystemsManager systems, string field) =>
             (T)typeof(HudScript).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(systems.Hud);
 
-        // Job 35: Space toggles strategic view; a left click on the minimap moves the camera there.
+        // Space toggles strategic view; a left click on the minimap moves the camera there.
         [Fact]
         public void StrategicViewTogglesWithSpaceAndMinimapClickMovesCamera()
         {
@@ -385,7 +385,7 @@ namespace RalsaNo.Tests
                 PressKeys(KeyCode.LeftShift, KeyCode.G);
                 Assert.Equal(fuelBefore + 1000, TakeoffManager.GetFuelHave());
 
-                // F3 hides the UI (job 35) and shows it again.
+                // F3 hides the UI and shows it again.
                 PressKeys(KeyCode.F3);
                 Assert.False(systems.Hud.gameObject.activeInHierarchy);
                 PressKeys(KeyCode.F3);
