@@ -18,10 +18,10 @@ public class MapObjectScript : MapEntityScript
 	private MapObjectWarningAreaScript warningObj;
 
 	/// <summary>
-	/// Despite the name, the flag is the desired visibility; it is stored so a marker created later
-	/// starts in the same state.
+	/// The flag is the desired visibility; it is stored so a marker created later starts in the
+	/// same state.
 	/// </summary>
-	public void TempHideWarnings(bool show)
+	public void SetWarningsShown(bool show)
 	{
 		showWarnings = show;
 		if (warningObj != null)
@@ -94,7 +94,7 @@ public class MapObjectScript : MapEntityScript
 		warningObj.Initialzie(warnings, obj);
 
 		// Reapplies the stored visibility so a marker created while hidden starts inactive.
-		TempHideWarnings(showWarnings);
+		SetWarningsShown(showWarnings);
 	}
 
 	protected void HideWarnings(MapObject obj)

@@ -44,7 +44,7 @@ namespace RalsaNo
                 {
                     // Called with true on leaving the mode, the opposite of the false used when
                     // the badge is created.
-                    obj.TempHideWarnings(true);
+                    obj.SetWarningsShown(true);
                 }
             }
 
@@ -98,7 +98,7 @@ namespace RalsaNo
 
             if (mapObjectScript is MapObjectScript script)
             {
-                script.TempHideWarnings(false);
+                script.SetWarningsShown(false);
             }
 
             GameObject display = 
