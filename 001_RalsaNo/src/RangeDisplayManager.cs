@@ -61,8 +61,8 @@ namespace RalsaNo
             // A very small range rounds to zero triangles, and the division below then gives
             // infinity.
             int triangles = Mathf.RoundToInt(2 * Mathf.PI * metadata.range / resolution);
-            // Despite the name this is in degrees, as AngleAxis expects.
-            float radPerTriangle = 360f / triangles;
+            // In degrees, as AngleAxis expects.
+            float degreesPerTriangle = 360f / triangles;
             
             // A fan whose triangles each get their own two rim vertices around one shared centre
             // vertex, so the UVs can run from centre v=0 to rim v=1.
@@ -76,7 +76,7 @@ namespace RalsaNo
             {
                 int idx = i * 2 + 1;
                 verts[idx] = curVert;
-                curVert = Quaternion.AngleAxis(radPerTriangle, Vector3.up) * curVert;
+                curVert = Quaternion.AngleAxis(degreesPerTriangle, Vector3.up) * curVert;
                 verts[idx + 1] = curVert;
                 uvs[idx] = new Vector2(0, 1);
                 uvs[idx + 1] = new Vector2(1, 1);
