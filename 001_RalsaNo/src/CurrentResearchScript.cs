@@ -37,11 +37,11 @@ namespace RalsaNo
       ResearchType currResearch = researchManager.CurrentResearch;
       var map = SystemsManager.Instance.MapManager.CityMap;
       // With no city map or no research production, only the no-labs panel shows.
-      bool hasUnit = map != null && map.ProductionSystem.HasResearch;
+      bool hasResearch = map != null && map.ProductionSystem.HasResearch;
 
-      currentResearchObj.SetActive(hasUnit && currResearch != null);
-      noSubjectObj.SetActive(hasUnit && currResearch == null);
-      noLabsObj.SetActive(!hasUnit);
+      currentResearchObj.SetActive(hasResearch && currResearch != null);
+      noSubjectObj.SetActive(hasResearch && currResearch == null);
+      noLabsObj.SetActive(!hasResearch);
 
       if (currResearch == null)
         return;

@@ -24,11 +24,10 @@ namespace RalsaNo
 
         public void DisabledAdded(MapObjectComponentDisabled component)
         {
-            // Key present means the object is already disabled; the name is the reverse of what it
-            // holds.
-            bool wasEnabled = activeDisablingComponents.ContainsKey(component.MapObject);
+            // Key present means the object is already disabled.
+            bool wasDisabled = activeDisablingComponents.ContainsKey(component.MapObject);
             activeDisablingComponents.GetOrAddNew(component.MapObject).Add(component);
-            if (!wasEnabled)
+            if (!wasDisabled)
             {
                 onObjectDisabled?.Invoke(component.MapObject);
             }
