@@ -60,8 +60,7 @@ namespace RalsaNo
 						// up to 9.
 						var attrange = attacker.Range;
 						var attackableObj = attackable.MapEntity;
-						var valid = attacker.MapEntity.GetDistanceSquared(attackableObj) <= attrange*attrange;
-						task.IsValid = valid;
+						task.IsValid = attacker.MapEntity.GetDistanceSquared(attackableObj) <= attrange*attrange;
 					}
 
 					if(task.IsValid)

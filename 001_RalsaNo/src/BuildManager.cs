@@ -181,9 +181,7 @@ namespace RalsaNo
 			}
 			
 			var mp = new MapObjectPositionCalc(position, constructionType.ConstructedObject.Size, rotation);
-			var mapObject = map.ConstructionSystem.AddConstruction(constructionType.Id, mp.center, rotation, map, subComponents, showErrorMessages);
-
-			return mapObject;
+			return map.ConstructionSystem.AddConstruction(constructionType.Id, mp.center, rotation, map, subComponents, showErrorMessages);
 		}
 
 		public MapObject MoveObject(ConstructionType constructionType, MapInstance map, WorldPosition position, int rotation, MapObject origObj, bool showErrorMessages = true)

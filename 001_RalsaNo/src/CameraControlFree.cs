@@ -24,11 +24,10 @@ namespace RalsaNo {
             base.Simulate(deltaTime, unscaledTime);
 
             var cameraMoveFromKeys = GetCameraMoveFromKeys();
-            const float localPanRate = panRate;
             // Uses unscaled time, so keyboard panning still works while game time is paused or
             // slowed.
             cameraScript.PositionCamera(
-                cameraScript.GroundPosition + cameraMoveFromKeys * (localPanRate * unscaledTime * cameraScript.Zoom * keyboardPanMultiplier)
+                cameraScript.GroundPosition + cameraMoveFromKeys * (panRate * unscaledTime * cameraScript.Zoom * keyboardPanMultiplier)
             );
 
             if (Input.GetMouseButtonDown(moveMouseButton)) {

@@ -254,7 +254,7 @@ public class CityQuadManager
 		// A count below count-start gives a negative exponent and so a price below base.
 		count -= costsConfig.GetValueOrDefault("count-start", 0);
 
-		var multiplier = Mathf.Pow((float)costsConfig.GetValue<float>("growth-val"), count);
+		var multiplier = Mathf.Pow(costsConfig.GetValue<float>("growth-val"), count);
 		costs.Multiply(multiplier);
 
 		return costs;

@@ -61,15 +61,13 @@ namespace RalsaNo
 			GameComponent[] components = obj.GetComponents().ToArray();
 			obj.onChildComponentAdded += CallComponentAddHandlers;
 			obj.onChildComponentRemoved += CallComponentRemoveHandlers;
-			GameComponent[] array = components;
-			foreach (GameComponent c in array)
+			foreach (GameComponent c in components)
 			{
 				CallComponentAddHandlers(c);
 			}
 
 			components = obj.TypeBase.TypeComponents.GetComponents().ToArray();
-			GameComponent[] array2 = components;
-			foreach (GameComponent c2 in array2)
+			foreach (GameComponent c2 in components)
 			{
 				// This cast throws if the type container holds a component that is not a
 				// TypeComponent.
@@ -86,15 +84,13 @@ namespace RalsaNo
 		public void CallEntityRemoveHandlers(TEntity obj)
 		{
 			GameComponent[] components = obj.GetComponents().ToArray();
-			GameComponent[] array = components;
-			foreach (GameComponent c in array)
+			foreach (GameComponent c in components)
 			{
 				CallComponentRemoveHandlers(c);
 			}
 
 			components = obj.TypeBase.TypeComponents.GetComponents().ToArray();
-			GameComponent[] array2 = components;
-			foreach (GameComponent c2 in array2)
+			foreach (GameComponent c2 in components)
 			{
 				CallComponentTypeRemoveHandlers(obj, (TypeComponent)c2);
 			}
