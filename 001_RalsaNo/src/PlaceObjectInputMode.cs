@@ -130,9 +130,8 @@ namespace RalsaNo
 
         protected virtual void Rotate(int direction)
         {
-            // Can go negative when rotating left from 0, since C# % keeps the sign of the left
-            // operand.
-            rotation = (rotation + direction) % 4;
+            // C# % keeps the sign, so 4 is added first: rotating left from 0 gives 3, not -1.
+            rotation = (rotation + direction + 4) % 4;
             UpdatePreviewPosition(lastMousePosition);
         }
 
