@@ -12,7 +12,7 @@ namespace RalsaNo {
         private RectTransform rect;
 
         protected float tooltipAppearTime = -1;
-        protected float frames;
+        protected float elapsedTime;
         protected CanvasGroup cg;
 
         protected override bool AnimateOpen => false;
@@ -23,11 +23,11 @@ namespace RalsaNo {
         /// </summary>
         private void LateUpdate() {
 
-            if(frames < tooltipAppearTime) {
+            if(elapsedTime < tooltipAppearTime) {
                 Reposition();
                 // Unscaled time keeps the delay running while the game is paused.
-                frames += TimeManager.UnscaledDeltaTime;
-                if(frames >= tooltipAppearTime) {
+                elapsedTime += TimeManager.UnscaledDeltaTime;
+                if(elapsedTime >= tooltipAppearTime) {
                     gameObject.SetAlpha(1f, cg);
                 }
             }
@@ -37,7 +37,7 @@ namespace RalsaNo {
         public void Initialize(IEnumerable<DisplayBuilderWidgetData> hoverWidgets) {
             displayBuilder.Initialize(hoverWidgets);
             gameObject.SetAlpha(0f, cg);
-            frames = 0;
+            elapsedTime = 0;
             // The config value is read only once. The initial -1 marks it as not yet loaded.
             if (tooltipAppearTime < 0) {
                 tooltipAppearTime = GameConfig.Config.GetValue<float>("display.panels.tooltip-appear");

@@ -26,9 +26,9 @@ namespace RalsaNo
             {
                 // Only a bool true in the first property asks for the small icon; any other value
                 // leaves the setting unchanged.
-                if (properties[0] is bool tryToGetClose)
+                if (properties[0] is bool useSmallIcon)
                 {
-                    if (tryToGetClose)
+                    if (useSmallIcon)
                     {
                         tryGetSmall = true;
                     }

@@ -287,12 +287,11 @@ namespace RalsaNo {
             }
             UnityEngine.Vector3 halfExtents = (maxBox - minBox) / 2;
             UnityEngine.Vector3 center = maxBox - halfExtents;
-            // This value is the size, not the centre: Bounds takes the full size as its second
-            // argument.
-            UnityEngine.Vector3 centerScreen = (max - min);
-            UnityEngine.Vector3 halfExtentsScreen = centerScreen / 2;
+            // Bounds takes the full size as its second argument.
+            UnityEngine.Vector3 sizeScreen = (max - min);
+            UnityEngine.Vector3 halfExtentsScreen = sizeScreen / 2;
             UnityEngine.Vector3 centerWorldScreen = max - halfExtentsScreen;
-            var screenBounds = new UnityEngine.Bounds(centerWorldScreen, centerScreen);
+            var screenBounds = new UnityEngine.Bounds(centerWorldScreen, sizeScreen);
             return UnityEngine.Physics.OverlapBox(center, halfExtents).Where(x => IsColliderInScreenBounds(x, screenBounds));
         }
         private bool IsColliderInScreenBounds(UnityEngine.Collider collider, UnityEngine.Bounds screenBounds) {

@@ -249,8 +249,8 @@ namespace RalsaNo
             HashSet<MapObjectComponentItemDistributor> inRange = new HashSet<MapObjectComponentItemDistributor>();
             foreach (MapObjectComponentItemDistributor distributor in distributors.Keys)
             {
-                float range = distributor.Range * distributor.Range;
-                if (distributor.MapObject.GetDistanceSquared(receiver.MapObject) <= range)
+                float rangeSquared = distributor.Range * distributor.Range;
+                if (distributor.MapObject.GetDistanceSquared(receiver.MapObject) <= rangeSquared)
                 {
                     inRange.Add(distributor);
                 }
@@ -266,25 +266,25 @@ namespace RalsaNo
         /// </summary>
         protected IDemandInventory GetDemandInventory(MapObjectComponentItemDistributor distributor)
         {
-            var inRange = distributors[distributor];
+            var info = distributors[distributor];
             float time = timeManager.GameTime;
-            if (inRange.lastUpdated >= time)
+            if (info.lastUpdated >= time)
             {
-                return inRange.demandInventory;
+                return info.demandInventory;
             }
 
-            inRange.lastUpdated = time;
+            info.lastUpdated = time;
             
-            inRange.demandInventory = new CombinedDemandInventory();
-            foreach (MapObjectComponentItemReceiver receiver in inRange.receivers)
+            info.demandInventory = new CombinedDemandInventory();
+            foreach (MapObjectComponentItemReceiver receiver in info.receivers)
             {
                 foreach (IInputInventory inventory in receiver.MapObject.GetComponentsOfType<IInputInventory>())
                 {
-                    inRange.demandInventory.AddDemand(inventory.InputDemand);
+                    info.demandInventory.AddDemand(inventory.InputDemand);
                 }
             }
 
-            return inRange.demandInventory;
+            return info.demandInventory;
         }
 
         /// <summary>

@@ -92,16 +92,15 @@ namespace RalsaNo
 			MapScript.DisplayedMapInstance?.Simulate(deltaTime, unscaledTime);
 			if (SystemsManager.Instance.GameState.increasingDifficulty)
 			{
-				// A modifier result above 1 slows difficulty growth. With deltaTime2 = 2, one real
+				// A modifier result above 1 slows difficulty growth. With a divisor of 2, one real
 				// second adds 0.5 to the timer.
-				float deltaTime2 = StatModifiersManager.Instance.ApplyModifiers(1f, null, "global-difficulty-time");
-				deltaTime2 = StatModifiersManager.Instance.ApplyModifiers(deltaTime2, null, "df-global-difficulty-time");
-				float num = deltaTime / deltaTime2;
-				state.timeInDifficulty += num;
-				float num2 = cyclesPerDifficulty.GetValue(state.worldDifficulty) * GameConfig.CycleTimeInSeconds;
+				float difficultyTimeDivisor = StatModifiersManager.Instance.ApplyModifiers(1f, null, "global-difficulty-time");
+				difficultyTimeDivisor = StatModifiersManager.Instance.ApplyModifiers(difficultyTimeDivisor, null, "df-global-difficulty-time");
+				state.timeInDifficulty += deltaTime / difficultyTimeDivisor;
+				float timeForNextDifficulty = cyclesPerDifficulty.GetValue(state.worldDifficulty) * GameConfig.CycleTimeInSeconds;
 				// At most one level is gained per call. SetWorldDifficulty then resets the timer,
 				// so any overshoot is lost.
-				if (state.timeInDifficulty >= num2)
+				if (state.timeInDifficulty >= timeForNextDifficulty)
 				{
 					SetWorldDifficulty(state.worldDifficulty + 1);
 				}

@@ -55,8 +55,8 @@ namespace RalsaNo
         {
             // Both copies are edited in place, so this relies on ConnectionDirections being copied
             // on assignment. One copy keeps only diagonals and the other only direct sides.
-            ConnectionDirections onlyDirectConnections = connections;
-            onlyDirectConnections.Remove(MapSearcher.directDirections);
+            ConnectionDirections onlyDiagonalConnections = connections;
+            onlyDiagonalConnections.Remove(MapSearcher.directDirections);
             connections.Remove(MapSearcher.diagonalDirections);
 
             switch (connections.ConnectionsCount)
@@ -82,7 +82,7 @@ namespace RalsaNo
                 }
                 default:
                 {
-                    if (onlyDirectConnections.ConnectionsCount > 0)
+                    if (onlyDiagonalConnections.ConnectionsCount > 0)
                     {
                         return ConnectionDirections.ShapeIndexDiagonals;
                     }

@@ -130,9 +130,9 @@ namespace RalsaNo
         /// </summary>
         public int SendFromOutput(ItemType item, int amount)
         {
-            int addedAmount = outputInventory.RemoveItem(item, amount);
-            totalOutputUsed -= addedAmount;
-            return addedAmount;
+            int removedAmount = outputInventory.RemoveItem(item, amount);
+            totalOutputUsed -= removedAmount;
+            return removedAmount;
         }
 
         public virtual bool RemoveCosts(ItemType item, int amount)

@@ -29,11 +29,11 @@ namespace RalsaNo
         {
             this.state = state;
             // The state needs at least one threat level and timing; an empty list throws here.
-            var lastCached = state.threatLevelTiming[state.threatLevelTiming.Count - 1];
+            var lastTiming = state.threatLevelTiming[state.threatLevelTiming.Count - 1];
             // When the last threat level is 999, extreme risk starts at the start of its window,
             // otherwise at the end of the last window.
-            bool stillDoing20001 = state.threatLevels[state.threatLevels.Count - 1] == 999;
-            extremeRiskStartTime = stillDoing20001 ? lastCached.min : lastCached.max;
+            bool endsInExtremeThreat = state.threatLevels[state.threatLevels.Count - 1] == 999;
+            extremeRiskStartTime = endsInExtremeThreat ? lastTiming.min : lastTiming.max;
 
             // Raids are kept sorted by time so the first raid without a spawn position is the
             // earliest unwarned one.

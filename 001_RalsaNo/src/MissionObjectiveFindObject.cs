@@ -36,7 +36,7 @@ public class MissionObjectiveFindObject : MissionObjectiveBase
     
     public override bool IsObjectiveComplete(float deltaTime, float unscaledTime)
     {
-        var playerPosition = PlayerCharacter.Instance.PlayerUnit;
+        var playerUnit = PlayerCharacter.Instance.PlayerUnit;
         // Example: range 7 gives 49, so an object at squared distance 49 counts and one at 50 does
         // not.
         var targetDist = distance * distance;
@@ -45,7 +45,7 @@ public class MissionObjectiveFindObject : MissionObjectiveBase
         // placed before the subscription are not tracked.
         foreach (var mapObject in objects)
         {
-            if (mapObject.GetDistanceSquared(playerPosition) <= targetDist)
+            if (mapObject.GetDistanceSquared(playerUnit) <= targetDist)
             {
                 return true;
             }

@@ -94,8 +94,8 @@ namespace RalsaNo
 			var generator = new TileBasedMapGenerator(mapGenConfig, mapSize, layers, TypesManager.Instance);
 			if(SystemsManager.createData == null)
 			{
-				var distPos = MapGenParams.GenerateParams(0, systemsManager.MapManager.WorldDifficulty, biome);
-				generator.SetData("dist-config", distPos);
+				var genParams = MapGenParams.GenerateParams(0, systemsManager.MapManager.WorldDifficulty, biome);
+				generator.SetData("dist-config", genParams);
 				return (MapInstance)generator.GenerateMap().mapData["~~mapresult~~"];
 			}
 			// With creation data, the generator runs on the prebuilt map, and the data is then

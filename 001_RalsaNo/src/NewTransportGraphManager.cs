@@ -360,7 +360,7 @@ namespace RalsaNo
             }
             // Removed from the position index before edges are cut, so AreStillConnected no longer
             // counts this node.
-            bool pos0 = posToNodes.RemoveByKeyAndValWithCleanup(nodePos, node);
+            bool removedFromPosIndex = posToNodes.RemoveByKeyAndValWithCleanup(nodePos, node);
             
             if (graph.ContainsKey(node))
             {
@@ -380,7 +380,7 @@ namespace RalsaNo
             }
             
             // The rail manager is told only when the remove above succeeded.
-            if (pos0) this.RailConnectionsManager.NodeRemoved(node.NodePosition);
+            if (removedFromPosIndex) this.RailConnectionsManager.NodeRemoved(node.NodePosition);
 
             // Listeners are called last, when every link of the node is gone.
             onNodeRemoved?.Invoke(node);

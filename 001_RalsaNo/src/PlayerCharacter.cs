@@ -95,8 +95,8 @@ namespace RalsaNo
             lowHealthWarnPercent = GameConfig.Config.GetValue<float>("config.tutorial.low-health-percent");
             // For example, 4 cycles to heal gives 0.25 of full health per cycle, divided by the
             // cycle length to get a fraction per second.
-            var secInCity = 1f / GameConfig.Config.GetValue<float>("config.mech.city-cycles-to-heal");
-            healPerSecPercent = secInCity / GameConfig.CycleTimeInSeconds;
+            var healPerCyclePercent = 1f / GameConfig.Config.GetValue<float>("config.mech.city-cycles-to-heal");
+            healPerSecPercent = healPerCyclePercent / GameConfig.CycleTimeInSeconds;
 
             maxHeat = GameConfig.Config.GetValue<float>("config.mech.overheating.max-heat");
             heatClearTime = GameConfig.Config.GetValue<float>("config.mech.overheating.clear-time");

@@ -264,27 +264,25 @@ namespace RalsaNo
 
             var moveDiff = dest - source;
 
-            // Named crosswise: the x-clamped move keeps source x, so its tile is yGridPos, and the
-            // other way round.
-            var xClampedUnblocked = map.IsInBounds(yGridPos) && !blockedTiles[yGridPos.x, yGridPos.y];
-            var yClampedUnblocked = map.IsInBounds(xGridPos) && !blockedTiles[xGridPos.x, xGridPos.y];
+            var yClampedUnblocked = map.IsInBounds(yGridPos) && !blockedTiles[yGridPos.x, yGridPos.y];
+            var xClampedUnblocked = map.IsInBounds(xGridPos) && !blockedTiles[xGridPos.x, xGridPos.y];
 
             if (map.TakeoffManager.IsInAir)
             {
-                var isInCityYGridPosOnX = map.CityAreaManager.IsCityTile(new GridPosition(yGridPos.x, yGridPos.y));
-                var isInCityXGridPosOnX = map.CityAreaManager.IsCityTile(new GridPosition(xGridPos.x, xGridPos.y));
+                var isYClampedInCity = map.CityAreaManager.IsCityTile(new GridPosition(yGridPos.x, yGridPos.y));
+                var isXClampedInCity = map.CityAreaManager.IsCityTile(new GridPosition(xGridPos.x, xGridPos.y));
                 
-                xClampedUnblocked &= isInCityYGridPosOnX;
-                yClampedUnblocked &= isInCityXGridPosOnX;
+                yClampedUnblocked &= isYClampedInCity;
+                xClampedUnblocked &= isXClampedInCity;
             }
 
             // When only one axis slide is free that one is used; when both are, the axis with the
             // larger movement component wins.
-            if (yClampedUnblocked && !xClampedUnblocked)
+            if (xClampedUnblocked && !yClampedUnblocked)
                 return xClamped;
-            else if (xClampedUnblocked && !yClampedUnblocked)
+            else if (yClampedUnblocked && !xClampedUnblocked)
                 return yClamped;
-            else if (!xClampedUnblocked && !yClampedUnblocked)
+            else if (!yClampedUnblocked && !xClampedUnblocked)
                 return source;
 
             if (Mathf.Abs(moveDiff.x) > Mathf.Abs(moveDiff.y))

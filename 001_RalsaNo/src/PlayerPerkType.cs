@@ -62,7 +62,7 @@ namespace RalsaNo
             base.LoadFromConfig();
             // Everything except the last character, for example "speed2" gives "speed"; a key with
             // a non-digit ending still loses that character.
-            var dashIdx = Key.Substring(0, Key.Length - 1);
+            var keyStem = Key.Substring(0, Key.Length - 1);
             
             int level;
             // When the last character is not a digit, the level is 0.
@@ -77,7 +77,7 @@ namespace RalsaNo
             if (Icon == null)
             {
                 // When no sprite is found, the shared skill icon for the key stem is used.
-                Icon = GameUtils.GetSkillSprite("Sprites/Perks/skill_" + dashIdx);
+                Icon = GameUtils.GetSkillSprite("Sprites/Perks/skill_" + keyStem);
             }
             Modifiers = ModifierSet.CreateFromParentConfig(configEntity, "playerperk-" + Key);
             Prereq = configEntity.GetValueOrDefault<PlayerPerkType>(ConfigConstants.PropertyPrereq);
@@ -102,7 +102,7 @@ namespace RalsaNo
             }
 
             string nameToTry = configEntity.GetValueOrDefault("name", $"{TypeConfigKey}.{Key}");
-            string nameToTry2 = $"{TypeConfigKey}.{dashIdx}";
+            string nameToTry2 = $"{TypeConfigKey}.{keyStem}";
 
             // Name order: an explicit or "perks.<key>" name first, then the stem name formatted
             // with the level, and finally the raw key.

@@ -40,9 +40,8 @@ namespace RalsaNo
                 }
 
                 string key = pair.Key;
-                // This local hides the title field; the field keeps the city name.
-                string title = TextUtils.GetText("windows.score.elements." + key + ".text");
-                scoreElements[i].text = title + ": " + pair.Value;
+                string elementTitle = TextUtils.GetText("windows.score.elements." + key + ".text");
+                scoreElements[i].text = elementTitle + ": " + pair.Value;
                 scoreElements[i].gameObject.SetHover(null, TextUtils.GetText("windows.score.elements." + key + ".hover"));
 
                 i++;

@@ -133,9 +133,9 @@ namespace RalsaNo
                     AddEntry(newEntry, false, false);
                 }
                 SortEntries();
-                foreach (var foe in toAddOnInit)
+                foreach (var pendingAdd in toAddOnInit)
                 {
-                    AddStatusEffect(foe.entity,foe.endTime,foe.statEffect);
+                    AddStatusEffect(pendingAdd.entity,pendingAdd.endTime,pendingAdd.statEffect);
                 }
                 toAddOnInit.Clear();
             }

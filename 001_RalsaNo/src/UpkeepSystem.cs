@@ -75,7 +75,7 @@ namespace RalsaNo
                         SetUpkeepState(comp, true, null);
                     }
 
-                    SetPlayerDeactiveState(comp, !comp.IsPlayerDeactivated);
+                    SetPlayerActiveState(comp, !comp.IsPlayerDeactivated);
                 }
 
                 return;
@@ -137,7 +137,7 @@ namespace RalsaNo
             MapObject mapObj = upkeep.MapObject;
             // Manual deactivation is synced before the enabled check, so a switch-off made this
             // tick already counts as a disabler below.
-            SetPlayerDeactiveState(upkeep, !upkeep.IsPlayerDeactivated);
+            SetPlayerActiveState(upkeep, !upkeep.IsPlayerDeactivated);
             if (!disableSystem.IsObjectEnabled(mapObj))
             {
                 MapObjectComponentDisabled upkeepDisabler = disabledComponents.GetDisablingComponent(mapObj);
@@ -223,13 +223,13 @@ namespace RalsaNo
         }
 
         /// <summary>
-        /// A status of true means the building is active and removes the manual disable and its
-        /// warning. False adds them once, and repeat calls do nothing.
+        /// True makes the building active and removes the manual disable and its warning. False
+        /// adds them once, and repeat calls do nothing.
         /// </summary>
-        protected void SetPlayerDeactiveState(MapObjectComponentUpkeep comp, bool status)
+        protected void SetPlayerActiveState(MapObjectComponentUpkeep comp, bool isActive)
         {
             MapObject mapObj = comp.MapObject;
-            if (status)
+            if (isActive)
             {
                 if (manualDisabledComponents.ContainsKey(mapObj))
                 {

@@ -15,7 +15,7 @@ namespace RalsaNo
         protected Dictionary<GridPosition, ConnectionDirections> connections;
         public event System.Action<GridPosition, ConnectionDirections> onConnectionChanged;
         public event System.Action<GridPosition> onConnectionRemoved;
-        protected DelayedAddRegister<MapObjectComponentWall> roadsAdder;
+        protected DelayedAddRegister<MapObjectComponentWall> wallsAdder;
 
         public WallsConnectionManager(MapInstance map)
         {
@@ -24,10 +24,10 @@ namespace RalsaNo
             this.map = map;
             // Wall adds and removes are queued, and they only take effect when Simulate calls the
             // handlers.
-            roadsAdder = new DelayedAddRegister<MapObjectComponentWall>(AddConnectedComponent,
+            wallsAdder = new DelayedAddRegister<MapObjectComponentWall>(AddConnectedComponent,
                 RemoveConnectedComponent);
-            map.ObjectsManager.RegisterComponentHandler<MapObjectComponentWall>(roadsAdder.ObjectAdded,
-                roadsAdder.ObjectRemoved);
+            map.ObjectsManager.RegisterComponentHandler<MapObjectComponentWall>(wallsAdder.ObjectAdded,
+                wallsAdder.ObjectRemoved);
         }
 
         public void AddConnectedComponent(MapObjectComponentWall comp)
@@ -42,7 +42,7 @@ namespace RalsaNo
 
         public void Simulate(float deltaTime)
         {
-            roadsAdder.CallHandlers();
+            wallsAdder.CallHandlers();
         }
 
         public IEnumerable<GridPosition> GetAllConnectedPositions()

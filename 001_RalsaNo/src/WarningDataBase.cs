@@ -88,15 +88,15 @@ namespace RalsaNo
             float timeRatio = SystemsManager.Instance.TimeManager.simulationFrameTime / GameConfig.CycleTimeInSeconds;
 
             // Check inventory
-            foreach (DwindlingConfig dict in configs)
+            foreach (DwindlingConfig itemConfig in configs)
             {
                 // Get delta values
-                float goodBalance = balanceSystem.GetBalance(dict.itemType);
-                float deltaAvg = averageDelta[dict.itemType];
+                float goodBalance = balanceSystem.GetBalance(itemConfig.itemType);
+                float deltaAvg = averageDelta[itemConfig.itemType];
 
                 // Save weighed average
                 float newDelta = deltaAvg - deltaAvg * timeRatio + goodBalance * timeRatio;
-                averageDelta[dict.itemType] = newDelta;
+                averageDelta[itemConfig.itemType] = newDelta;
 
                 // A zero or rising average means the item is not running low, and skipping it also
                 // avoids dividing by zero.
@@ -106,12 +106,12 @@ namespace RalsaNo
                 }
 
                 // Calculate the time remaining
-                float timeRemaining = (globalStorage.GlobalInventory.GetItemCount(dict.itemType) + inventory.GetItemCount(dict.itemType)) / -newDelta * GameConfig.CycleTimeInSeconds;
+                float timeRemaining = (globalStorage.GlobalInventory.GetItemCount(itemConfig.itemType) + inventory.GetItemCount(itemConfig.itemType)) / -newDelta * GameConfig.CycleTimeInSeconds;
                 // The lower bound is exclusive and the upper bound inclusive, so an item at
                 // exactly minTimeRemaining is left out.
-                if (timeRemaining <= dict.maxTimeRemaining && timeRemaining > dict.minTimeRemaining)
+                if (timeRemaining <= itemConfig.maxTimeRemaining && timeRemaining > itemConfig.minTimeRemaining)
                 {
-                    itemToRemainingTime[dict.itemType] = timeRemaining;
+                    itemToRemainingTime[itemConfig.itemType] = timeRemaining;
                 }
             }
 

@@ -41,7 +41,7 @@ namespace RalsaNo
         {
             if (windowBase.closeButton != null)
             {
-                windowBase.closeButton.SetOnClick(ClickButtonClicked);
+                windowBase.closeButton.SetOnClick(CloseButtonClicked);
             }
             if(windowBase.titleText != null)
             {
@@ -57,7 +57,7 @@ namespace RalsaNo
         /// Virtual, so subclasses can intercept the close button without touching the right-click
         /// close.
         /// </summary>
-        protected virtual void ClickButtonClicked()
+        protected virtual void CloseButtonClicked()
         {
             Close();
         }
