@@ -65,13 +65,13 @@ namespace RalsaNo
 
         public override void LogGenericEvent(string ev, long val)
         {
-            GameAnalyticsSDK.GameAnalytics.NewDesignEvent(ev.ToString(), val);
+            GameAnalyticsSDK.GameAnalytics.NewDesignEvent(ev, val);
 
         }
 
         public override void LogGenericEvent(string ev)
         {                    
-            GameAnalyticsSDK.GameAnalytics.NewDesignEvent(ev.ToString());
+            GameAnalyticsSDK.GameAnalytics.NewDesignEvent(ev);
 
         }
         

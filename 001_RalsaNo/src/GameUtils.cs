@@ -71,9 +71,7 @@ namespace RalsaNo
         
         public static bool HasCosts(IReadOnlyInventory supplier, IReadOnlyInventory costs)
         {
-            Inventory missingCosts = GetMissingCosts(supplier, costs);
-
-            return missingCosts.IsEmpty;
+            return GetMissingCosts(supplier, costs).IsEmpty;
         }
 
         public static bool HasCosts(IReadOnlyInventory supplier, ItemType item, int amount)
@@ -262,9 +260,7 @@ namespace RalsaNo
             {
                 // Global storage may accept less than requested, and the accepted amount is
                 // returned.
-                amount = SystemsManager.Instance.GlobalStorageSystem.AddItem(item, amount);
-                    
-                return amount;
+                return SystemsManager.Instance.GlobalStorageSystem.AddItem(item, amount);
             }
 
             inventory.AddItem(item, amount);

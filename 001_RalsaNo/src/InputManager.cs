@@ -321,7 +321,7 @@ namespace RalsaNo {
         private IEnumerable<UnityEngine.Collider> GetCollidersForRay(UnityEngine.Ray ray) {
             // RaycastAll returns hits in no set order, so click handlers must not rely on
             // nearest-first.
-            return UnityEngine.Physics.RaycastAll(ray).Cast<UnityEngine.RaycastHit>().Select(hit => hit.collider);
+            return UnityEngine.Physics.RaycastAll(ray).Select(hit => hit.collider);
         }
         private void DispatchKeyPressed(Dictionary<KeyId, HashSet<Action>> dict) {
             // The keys are copied and each one is checked again, because an action may unregister

@@ -75,8 +75,7 @@ namespace RalsaNo
 		/// config; cooldown already scheduled in state is kept.
 		/// </summary>
 		public void ReplaceData(ConfigEntity newConfig) {
-			ComponentConfigData newData = new ComponentConfigData(newConfig);
-			config = newData;
+			config = new ComponentConfigData(newConfig);
 			State.configPath = newConfig.ConfigPath;
 		}
 

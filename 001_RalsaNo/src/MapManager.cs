@@ -65,8 +65,7 @@ namespace RalsaNo
 				MapScript.DisplayedMapInstance = mapScript;
 				displayedMap = map;
 				mapScript.Initialize(map, systemReferences.systemsManager);
-				Camera[] array = visionCameras;
-				foreach (Camera camera in array)
+				foreach (Camera camera in visionCameras)
 				{
 					// Centres each camera on the map. With a top-right of (40,20), the camera
 					// moves to (20,10) in the plane and keeps its height. orthographicSize is then

@@ -35,8 +35,7 @@ namespace RalsaNo
                 State.progress = 0f;
             }
 
-            var newProgress = State.progress + deltaTime;
-            State.progress = newProgress;
+            State.progress += deltaTime;
 
             onProgressChanged?.Invoke();
         }

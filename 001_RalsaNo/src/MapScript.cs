@@ -92,8 +92,7 @@ namespace RalsaNo
             map.onTerrainsChanged += CreateTerrains;
 
             // Bullets get their own identity-transform child, created only if none exists yet.
-            bool bulletsParentNull = bulletsParent == null;
-            if (bulletsParentNull)
+            if (bulletsParent == null)
             {
                 bulletsParent = new GameObject("Bullets").transform;
                 bulletsParent.SetParent(transform);

@@ -34,8 +34,7 @@ public class MissionObjectiveReflectionBased : MissionObjectiveBase
         // The name must match a public instance method taking no arguments and returning bool, or
         // delegate creation throws.
         MethodInfo method = typeof(MissionObjectiveReflectionBased).GetMethod(methodName);
-        Delegate result = Delegate.CreateDelegate(typeof(Func<bool>), this, method);
-        checkObjective = (Func<bool>)result;
+        checkObjective = (Func<bool>)Delegate.CreateDelegate(typeof(Func<bool>), this, method);
         
         SetTexts();
     }

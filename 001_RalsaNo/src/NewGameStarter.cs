@@ -90,7 +90,7 @@ namespace RalsaNo
 			// Pending creation data always uses the "purple-partial" config, no matter the biome.
 			var mapGenConfig = GameConfig.Config.GetChild("mapgen."+(SystemsManager.createData != null ? "purple-partial" : biome.GenName));
 			// Map size is the sum of "df-map-size" modifiers added to zero, then rounded.
-			var mapSize = (int)Mathf.RoundToInt(StatModifiersManager.Instance.ApplyModifiers(0, null, "df-map-size"));
+			var mapSize = Mathf.RoundToInt(StatModifiersManager.Instance.ApplyModifiers(0, null, "df-map-size"));
 			var generator = new TileBasedMapGenerator(mapGenConfig, mapSize, layers, TypesManager.Instance);
 			if(SystemsManager.createData == null)
 			{

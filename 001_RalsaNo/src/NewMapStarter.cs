@@ -42,7 +42,7 @@ namespace RalsaNo
 			
 			var mapGenConfig = GameConfig.Config.GetChild("mapgen."+mapGenId);
 			var map = systemsManager.MapManager.CityMap;
-			var mapSize = (int)Mathf.RoundToInt(StatModifiersManager.Instance.ApplyModifiers(0, null, "df-map-size"));
+			var mapSize = Mathf.RoundToInt(StatModifiersManager.Instance.ApplyModifiers(0, null, "df-map-size"));
 			var generator = new TileBasedMapGenerator(mapGenConfig, mapSize, layers, TypesManager.Instance);
 			generator.SetData("~~mapresult~~", map);
 			generator.SetData("dist-config", genParams);

@@ -158,9 +158,8 @@ namespace RalsaNo
                         text = TextUtils.GetText("general.other")
                     });
                 }
-                var capturedItem = item;
                 var itemCount = buildingHas.GetItemCount(item);
-                var data = GameUtils.CreateIconTextSlabDataFromItem(capturedItem, itemCount.ToString());
+                var data = GameUtils.CreateIconTextSlabDataFromItem(item, itemCount.ToString());
                 currentContainer.Add(data);
             }
             // No candidate items at all, so the caller returns without opening a window.

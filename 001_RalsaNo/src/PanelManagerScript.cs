@@ -118,27 +118,26 @@ namespace RalsaNo
 
 		public static StringInputWindowScript OpenStringInput(string title, string text, string placeholderText, Action<string> action)
 		{
-			// The explicit cast picks the Action<T> overload for the lambda's parameter type.
-			return CreateAndOpenTempWindow<StringInputWindowScript>("Prefabs/UI/Panels/StringInputWindowPrefab", (Action<StringInputWindowScript>)(window =>
+			return CreateAndOpenTempWindow<StringInputWindowScript>("Prefabs/UI/Panels/StringInputWindowPrefab", window =>
 			{
 				window.Initialize(title, text, placeholderText, action);
-			}));
+			});
 		}
 
 		public static KeyPromptWindowScript OpenKeyPrompt(string title, string text, Action action)
 		{
-			return CreateAndOpenTempWindow<KeyPromptWindowScript>("Prefabs/UI/Panels/KeyPromptWindowPrefab", (Action<KeyPromptWindowScript>)(window =>
+			return CreateAndOpenTempWindow<KeyPromptWindowScript>("Prefabs/UI/Panels/KeyPromptWindowPrefab", window =>
 			{
 				window.Initialize(title, text, action);
-			}));
+			});
 		}
 
 		public static KeyBindWindowScript OpenKeyBindWindow()
 		{
-			return CreateAndOpenTempWindow<KeyBindWindowScript>("Prefabs/UI/Panels/KeyBindingWindowPrefab", (Action<KeyBindWindowScript>)(window =>
+			return CreateAndOpenTempWindow<KeyBindWindowScript>("Prefabs/UI/Panels/KeyBindingWindowPrefab", window =>
 			{
 				window.Initialize();
-			}));
+			});
 		}
 
 		/// <summary>

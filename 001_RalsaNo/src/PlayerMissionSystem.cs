@@ -89,8 +89,7 @@ namespace RalsaNo
         {
             // The ids are copied first so that removeAction can change the source collection while
             // this loop runs.
-            var ms = ids.ToArray();
-            foreach (var id in ms)
+            foreach (var id in ids.ToArray())
             {
                 var key = TypesManager.Instance.GetKeyFromId<PlayerMissionType>(id);
                 if (!TypesManager.Instance.HasEntity<PlayerMissionType>(key))

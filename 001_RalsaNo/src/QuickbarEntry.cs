@@ -54,7 +54,7 @@ namespace RalsaNo
             }
             if (obj is IReadOnlyItemInstance item)
             {
-                return new QuickbarEntry(new State { consumableItemId = ((IHasItemType)item).ItemType.Id});
+                return new QuickbarEntry(new State { consumableItemId = item.ItemType.Id});
             }
             return null;
         }

@@ -77,8 +77,7 @@ namespace RalsaNo
             var mapSearcher = new MapSearcher(map.Size)
                               .SetAllowDiagonal(false)
                               .SetValidFunc((x, y) => !BlockedTilesInstance.blockedTiles[x, y] && flowField.GetDirection(x, y) != null);
-            var neighbor = mapSearcher.GetClosestValidNeighbor(startPoint);
-            return neighbor;
+            return mapSearcher.GetClosestValidNeighbor(startPoint);
         }
     }
 }

@@ -86,13 +86,12 @@ namespace RalsaNo
                 indices[trIdx + 2] = idx + 1;
             }
 
-            Mesh output = new Mesh
+            return new Mesh
             {
                 vertices = verts,
                 triangles = indices,
                 uv = uvs
             };
-            return output;
         }
 
         protected Material GetRangeDisplayMaterial(RangeDisplayMetadata metadata)

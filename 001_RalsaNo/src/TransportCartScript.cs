@@ -25,7 +25,7 @@ public class TransportCartScript : MapEntityScript
 	private void SetContents()
 	{
 		// Only the first item decides the cargo model; an empty item list makes First throw.
-		var path = ((IHasItemType)cart.Contents.Items.First()).ItemType.CartPrefab;
+		var path = cart.Contents.Items.First().ItemType.CartPrefab;
 		if (string.IsNullOrEmpty(path))
 			return;
 

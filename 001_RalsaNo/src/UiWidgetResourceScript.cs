@@ -131,13 +131,12 @@ namespace RalsaNo
             // can currently pay.
             hoverData.AddCostsAndCreateCostsContainer(construction.Costs, GameUtils.SharedInventory);
 
-            HudButtonData data = new HudButtonData()
+            return new HudButtonData()
             {
                 sprite = construction.Icon,
                 complexHoverGetter = () => hoverData,
                 onClick = () => ConstructionSelected(construction),
             };
-            return data;
         }
 
         protected void ConstructionSelected(ConstructionType construction)

@@ -36,11 +36,10 @@ namespace RalsaNo
             foreach (var cost in upkeep.ProductionElement.CostValues.UnitsPerCycle.values)
             {
                 var action = GetItemSendActions(cost.Key, upkeep.TrySendItem);
-                var invteory = upkeep.InputInventory;
                 // Amounts are negated so upkeep shows as consumption, e.g. 3 per cycle shows as
                 // -3.
                 ProductionLineScript.AddLine(upkeepList, cost.Key, -cost.Value,
-                    upkeep.ProductionElement.CostValues.unitProgress, invteory, action);
+                    upkeep.ProductionElement.CostValues.unitProgress, upkeep.InputInventory, action);
             }
 
             foreach (var item in upkeep.AssignedCosts)

@@ -32,8 +32,7 @@ namespace RalsaNo
             var field = flowFieldId >= 0 ? flowFieldManager.GetFlowField(flowFieldId) : flowFieldManager.GetOrCreateFlowField(FlowFieldMetadata, out flowFieldId);
 
             var gridPos = Unit.CenterPosition.ToGridPosition();
-            var dir = field.GetDirection(gridPos.x, gridPos.y);
-            return dir;
+            return field.GetDirection(gridPos.x, gridPos.y);
         }
     }
 }

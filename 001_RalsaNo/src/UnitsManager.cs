@@ -8,7 +8,7 @@ namespace RalsaNo {
   /// Entity manager for units on one map; it builds a position index with a cell size of 5.
   /// </summary>
   public class UnitsManager : MapEntityManager<Unit> {
-    public IEnumerable<Unit> Units => Objects.Cast<Unit>();
+    public IEnumerable<Unit> Units => Objects;
     public UnitPositionManager UnitPositionManager { get; protected set; }
 
     protected RalsaNo.State.UnitsManagerState State => (RalsaNo.State.UnitsManagerState)state;

@@ -119,7 +119,7 @@ namespace Infrastructure
         /// </summary>
         public static float GetDistanceSquared(MapEntity a, MapEntity b)
         {
-            return a.GetDistanceSquared((IHasDistanceCalc)b);
+            return a.GetDistanceSquared(b);
         }
 
         /// <summary>
