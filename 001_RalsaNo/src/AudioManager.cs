@@ -160,7 +160,7 @@ namespace RalsaNo
         private void Init()
         {
             // The height is static and reset here, so WorldPosition sounds play at ground level 0.
-            worldPositionSoundHeight = 0;
+            worldPositionSoundHeight = NumericConstants.TempAudioHeight;
             audioDefs = new AudioDefs();
             MusicManager = new MusicManager(this);
             //Ensure only one listener

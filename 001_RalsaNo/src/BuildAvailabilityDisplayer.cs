@@ -75,7 +75,7 @@ namespace RalsaNo
 				mesh.uv = GetUvs(grid);
 			}
 
-			highlight.transform.position = (centerPos - new GridPosition(margin, margin)).ToWorldPosition().ToVector3(0.01f);
+			highlight.transform.position = (centerPos - new GridPosition(margin, margin)).ToWorldPosition().ToVector3(NumericConstants.TempGridHighlightHeight);
 
 			Utils.EndProfiler("Build Highlights");
 		}

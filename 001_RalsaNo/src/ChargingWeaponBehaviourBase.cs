@@ -154,7 +154,7 @@ namespace RalsaNo
         protected virtual void PerformAttack()
         {
             playerCharacter.CancelAction();
-            WorldPosition pointTargetVector = SystemsManager.Instance.InputManager.GetMapMousePositionWithOffset(0.5f) - playerCharacter.Position;
+            WorldPosition pointTargetVector = SystemsManager.Instance.InputManager.GetMapMousePositionWithOffset(NumericConstants.WeaponAimingHeightOffset) - playerCharacter.Position;
             //^ MaxValue is used to avoid FaceTarget to stop on animation turning
             PlayerCharacterScript.Instance.FaceTarget(pointTargetVector, float.MaxValue);
 
@@ -164,7 +164,7 @@ namespace RalsaNo
             //< Charge strength is mapped to animations now
             PlayerCharacterScript.Instance.PerformAttack(WeaponScript, () =>
             {
-                CreateBullet(SystemsManager.Instance.InputManager.GetMapMousePositionWithOffset(0.5f) - playerCharacter.Position, chargeLevelPercent);
+                CreateBullet(SystemsManager.Instance.InputManager.GetMapMousePositionWithOffset(NumericConstants.WeaponAimingHeightOffset) - playerCharacter.Position, chargeLevelPercent);
             });
 
             playerCharacter.AttackAnimationRemaining = weapon.AnimationTime;

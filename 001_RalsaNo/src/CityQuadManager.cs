@@ -287,7 +287,7 @@ public class CityQuadManager
 			{
 				perlinMaps[x, y] = new PerlinContainer
 				{
-					map = PerlinGenerator.GeneratePerlinMap(mapSize.x, mapSize.y, 12, null),
+					map = PerlinGenerator.GeneratePerlinMap(mapSize.x, mapSize.y, (int)NumericConstants.QuadRandomPerlinFreq, null),
 				};
 
 				perlinMaps[x, y].map = PerlinGenerator.NormalizeMap(mapSize.x, mapSize.y, perlinMaps[x, y].map);
@@ -365,7 +365,7 @@ public class CityQuadManager
 			var perlinMap = perlinMaps[Mathf.Abs(quadCandidate.coords.x) % 2, Mathf.Abs(quadCandidate.coords.y) % 2];
 			// The own quad gets +0.1 and neighbours -0.1 against the 0.5 threshold, so tiles lean
 			// toward their own quad.
-			if (perlinMap.map[x, y] + (quadCandidate.coords == origQuad.coords ? 0.1f : -0.1f) >= 0.5f)
+			if (perlinMap.map[x, y] + (quadCandidate.coords == origQuad.coords ? NumericConstants.QuadRandomMaxBias : -NumericConstants.QuadRandomMaxBias) >= 0.5f)
 			{
 				DesignateTileToQuad(x, y, quadCandidate);
 				return;

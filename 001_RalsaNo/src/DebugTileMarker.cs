@@ -61,7 +61,7 @@ namespace RalsaNo {
             GameObject tileHighlightPrefab = ResourceLoader<GameObject>.GetResource("Prefabs/Markers", "TileHighlightPrefab");
             // Raised 0.01 above the floor height so the highlight does not z-fight with the tile
             // surface.
-            GameObject obj = Instantiate(tileHighlightPrefab, pos.ToWorldCenter().ToVector3(0.01f + map.FloorHeightManager.GetHeight(pos)), tileHighlightPrefab.transform.rotation);
+            GameObject obj = Instantiate(tileHighlightPrefab, pos.ToWorldCenter().ToVector3(NumericConstants.TempGridHighlightHeight + map.FloorHeightManager.GetHeight(pos)), tileHighlightPrefab.transform.rotation);
             obj.transform.SetParent(transform);
             return obj;
         }

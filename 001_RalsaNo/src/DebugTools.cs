@@ -258,7 +258,7 @@ namespace RalsaNo {
 						var prefab = ResourceLoader<DebugWorldTextScript>.GetResource("Prefabs", "DebugWorldTextPrefab");
 						// One text marker per non-null island connection point, showing its index
 						// and distance; the distances array is indexed alongside the points.
-						var distances = map.GetDistances(1);
+						var distances = map.GetDistances(IslandsMap.CityIslandId);
 						for (int i = 0; i < map.islandConnectionPoints.Length; ++i) {
 							if (map.islandConnectionPoints[i] == null) {
 								continue;

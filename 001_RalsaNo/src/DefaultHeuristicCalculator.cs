@@ -8,7 +8,7 @@ namespace RalsaNo
         {
             // Distance scaled by the same multiplied units the path calculator uses, with 141
             // passed as the scale argument.
-            return MapUtils.GetDistanceMultiplied(source, dest, 141);
+            return MapUtils.GetDistanceMultiplied(source, dest, DijkstraPathCalculator.DiagonalCost);
         }
     }
 }

@@ -90,7 +90,7 @@ namespace RalsaNo
                 }
             }
             //check if more are needed
-            for (int i = set.Count; i < 6; i++)
+            for (int i = set.Count; i < NumericConstants.TempTravelMapOptionsCount; i++)
             {
                 for (int r = 0; r <= 1000; r++)
                 {

@@ -9,7 +9,7 @@ namespace RalsaNo
         /// share one scale.
         /// </summary>
         public int GetHeuristic(GridPosition source, GridPosition dest){
-            return MapUtils.GetDistanceMultiplied(source, dest, 141);
+            return MapUtils.GetDistanceMultiplied(source, dest, DijkstraPathCalculator.DiagonalCost);
         }
 	}
 }

@@ -92,7 +92,7 @@ namespace RalsaNo {
 			container.Initialize(map.QuadManager.GetExpansionCosts(quad), GameUtils.SharedInventory);
 
 			//move the button to the world position
-			buttonInstance.transform.position = map.QuadManager.GetQuadCenter(quad.x, quad.y).ToVector3(0.01f);
+			buttonInstance.transform.position = map.QuadManager.GetQuadCenter(quad.x, quad.y).ToVector3(NumericConstants.TempExpandButtonHeight);
 			buttonInstance.Initialize(new HudButtonData {
 					onClick = () => QuadSelected(quad),
 					sprite = settings.sprite.sprite,

@@ -45,7 +45,7 @@ namespace RalsaNo
         {
             // Pushes the mesh slightly downward along Y, so terrain sits just under other meshes
             // drawn at the same height.
-            GameObject go = CreateObjectFromMesh(mesh, name, mat, pos + Vector3.up * -0.0005f, orderInLayer, parent);
+            GameObject go = CreateObjectFromMesh(mesh, name, mat, pos + Vector3.up * NumericConstants.YPositionTerrain, orderInLayer, parent);
             // While the minimap texture is being built, terrain goes on the Minimap layer so only
             // that camera draws it.
             go.layer = TerrainCreatorTwoTextureBlend.creatingMinimapTexture 

@@ -118,7 +118,7 @@ namespace RalsaNo {
 		protected virtual GameObject CreateHighlight(GridPosition pos) {
 			var prefab = ResourceLoader<GameObject>.GetResource("Prefabs/Markers", "TileHighlightPrefab", false);
 			// Raised 0.01 above the floor height so the highlight sits just over the tile surface.
-			return UnityEngine.Object.Instantiate(prefab, pos.ToWorldCenter().ToVector3(0.01f + map.FloorHeightManager.GetHeight(pos)), prefab.transform.rotation);
+			return UnityEngine.Object.Instantiate(prefab, pos.ToWorldCenter().ToVector3(NumericConstants.TempGridHighlightHeight + map.FloorHeightManager.GetHeight(pos)), prefab.transform.rotation);
 		}
 		#endregion
 	}

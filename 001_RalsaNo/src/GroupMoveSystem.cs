@@ -25,7 +25,7 @@ namespace RalsaNo
             this.map = map;
             this.blockedTilesManager = blockedTilesManager;
             moveTasks = new HashSet<IMoveTask>();
-            blockDistance = 0.3f;
+            blockDistance = NumericConstants.TempMoveBlockDistance;
             blockDistanceSqr = blockDistance * blockDistance;
             map.UnitsManager.RegisterComponentHandler<IMoveTask>(AddMoveTask, RemoveMoveTask);
         }
@@ -102,7 +102,7 @@ namespace RalsaNo
             var wantedDirectionSteering = GetWantedDirectionSteering(movement, wantedDirection);
             var pos = movement.Unit.CenterPosition;
             // Units within 3 world units are candidates; separation itself only reacts inside 1.5.
-            var neighbors = map.UnitsManager.UnitPositionManager.GetUnitsInRange(pos, 3f, null);
+            var neighbors = map.UnitsManager.UnitPositionManager.GetUnitsInRange(pos, NumericConstants.TempSteeringNeighborDistance, null);
             neighbors.Remove(movement.Unit);
             var separationSteering = GetSeparationSteering(movement, pos, neighbors);
 
@@ -111,12 +111,12 @@ namespace RalsaNo
             var blockerSteering = GetBlockerSteering(movement, blockedInstance.blockedTiles);
             // Steering is an angle in degrees scaled by time and clamped to half a turn; the
             // velocity is rotated, not replaced.
-            var rotatedVelocity = Quaternion.AngleAxis(Mathf.Clamp((steering + blockerSteering) * (deltaTime * 1.75f), -180, 180), Vector3.back) * movement.CurrentVelocity;
+            var rotatedVelocity = Quaternion.AngleAxis(Mathf.Clamp((steering + blockerSteering) * (deltaTime * NumericConstants.TempSteeringSpeedMultiplier), -180, 180), Vector3.back) * movement.CurrentVelocity;
             // Speed ramps toward MaxVelocity at 10 units per second and is never slowed here when
             // already at or above it.
             if (rotatedVelocity.sqrMagnitude < movement.MaxVelocity * movement.MaxVelocity)
             {
-                var moveTowards = Mathf.MoveTowards(rotatedVelocity.magnitude, movement.MaxVelocity, 10 * deltaTime);
+                var moveTowards = Mathf.MoveTowards(rotatedVelocity.magnitude, movement.MaxVelocity, NumericConstants.TempSteeringAcceleration * deltaTime);
                 rotatedVelocity = rotatedVelocity.normalized * moveTowards;
             }
 
@@ -148,7 +148,7 @@ namespace RalsaNo
             // Faster units steer harder: MaxVelocity 6 gives multiplier 2, anything up to 3 gives
             // 1.
             var directionMultiplier = Mathf.Max(1, movement.MaxVelocity / 3f);
-            return GetSteeringFromDesiredVector(movement, wantedDirection.ToVector2(), 6 * directionMultiplier);
+            return GetSteeringFromDesiredVector(movement, wantedDirection.ToVector2(), NumericConstants.TempSteeringFlowFieldStrength * directionMultiplier);
         }
 
         /// <summary>
@@ -166,14 +166,14 @@ namespace RalsaNo
                 var otherPos = neighbor.CenterPosition;
                 var distance = pos.GetDistanceSquared(otherPos);
                 // closer than 1.5^2
-                if (distance < 9f / 4f)
+                if (distance < NumericConstants.TempSteeringSeperationStartDistance * NumericConstants.TempSteeringSeperationStartDistance)
                 {
                     // Distance is squared, so subtract a tad more from it, because "Separation steering is generally very sensitive to distance"
-                    var multiplier = 1f / Mathf.Max(0, Mathf.Sqrt(distance) - .3f);
+                    var multiplier = 1f / Mathf.Max(0, Mathf.Sqrt(distance) - NumericConstants.TempSteeringSeperationMaxStrengthDistance);
                     var desiredVector = (pos - otherPos).ToVector2();
                     // Each neighbour contributes at most 40, so a tight crowd cannot overwhelm the
                     // wanted direction alone.
-                    steering += Mathf.Min(40, GetSteeringFromDesiredVector(moveComponent, desiredVector, multiplier * 1.2f));
+                    steering += Mathf.Min(NumericConstants.TempSteeringSeparationMaxStrength, GetSteeringFromDesiredVector(moveComponent, desiredVector, multiplier * NumericConstants.TempSteeringSeparationStrength));
                 }
             }
             return steering;
@@ -226,12 +226,12 @@ namespace RalsaNo
             {
                 var multiplier = blockDistance / Mathf.Sqrt(blockerDist);
                 var desiredVector = (unitWorldPos - closestPoint).ToVector2();
-                return GetSteeringFromDesiredVector(moveComponent, desiredVector, multiplier * 2);
+                return GetSteeringFromDesiredVector(moveComponent, desiredVector, multiplier * NumericConstants.TempSteeringBlockerSeparationStrength);
             }
             else if (blockerDist <= float.Epsilon && blockerDist >= -float.Epsilon)
             {
                 var desiredVector = (unitWorldPos - blockCenter).ToVector2();
-                return GetSteeringFromDesiredVector(moveComponent, desiredVector, 100);
+                return GetSteeringFromDesiredVector(moveComponent, desiredVector, NumericConstants.TempSteeringBlockerSeparationMaxStrength);
             }
 
             return 0f;

@@ -91,7 +91,7 @@ namespace RalsaNo {
 			// Harvesters are visited one per tick of this timer.
 			if (this.timeToCheck <= 0) {
 				SimulateHarvesterTransport();
-				this.timeToCheck = 1.17f; // no mash pls
+				this.timeToCheck = NumericConstants.TempHarvesterCheckInterval; // no mash pls
 			}
 
 			CheckTransportersArrival();

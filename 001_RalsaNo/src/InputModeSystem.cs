@@ -43,7 +43,7 @@ namespace RalsaNo {
 					SystemsManager.Instance.PanelManager.HideContextHintsWindow(shownContextHint);
 				}
 				shownContextHint = ContextHintsText;
-				SystemsManager.Instance.PanelManager.ShowContextHintsWindow(shownContextHint, 100);
+				SystemsManager.Instance.PanelManager.ShowContextHintsWindow(shownContextHint, ContextHintsWindowScript.PriorityInputMode);
 			}
 		}
 

@@ -184,7 +184,7 @@ namespace RalsaNo
 					continue;
 
 				// Cost is the scaled distance to the jump point, not a sum of single steps.
-				int gTemp = gCosts[node.x, node.y] + MapUtils.GetDistanceMultiplied(node, jumpPoint, 141);
+				int gTemp = gCosts[node.x, node.y] + MapUtils.GetDistanceMultiplied(node, jumpPoint, DijkstraPathCalculator.DiagonalCost);
 				int fVal = CalculateNodeH(jumpPoint, targets) + gTemp;
 				if(visitedNodes[jumpPoint.x, jumpPoint.y])
 				{

@@ -17,7 +17,7 @@ namespace RalsaNo
 		public MapEntityComponentHealth MyHealth { get; protected set; }
 
 
-		public float TargetHeight => 0.6f;
+		public float TargetHeight => NumericConstants.TempTargetHeight;
 
 		public WorldPosition TargetPosition => MapEntity.CenterPosition;
 

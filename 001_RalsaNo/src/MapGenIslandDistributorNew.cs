@@ -40,7 +40,7 @@ namespace RalsaNo
 				Utils.LogException("Map instance doesn't have islands map, can't perform MapGenIslandSpreadByDistance");
 				return;
 			}
-			distances = islandsMap.GetDistances(1);
+			distances = islandsMap.GetDistances(IslandsMap.CityIslandId);
 			var genParams = gen.GetData<MapGenParams>(paramsName);
 
 			// Get generated amounts per resource 
@@ -340,7 +340,7 @@ namespace RalsaNo
 			var filter = filterOrig == null
 				? (Func<int, bool>)(islandId => islandsMap.GetIslandTiles(islandId) != null && !islandsMap.GetIslandTiles(islandId).IsEmpty())
 				: (x => islandsMap.GetIslandTiles(x) != null && !islandsMap.GetIslandTiles(x).IsEmpty() && filterOrig(x));
-			return islandsMap.GetIslandsInDistnace(1, min, max, filter).GetRandomElement();
+			return islandsMap.GetIslandsInDistnace(IslandsMap.CityIslandId, min, max, filter).GetRandomElement();
 		}
 
 		protected void SpawnIslandResources(MapInstance map, IslandsMap islandsMap, int islandId, MapSpawnType resource, int amount, MapGenParams genParams, bool spawnEnemies = true)

@@ -128,7 +128,7 @@ namespace RalsaNo
             {
                 // Sides 0 and 3 wrap around, so a scan for the first set side would pick 0 when
                 // the correct rotation is 270.
-                if (connections[0] && connections[3])
+                if (connections[MapSearcher.Up] && connections[MapSearcher.Left])
                 {
                     return new Vector3(0, 270, 0);
                 }

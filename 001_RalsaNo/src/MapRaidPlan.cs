@@ -32,7 +32,7 @@ namespace RalsaNo
             var lastTiming = state.threatLevelTiming[state.threatLevelTiming.Count - 1];
             // When the last threat level is 999, extreme risk starts at the start of its window,
             // otherwise at the end of the last window.
-            bool endsInExtremeThreat = state.threatLevels[state.threatLevels.Count - 1] == 999;
+            bool endsInExtremeThreat = state.threatLevels[state.threatLevels.Count - 1] == NumericConstants.ExtremeThreatLevel;
             extremeRiskStartTime = endsInExtremeThreat ? lastTiming.min : lastTiming.max;
 
             // Raids are kept sorted by time so the first raid without a spawn position is the

@@ -155,7 +155,7 @@ namespace RalsaNo
             // camera is in third person.
             if(Cursor.lockState != CursorLockMode.Locked || CameraScript.Instance.IsThird)
             {
-                var facingVector = inputManager.GetMapMousePositionWithOffset(0.5f) - state.position;
+                var facingVector = inputManager.GetMapMousePositionWithOffset(NumericConstants.WeaponAimingHeightOffset) - state.position;
 
                 if(AttackAnimationRemaining > 0f)
                     AttackAnimationRemaining -= deltaTime;
@@ -467,12 +467,12 @@ namespace RalsaNo
             var playerPos = PlayerUnit.WorldPosition;
             // The marker uses the ranged weapon at index 1, and searches one unit beyond its
             // range.
-            var weapon = PlayerEquipment.WeaponBehaviours[1].Weapon;
+            var weapon = PlayerEquipment.WeaponBehaviours[PlayerEquipment.RangedWeaponBehaviourIndex].Weapon;
             var range = weapon.Range + 1f;
             // The nearest hit that can be attacked by that weapon's tags is chosen; triggers count
             // as hits.
             var target = Physics.RaycastAll(
-                    new Ray(PlayerUnit.WorldPosition.ToVector3(0.5f), PlayerCharacterScript.Instance.attackFacingTransform.forward),
+                    new Ray(PlayerUnit.WorldPosition.ToVector3(NumericConstants.WeaponAimingHeightOffset), PlayerCharacterScript.Instance.attackFacingTransform.forward),
                     range, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Collide)
                 .Select(x => x.collider.gameObject.GetComponent<MapEntityScript>()?.MapEntity?.ThisMapEntity)
                 .Where(x => x != null && x.Attackable.IsAttackableByAnyTag(weapon.AttackTags))

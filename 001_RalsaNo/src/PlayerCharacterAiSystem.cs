@@ -202,7 +202,7 @@ namespace RalsaNo
             lastDirection = moveDirection;
             
             // Number keys 1 to 5 map to quickbar slots 0 to 4.
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < PlayerQuickbar.QuickSlotCount; i++)
             {
                 if (InputManager.Instance.IsUnityKeyDown((KeyCode)Enum.Parse(typeof(KeyCode), "Alpha" + (i + 1))))
                 {

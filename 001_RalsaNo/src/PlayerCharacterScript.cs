@@ -30,7 +30,7 @@ namespace RalsaNo
             // Turns at up to 25 radians per unit of deltaTime; the default MaxValue makes it face
             // the target at once. The target keeps the current y, so only the horizontal direction
             // changes.
-            var newFacing = Vector3.RotateTowards(curFacing, wantedFacing.ToVector3(curFacing.y), 25 * deltaTime, 0);
+            var newFacing = Vector3.RotateTowards(curFacing, wantedFacing.ToVector3(curFacing.y), NumericConstants.TempUnitRotationRate * deltaTime, 0);
 
             attackFacingTransform.forward = newFacing;
             lastAttackFacing = newFacing;

@@ -26,8 +26,8 @@ namespace RalsaNo
         {
             this.state = state;
             this.playerCharacter = playerCharacter;
-            Weapons = new ItemComponentWeapon[2];
-            WeaponBehaviours = new ChargingWeaponBehaviourBase[2];
+            Weapons = new ItemComponentWeapon[NumericConstants.TempWeaponSlotCount];
+            WeaponBehaviours = new ChargingWeaponBehaviourBase[NumericConstants.TempWeaponSlotCount];
         }
 
         /// <summary>
@@ -230,7 +230,7 @@ namespace RalsaNo
 
             if(slotType == WeaponsCategoryMelee || slotType == WeaponsCategoryRanged)
             {
-                var weaponIndex = slotType == WeaponsCategoryMelee ? 0 : 1;
+                var weaponIndex = slotType == WeaponsCategoryMelee ? 0 : RangedWeaponBehaviourIndex;
                 SetWeapon(item.TypeComponents?.GetComponentOfType<ItemComponentWeapon>(), weaponIndex);
             }
             if(slotType == ArmorCategory)

@@ -129,7 +129,7 @@ namespace RalsaNo
 
             // The small lift keeps the arrow above the road surface so it does not z-fight with
             // it.
-            var worldPos = (sourcePos + positionVector).ToVector3(this.heightManager.GetHeight(source) + 0.06f);
+            var worldPos = (sourcePos + positionVector).ToVector3(this.heightManager.GetHeight(source) + NumericConstants.TempRoadDirectionMarkerHeight);
             PrefabDisplayContainer dirInstance = new
                 PrefabDisplayContainer(this.roadDirectionMarkerPrefab, worldPos, Quaternion.LookRotation(dirVector.ToVector3(0)).eulerAngles, $"RoadDirection {(string)source}-{worldPos}");
             this.prefabDisplayer.AddDisplay(dirInstance, this.transform);

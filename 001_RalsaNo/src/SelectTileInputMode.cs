@@ -99,7 +99,7 @@ namespace RalsaNo {
 			GameObject prefab = ResourceLoader<GameObject>.GetResource("Prefabs/Markers", previewPrefabName, false);
 			// Raised slightly above the floor height so the marker does not sit flush with the
 			// ground.
-			return UnityEngine.Object.Instantiate(prefab, pos.ToWorldCenter().ToVector3(height + 0.01f), prefab.transform.rotation);
+			return UnityEngine.Object.Instantiate(prefab, pos.ToWorldCenter().ToVector3(height + NumericConstants.TempGridHighlightHeight), prefab.transform.rotation);
 		}
 	}
 }

@@ -74,7 +74,7 @@ namespace RalsaNo
 					GridPosition position = spawner.MapObject.CenterPosition.ToGridPosition();
 					int island = SystemsManager.Instance.MapManager.CityMap.IslandsMap.GetTileIsland(position.x, position.y);
 
-					int closestDistToCenter = SystemsManager.Instance.MapManager.CityMap.IslandsMap.GetDistances(1)[island];
+					int closestDistToCenter = SystemsManager.Instance.MapManager.CityMap.IslandsMap.GetDistances(IslandsMap.CityIslandId)[island];
 					float extraValue = 1;
 
 					SpawnEnemiesNearSpawner(SystemsManager.Instance.MapManager.CityMap.GenParams, closestDistToCenter, spawner.MapObject.Positions,
@@ -104,7 +104,7 @@ namespace RalsaNo
 
 			MapSearcher mapSearcher = new MapSearcher(map.Size).SetAllowDiagonal(false)
 				.SetValidFunc((x, y) => !blockedTiles[x, y])
-				.SetSearchDistance(5, 12);
+				.SetSearchDistance(NumericConstants.TempSpawnerSpawnRangeMin, NumericConstants.TempSpawnerSpawnRangeMax);
 
 
 			// Candidates are reachable free tiles 5 to 12 steps out that border a blocked tile or

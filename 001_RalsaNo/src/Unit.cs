@@ -46,7 +46,7 @@ namespace RalsaNo
             // Turning is limited to 25 degrees per unit of deltaTime. For example, a 90 degree
             // turn over 1.0 keeps a 65 degree lag behind the wanted facing. Facing is then rebuilt
             // by rotating the wanted direction back by that lag.
-            var maxChange = 25 * deltaTime;
+            var maxChange = NumericConstants.TempUnitRotationRate * deltaTime;
             var minchange = Mathf.Clamp(Mathf.Abs(angle) - maxChange, 0f, 180f) * Mathf.Sign(angle);
             var rotater = Quaternion.AngleAxis(minchange, Vector3.up);
             var newDir = rotater * wantedFacing.ToVector3(0f);

@@ -72,7 +72,7 @@ namespace RalsaNo
             if (speed <= 0.1)
             {
                 //this is just a fallback in case not specified
-                speed = 15f;
+                speed = NumericConstants.TempBulletSpeed;
             }
 
             var targetPosition = target.TargetPosition.ToVector3(target.TargetHeight);

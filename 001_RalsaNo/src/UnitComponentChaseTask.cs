@@ -60,7 +60,7 @@ namespace RalsaNo
                 var dir = astarResult.path[0].ToWorldCenter() - MapEntity.CenterPosition;
                 // A squared distance of 0.3 means within about 0.55 units. Nodes reached are
                 // dropped in a loop until one is still ahead.
-                if (dir.GetMagnitudeSquared() <= 0.3f) // arrived at next node, dequeue
+                if (dir.GetMagnitudeSquared() <= NumericConstants.TempMoveArrivedDistance) // arrived at next node, dequeue
                 {
                     astarResult.path.RemoveAt(0);
                 }

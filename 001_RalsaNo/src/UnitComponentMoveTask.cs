@@ -42,11 +42,11 @@ namespace RalsaNo
 
                 // Null means the unit reached the destination. That only happens once every path
                 // node is consumed and the unit is within about 0.55 units of the destination.
-                if (astarResult.path.Count == 0 && dir.GetMagnitudeSquared() <= 0.3f) //arrived at final destination
+                if (astarResult.path.Count == 0 && dir.GetMagnitudeSquared() <= NumericConstants.TempMoveArrivedDistance) //arrived at final destination
                 {
                     return null;
                 }
-                if (dir.GetMagnitudeSquared() <= 0.3f) // arrived at next node, dequeue
+                if (dir.GetMagnitudeSquared() <= NumericConstants.TempMoveArrivedDistance) // arrived at next node, dequeue
                 {
                     astarResult.path.RemoveAt(0);
                 }
