@@ -216,7 +216,7 @@ namespace RalsaNo
                 // Keys are drawn only from categories still in lootCategoriesWithTypes.
                 for (int i = 0; i < amountsLeft && lootCategoriesWithTypes.Count > 0; i++)
                 {
-                    string key = Utils.GetRandomByChances(resultChances.Where(x => lootCategoriesWithTypes.ContainsKey(x.Key)).ToDictionary(x => x.Key, x => x.Value));
+                    string key = lootCategoriesWithTypes.Keys.GetRandomByChances(x => resultChances[x]);
 
                     Dictionary<string, float> preferredTypeChances = new Dictionary<string, float>();
                     foreach (var pair in lootCategoriesWithTypes[key])
