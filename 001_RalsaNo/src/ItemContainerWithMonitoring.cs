@@ -116,6 +116,11 @@ namespace RalsaNo
             {
                 kvp.Value.SetAmount(monitoredInventory.GetItemCount(kvp.Key));
             }
+            // Instances already in the monitored inventory get the same update handler as added ones.
+            foreach (var item in monitoredInventory.Items)
+            {
+                ItemAdded(null, item);
+            }
         }
     }
 }

@@ -30,7 +30,7 @@ namespace RalsaNo
             base.LoadFromConfig();
 
             // Display is built only when a "display" child exists; otherwise it stays null and the
-            // prefab fields below are left unset.
+            // prefab fields below come from the config's own prefab setting.
             ConfigEntity displayConfig = configEntity.HasChild("display") ? configEntity.GetChild("display", false) : null;
             if (displayConfig != null)
             {
@@ -42,9 +42,9 @@ namespace RalsaNo
             string iconName = configEntity.GetValueOrDefault<string>("minimap-icon");
             MinimapIcon = string.IsNullOrEmpty(iconName) ? null : ResourceLoader<Sprite>.GetResource("Sprites/Minimap", iconName, false);
 
-            // PrefabName and PrefabPosition are assigned only inside this branch, so types without
-            // a display keep null and a zero vector.
-            if (Display != null)
+            // PrefabName and PrefabPosition come from the display or, without one, from the
+            // "prefab" setting; types with neither keep null and a zero vector.
+            if (Display != null || configEntity.HasPath(ConfigConstants.PropertyPrefab))
             {
                 // The config prefab is used only when the display gives no placeholder name; the
                 // same fallback applies to the position.

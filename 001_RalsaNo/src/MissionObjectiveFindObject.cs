@@ -41,8 +41,6 @@ public class MissionObjectiveFindObject : MissionObjectiveBase
         // not.
         var targetDist = distance * distance;
 
-        // Starts empty after each map switch and only fills from ObjectAdded, so objects already
-        // placed before the subscription are not tracked.
         foreach (var mapObject in objects)
         {
             if (mapObject.GetDistanceSquared(playerUnit) <= targetDist)
@@ -70,8 +68,9 @@ public class MissionObjectiveFindObject : MissionObjectiveBase
         }
 
         this.map = map;
-        // Fresh sets drop objects and units that belonged to the previous map.
-        objects = new HashSet<MapObject>();
+        // Fresh sets drop objects and units that belonged to the previous map; the objects already
+        // on the new map are tracked from the start.
+        objects = new HashSet<MapObject>(map.ObjectsManager.GetObjectsOfType(objectToFind));
         playerUnits = new HashSet<Unit>();
         
         map.UnitsManager.RegisterComponentHandler<UnitComponentPlayerControlled>(PlayerUnitAdded, PlayerUnitRemoved);

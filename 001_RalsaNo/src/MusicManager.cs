@@ -107,8 +107,8 @@ namespace RalsaNo
                 //Note: We don't stop the default player when it calls this method
                 StopDefaultIfNeeded();
             }
-            currentOnDone = onDone;
             PlayInternal(music, false);
+            currentOnDone = onDone;
         }
 
         public void PlayLoop(string music)

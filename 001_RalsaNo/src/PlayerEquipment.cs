@@ -117,7 +117,7 @@ namespace RalsaNo
         public void ResetHealth()
         {
             var itemInArmorSlot = SlotCategories[ArmorCategory].GetItemInSlot(0);
-            SetArmor(itemInArmorSlot.TypeComponents?.GetComponentOfType<ItemComponentArmor>());
+            SetArmor(itemInArmorSlot?.TypeComponents?.GetComponentOfType<ItemComponentArmor>());
         }
 
         protected void ResetEquipmentState()

@@ -35,6 +35,9 @@ namespace RalsaNo.Tests
                 ""ground"": { ""texture"": ""ground-tex"", ""minimap-texture"": ""ground-mini"", ""variations"": [2, 3] },
                 ""broken"": { ""minimap-texture"": ""no-texture-given"" }
             } }");
+            File.WriteAllText(Path.Combine(root, "MapObjects.json"), @"{ ""mapobjects"": {
+                ""beacon"": { ""size"": [1, 1], ""iscity"": false, ""prefab"": ""Beacon"", ""prefabposition"": [0, 2, 0] }
+            } }");
             File.WriteAllText(Path.Combine(root, "Texts.json"),
                 @"{ ""terrains"": { ""ground"": { ""name"": ""Ground"" } }, ""hud"": { ""daytime"": ""Day {0}"" } }");
         }
@@ -108,6 +111,11 @@ namespace RalsaNo.Tests
             Assert.Null(TypesManager.GetByKeyWithNull<TerrainType>("broken"));
             Assert.Single(typesManager.GetAllEntities<TerrainType>());
             Assert.Throws<LoggedException>(() => typesManager.GetByKey<TerrainType>("broken"));
+
+            // Without a display, the prefab and its position come from the type's own settings.
+            MapObjectType beacon = typesManager.GetByKey<MapObjectType>("beacon");
+            Assert.Equal("Beacon", beacon.PrefabName);
+            Assert.Equal(new UnityEngine.Vector3(0f, 2f, 0f), beacon.PrefabPosition);
         }
     }
 }

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using Infrastructure;
 using TMPro;
 using UnityEngine;
@@ -308,6 +310,12 @@ namespace RalsaNo.Tests
             RunFrames(3);
             Assert.Empty(SaveGameSystem.GetAllMetadatas());
             Assert.Empty(SaveLoadWindowScript.Instance.GetComponentsInChildren<SaveGameSlabScript>());
+
+            // A save file holding a type that no save holds is refused, not built.
+            var foreign = new MemoryStream();
+            new BinaryFormatter().Serialize(foreign, new Version(1, 2));
+            foreign.Position = 0;
+            Assert.Throws<SerializationException>(() => new BinaryFormatter { Binder = new VersionDeserializationBinder() }.Deserialize(foreign));
         }
 
         [Fact]

@@ -29,6 +29,38 @@ namespace RalsaNo.Tests
         }
 
         [Fact]
+        public void MusicPlayedOnceReportsToItsOwnCallback()
+        {
+            GameSceneRun.StartGameScene();
+            var music = AudioManager.Instance.MusicManager;
+            bool? firstEnded = null, secondEnded = null;
+
+            music.PlayOnce("first", ended => firstEnded = ended);
+            music.PlayOnce("second", ended => secondEnded = ended);
+            Assert.False(firstEnded);
+            Assert.Null(secondEnded);
+
+            // The blank clip has no length, so it has ended by the next frame.
+            GameSceneRun.RunFrames(2);
+            Assert.True(secondEnded);
+        }
+
+        [Fact]
+        public void MirroredItemsFollowAmountsOfItemsHeldBeforeTheFirstSubscriber()
+        {
+            GameSceneRun.StartGameScene();
+            var ore = TypesManager.Instance.GetByKey<ItemType>("ore");
+            var store = new Inventory();
+            store.AddItem(ore, 2);
+            var mirror = new ItemContainerWithMonitoring(store, new[] { ore });
+
+            mirror.onItemAdded += (key, item) => { };
+            store.AddItem(ore, 3);
+
+            Assert.Equal(5, mirror.Single().Amount);
+        }
+
+        [Fact]
         public void HealthRestoresInsideCityNotOutside()
         {
             var systems = GameSceneRun.StartGameScene();

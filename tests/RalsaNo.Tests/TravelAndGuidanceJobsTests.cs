@@ -153,6 +153,19 @@ namespace RalsaNo.Tests
         }
 
         [Fact]
+        public void FindObjectiveCompletesNearAnObjectPlacedBeforeIt()
+        {
+            var systems = GameSceneRun.StartGameScene();
+            // The mech lands by the command center, which the new map already holds.
+            var config = new ConfigEntity("find-center", "playermissions.find.objectives.find-center");
+            config.SetChild(ConfigConstants.PropertyMapObject, ConfigConstants.ObjectCommandCenter);
+            var objective = new MissionObjectiveFindObject(config);
+            RunFrames(2);
+
+            Assert.True(objective.IsObjectiveComplete(0f, 0f));
+        }
+
+        [Fact]
         public void MilestoneRewardIsGivenWithoutPopup()
         {
             var systems = GameSceneRun.StartGameScene();
