@@ -16,6 +16,8 @@ namespace RalsaNo
         protected HashSet<Action<string, IReadOnlyItemInstance>> _onItemRemoved = new HashSet<Action<string, IReadOnlyItemInstance>>();
         protected Dictionary<ItemType, ItemInstance> items = new Dictionary<ItemType, ItemInstance>();
         protected IReadOnlyInventory monitoredInventory;
+        /// <summary>Monitored instances that already carry the update handler.</summary>
+        protected HashSet<IReadOnlyItemInstance> watchedInstances = new HashSet<IReadOnlyItemInstance>();
         protected bool registered;
 
         public ItemContainerWithMonitoring(IReadOnlyInventory monitoredInventory, IEnumerable<ItemType> itemTypes)
@@ -74,10 +76,13 @@ namespace RalsaNo
             ItemInstance myInstance = items.GetOrDefault(item.ItemType);
             if (myInstance != null)
             {
-                item.onUpdated += () =>
+                if (watchedInstances.Add(item))
                 {
-                    myInstance.SetAmount(item.Amount);
-                };
+                    item.onUpdated += () =>
+                    {
+                        myInstance.SetAmount(item.Amount);
+                    };
+                }
                 myInstance.SetAmount(item.Amount);
             }
         }
@@ -116,7 +121,8 @@ namespace RalsaNo
             {
                 kvp.Value.SetAmount(monitoredInventory.GetItemCount(kvp.Key));
             }
-            // Instances already in the monitored inventory get the same update handler as added ones.
+            // Instances already in the monitored inventory get the same update handler as added ones,
+            // once however often it registers again.
             foreach (var item in monitoredInventory.Items)
             {
                 ItemAdded(null, item);
